@@ -1,0 +1,10 @@
+namespace ECSyncBS.UI.Product
+{
+    public partial class CXPricePage
+    {
+        protected global::System.Web.UI.WebControls.TextBox kpno;
+        protected global::System.Web.UI.WebControls.Button search;
+        protected global::System.Web.UI.WebControls.Repeater Repeater1;
+        protected global::ECSyncBS.UI.Common.pager autopage1;
+    }
+}

@@ -1,0 +1,9 @@
+namespace ECSyncBS.UI.Product
+{
+    public partial class ProductStock
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlHead Head1;
+
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

@@ -1,0 +1,13 @@
+namespace ECSyncBS.UI.Product
+{
+    public partial class ShowUpLoadProducts
+    {
+        protected global::System.Web.UI.WebControls.HiddenField proclass;
+        protected global::System.Web.UI.WebControls.TextBox keyname;
+        protected global::System.Web.UI.WebControls.TextBox kpno;
+        protected global::System.Web.UI.WebControls.Button search;
+        protected global::System.Web.UI.WebControls.Button btn_Delete;
+        protected global::System.Web.UI.WebControls.Repeater Repeater1;
+        protected global::ECSyncBS.UI.Common.pager autopage1;
+    }
+}

@@ -1,0 +1,12 @@
+namespace ECSyncBS.UI.Shop
+{
+    public partial class SelectCloseCustomer
+    {
+        protected global::System.Web.UI.WebControls.TextBox kpno;
+        protected global::System.Web.UI.WebControls.TextBox keyname;
+        protected global::System.Web.UI.WebControls.Button search;
+        protected global::System.Web.UI.WebControls.Button btn_Delete;
+        protected global::System.Web.UI.WebControls.Repeater Repeater1;
+        protected global::ECSyncBS.UI.Common.pager autopage1;
+    }
+}

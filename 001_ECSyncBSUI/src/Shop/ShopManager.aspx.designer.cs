@@ -1,0 +1,7 @@
+namespace ECSyncBS.UI.Shop
+{
+    public partial class ShopManager
+    {
+        protected global::System.Web.UI.WebControls.Repeater Repeater1;
+    }
+}

@@ -1,0 +1,28 @@
+using Raldalin.Infrastructure.Utilities.Cache;
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Models.Model;
+using Raldalin.Models;
+using Raldalin.Business.SyncDo;
+using Raldalin.Infrastructure.Utilities.DataBase;
+
+namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ135
+{
+    /// <summary>
+    /// This version keeps the CMSQ130 configuration unchanged.
+    /// </summary>
+    public class Config : Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130.Config
+    {
+    }
+    /// <summary>
+    /// This version keeps the CMSQ130 order handling.
+    /// </summary>
+    public class Order : Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130.Order
+    {
+    }
+    /// <summary>
+    /// Product handling uses the shared base, not the CMSQ130 override.
+    /// </summary>
+    public class Product : Raldalin.Business.SyncDo.Software.CMSQ.Base.BaseProduct
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET145;
+
+namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET148
+{
+    /// <summary>
+    /// Uses the CMSQNET145 Config unchanged for this version.
+    /// </summary>
+    public class Config : Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET145.Config
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Models.Model.ERP;
+using Raldalin.Models.Model.Models;
+namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_81
+{
+    /// <summary>
+    /// 易飞_ERP
+    /// V3_II 8.1
+    /// </summary>
+    public class Config : Base.BaseConfig
+    {
+    }
+}

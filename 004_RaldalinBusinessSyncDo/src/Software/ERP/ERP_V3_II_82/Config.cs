@@ -1,0 +1,15 @@
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Models.Model.ERP;
+using Raldalin.Models.Model.Models;
+
+namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_82
+{
+    /// <summary>
+    /// 易飞_ERP
+    /// V3_II 8.2
+    /// </summary>
+    public class Config : Base.BaseConfig
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_81;
+using Raldalin.Infrastructure.Utilities.DataBase;
+namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82
+{
+    /// <summary>
+    /// No overrides; behaves as the Top_81 Product.
+    /// </summary>
+    public class Product : FZ_NET_II_Top_81.Product
+    {
+
+    }
+}

@@ -1,0 +1,13 @@
+using Raldalin.Models.Model;
+using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82;
+namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_83
+{
+    /// <summary>
+    /// No overrides; uses the Top_82 Config as is.
+    /// </summary>
+    public class Config : FZ_NET_II_Top_82.Config
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82;
+namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_83
+{
+   /// <summary>
+   /// No overrides; uses the Top_82 Product unchanged.
+   /// </summary>
+   public class Product: FZ_NET_II_Top_82.Product
+    {
+    }
+}

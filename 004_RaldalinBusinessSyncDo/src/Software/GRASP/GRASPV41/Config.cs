@@ -1,0 +1,27 @@
+using Raldalin.Infrastructure.Utilities.Helpers;
+using Raldalin.Models.Model.Model;
+using Raldalin.Business.SyncDo.Config;
+using Raldalin.Business.SyncDo.Software.GRASP.Base;
+
+
+namespace Raldalin.Business.SyncDo.Software.GRASP.GRASPV41
+{
+    /// <summary>
+    /// Adds nothing to BaseConfig, so configuration for this release behaves exactly as the shared
+    /// base defines it.
+    /// </summary>
+    public class Config : BaseConfig
+    {
+        #region Private Methods
+
+        #endregion
+
+        #region Public Methods
+        public Config()
+            : base()
+        {
+        }
+        #endregion
+
+    }
+}

@@ -1,0 +1,23 @@
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Models.Model.BO;
+using Raldalin.Models.Model.Code;
+using Raldalin.Infrastructure.Utilities.SqlServerDAL;
+using Raldalin.Business.SyncDo.Software.HuiHuang.HH131;
+
+namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH132
+{
+	/// <summary>
+	/// 订单主业务逻辑类
+	/// </summary>
+	public class Order : Software.HuiHuang.HH131.Order
+	{
+
+		/// <summary>
+		/// Empty on purpose: HH132 order handling is inherited unchanged from HH131, so edit HH131
+		/// for shared behaviour.
+		/// </summary>
+		public Order()
+		{
+		}
+	}
+}

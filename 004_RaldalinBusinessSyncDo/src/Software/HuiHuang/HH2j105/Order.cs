@@ -1,0 +1,14 @@
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Models.Model;
+
+namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j105
+{
+    /// <summary>
+    /// Adds nothing, so order handling is inherited unchanged from HH2j103.Order.
+    /// </summary>
+    public class Order : HH2j103.Order
+    {
+    }
+    
+}

@@ -1,0 +1,13 @@
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Models.Model;
+
+namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j105
+{
+    /// <summary>
+    /// Adds nothing, so product handling is inherited unchanged from HH2j103.Product.
+    /// </summary>
+    public class Product : HH2j103.Product
+    {
+    }
+}

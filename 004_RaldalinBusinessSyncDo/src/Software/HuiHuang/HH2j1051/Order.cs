@@ -1,0 +1,14 @@
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Models.Model;
+
+
+namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j1051
+{
+    /// <summary>
+    /// Adds nothing, so order handling comes through HH2j105.Order from HH2j103.Order.
+    /// </summary>
+    public class Order :Raldalin.Business.SyncDo.Software.HuiHuang.HH2j105.Order
+    {
+    }
+}

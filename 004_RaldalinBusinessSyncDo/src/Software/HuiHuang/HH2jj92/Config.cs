@@ -1,0 +1,17 @@
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Models.Model;
+
+namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2jj92
+{
+    /// <summary>
+    /// Version-specific config; adds nothing, so every behaviour comes from BaseConfig.
+    /// </summary>
+    public class Config : Base.BaseConfig
+    {
+       
+        public Config()
+        { 
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Raldalin.Infrastructure.Utilities.Extension;
+using Raldalin.Models.Model;
+
+namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_II_top_V741
+{
+    /// <summary>
+    /// Adds nothing; every order behaviour comes from the QF_II_top_V711 order type.
+    /// </summary>
+    public class Order : Raldalin.Business.SyncDo.Software.QFBJ.QF_II_top_V711.Order
+    {
+        public Order()
+            : base()
+        {
+        }
+    }
+}

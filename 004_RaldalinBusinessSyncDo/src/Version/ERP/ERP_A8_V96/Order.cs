@@ -1,0 +1,17 @@
+#region
+
+using System;
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Models.Model;
+
+#endregion
+
+namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V96
+{
+    /// <summary>
+    /// Keeps the V95 order handling unchanged for V96.
+    /// </summary>
+    public class Order : Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V95.Order
+    {
+    }
+}

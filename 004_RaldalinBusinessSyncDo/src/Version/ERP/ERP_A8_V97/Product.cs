@@ -1,0 +1,16 @@
+using System;
+using Raldalin.Models.Model;
+using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Business.SyncDo.Software;
+
+namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97
+{
+    /// <summary>
+    /// Empty subclass: this version reuses the A8_V96 product adapter unchanged, so changes there
+    /// apply here too.
+    /// </summary>
+    public class Product : Version.ERP.ERP_A8_V96.Product
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Models.Model;
+
+
+namespace Raldalin.Business.SyncDo.Version.ERP.ERP_V3_II_V97
+{
+    /// <summary>
+    /// A8贴牌ERP
+    /// </summary>
+    public class Config : ERP_A8_V97.Config
+    {
+        /// <summary>
+        /// Reuses the base configuration unchanged; only the namespace selects this version.
+        /// </summary>
+        public Config()
+        { }
+    }
+}

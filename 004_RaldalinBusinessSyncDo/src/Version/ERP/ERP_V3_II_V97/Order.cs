@@ -1,0 +1,16 @@
+using Raldalin.Models.Model;
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Infrastructure.Utilities.Enums;
+
+namespace Raldalin.Business.SyncDo.Version.ERP.ERP_V3_II_V97
+{
+    public class Order : ERP_A8_V97.Order
+    {
+        /// <summary>
+        /// Order handling is inherited unchanged from the base order adapter.
+        /// </summary>
+        public Order()
+        { }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Models.Model;
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Models.Config;
+using DataTable = System.Data.DataTable;
+
+namespace Raldalin.Business.SyncDo.Version.ERP.ERP_V3_II_V97
+{
+    /// <summary>
+    /// 商品,继承了从ERPA8系统的商品同步
+    /// 商品资料同步方法最好都写到这里
+    /// A8使用预设价V95版本同步，即：使用3.2同步客户信息
+    /// </summary>
+    public class Product : ERP_A8_V97.Product
+    {
+    }
+}

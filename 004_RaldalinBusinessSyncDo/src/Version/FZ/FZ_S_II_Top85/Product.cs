@@ -1,0 +1,15 @@
+using System;
+using Raldalin.Infrastructure.Utilities;
+using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Infrastructure.Utilities.DataBase.Oracle;
+using Raldalin.Infrastructure.Utilities.DataBase.SQLServer;
+using Raldalin.Models.Model;
+namespace Raldalin.Business.SyncDo.Version.FZ.FZ_S_II_Top85
+{
+    /// <summary>
+    /// 商品质量检测系统标准版 商品同步
+    /// </summary>
+	public class Product : Software.FZ.FZ_S_II_J_top_55.Product
+	{
+    }
+}

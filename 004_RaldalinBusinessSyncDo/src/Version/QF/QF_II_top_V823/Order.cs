@@ -1,0 +1,17 @@
+using System;
+using Raldalin.Infrastructure.Utilities.Extension;
+using Raldalin.Models.Model;
+
+namespace Raldalin.Business.SyncDo.Version.QF.QF_II_top_V823
+{
+    /// <summary>
+    /// Adds nothing; all behaviour is inherited unchanged from the V741 order type.
+    /// </summary>
+    public class Order :Raldalin.Business.SyncDo.Software.QFBJ.QF_II_top_V741.Order
+    {
+        public Order()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using Raldalin.Infrastructure.Utilities.Extension;
+using Raldalin.Models.Model;
+
+namespace Raldalin.Business.SyncDo.Version.QF.QF_II_top_V825
+{
+    /// <summary>
+    /// Empty subclass, so V825 orders behave exactly like V823 orders.
+    /// </summary>
+    public class Order : Raldalin.Business.SyncDo.Version.QF.QF_II_top_V823.Order
+    {
+        public Order()
+            : base()
+        {
+        }
+    }
+}
