@@ -46,7 +46,6 @@ namespace SyncDBtool
         /// </summary>
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(VersionForm));
             this.showname = new System.Windows.Forms.Label();
             this.comboSoftVersions = new System.Windows.Forms.ComboBox();
             this.comboSoftNames = new System.Windows.Forms.ComboBox();
@@ -246,7 +245,6 @@ namespace SyncDBtool
             this.Controls.Add(this.label2);
             this.Controls.Add(this.label1);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "VersionForm";

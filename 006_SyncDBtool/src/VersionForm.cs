@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Data.OleDb;
 using System.Linq;
 using System.Windows.Forms;
@@ -150,9 +149,11 @@ namespace SyncDBtool
                 connString += "User Id=" + userId + ";";
                 connString += "Password="+password+";";
             }
-            using (OleDbConnection conn = new OleDbConnection(connString))
+            // Mono's OleDbConnection constructor itself throws (OleDb is not implemented), so it
+            // is made inside the try and ends in the message box below.
+            try
             {
-                try
+                using (OleDbConnection conn = new OleDbConnection(connString))
                 {
                     conn.Open();
                     // Lists only databases the login can open, sorted by name.
@@ -168,11 +169,11 @@ namespace SyncDBtool
                     }
                     reader.Close();
                 }
-                catch (Exception exp)
-                {
-                    comboDatabase.Items.Clear();
-                    MessageBox.Show(exp.Message);
-                }
+            }
+            catch (Exception exp)
+            {
+                comboDatabase.Items.Clear();
+                MessageBox.Show(exp.Message);
             }
         }
 
@@ -268,19 +269,18 @@ namespace SyncDBtool
                 connString += "Password=" + password + ";";
             }
 
-            using (OleDbConnection conn = new OleDbConnection(connString))
+            try
             {
-                try
+                using (OleDbConnection conn = new OleDbConnection(connString))
                 {
                     conn.Open();
                     return true;
                 }
-                catch
-                {
-                    // Any failure yields false, and the reason is not passed on.
-                    return false;
-                }
-
+            }
+            catch
+            {
+                // Any failure yields false, and the reason is not passed on.
+                return false;
             }
 
 
