@@ -1,10 +1,6 @@
 using System;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Model;
-using Raldalin.Models.Model.EC;
-using Raldalin.Models.Model.OrderModle;
-using Raldalin.Models.Model.SXT;
 
 namespace Raldalin.Business.SyncDo
 {

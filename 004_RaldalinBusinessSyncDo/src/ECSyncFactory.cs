@@ -1,21 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Business.SyncDo.Software.CMSQ;
-using Raldalin.Business.SyncDo.Software.ERP;
-using Raldalin.Business.SyncDo.Software.FZ;
-using Raldalin.Business.SyncDo.Software.GRASP;
-using Raldalin.Business.SyncDo.Software.HuiHuang;
-using Raldalin.Business.SyncDo.Software.GongMao;
-using Raldalin.Business.SyncDo.Software.QPQX;
-using Raldalin.Business.SyncDo.Version.CMSQ;
-using Raldalin.Business.SyncDo.Version.GRASP;
-using Raldalin.Business.SyncDo.Version.FZ;
-using Raldalin.Business.SyncDo.Version.ERP;
-using Raldalin.Business.SyncDo.Version.GongMao;
-using Raldalin.Business.SyncDo.Version.HuiHuang;
-using Raldalin.Business.SyncDo.Version.QF;
 namespace Raldalin.Business.SyncDo
 {
     public class ECSyncFactory
@@ -73,6 +58,9 @@ namespace Raldalin.Business.SyncDo
             versionAssemblyDic.Add("ERP_A8_V95", "Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V95");
             versionAssemblyDic.Add("ERP_A8_V96", "Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V96");
             versionAssemblyDic.Add("ERP_A8_V97", "Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97");
+            versionAssemblyDic.Add("ERP_A8_V98", "Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V98");
+            versionAssemblyDic.Add("ERP_A8_V988", "Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V988");
+            versionAssemblyDic.Add("ERP_A8_V991", "Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V991");
             versionAssemblyDic.Add("ERP_V3_II_V91", "Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91");
             versionAssemblyDic.Add("ERP_V3_II_V91_SP1", "Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91_SP1");
             versionAssemblyDic.Add("ERP_V3_II_V92", "Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V92");
@@ -81,6 +69,8 @@ namespace Raldalin.Business.SyncDo
             versionAssemblyDic.Add("ERP_V3_II_V95", "Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V95");
             versionAssemblyDic.Add("ERP_V3_II_V96", "Raldalin.Business.SyncDo.Version.ERP.ERP_V3_II_V96");
             versionAssemblyDic.Add("ERP_V3_II_V97", "Raldalin.Business.SyncDo.Version.ERP.ERP_V3_II_V97");
+            versionAssemblyDic.Add("ERP_V3_II_V98", "Raldalin.Business.SyncDo.Version.ERP.ERP_V3_II_V98");
+            versionAssemblyDic.Add("ERP_V3_II_V988", "Raldalin.Business.SyncDo.Version.ERP.ERP_V3_II_V988");
             versionAssemblyDic.Add("ERP_V3II_Top_90", "Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90");
             versionAssemblyDic.Add("ERP_V3_V90_SP6", "Raldalin.Business.SyncDo.Software.ERP.ERP_V3_V90_SP6");
             versionAssemblyDic.Add("ERP_V3_II_60", "Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60");
@@ -131,6 +121,10 @@ namespace Raldalin.Business.SyncDo
             versionAssemblyDic.Add("HH21051","Raldalin.Business.SyncDo.Software.HuiHuang.HH2j1051");
             versionAssemblyDic.Add("HH2106", "Raldalin.Business.SyncDo.Software.HuiHuang.HH2106");
             versionAssemblyDic.Add("HH2111", "Raldalin.Business.SyncDo.Version.HuiHuang.HH2111");
+            versionAssemblyDic.Add("HH2125", "Raldalin.Business.SyncDo.Version.HuiHuang.HH2125");
+            versionAssemblyDic.Add("HH2128", "Raldalin.Business.SyncDo.Version.HuiHuang.HH2128");
+            versionAssemblyDic.Add("HH131", "Raldalin.Business.SyncDo.Software.HuiHuang.HH131");
+            versionAssemblyDic.Add("HH132", "Raldalin.Business.SyncDo.Software.HuiHuang.HH132");
             versionAssemblyDic.Add("HH2++92", "Raldalin.Business.SyncDo.Software.HuiHuang.HH2jj92");
             versionAssemblyDic.Add("HH2++1001", "Raldalin.Business.SyncDo.Software.HuiHuang.HH2jj1001");
             versionAssemblyDic.Add("HH2Top1001", "Raldalin.Business.SyncDo.Software.HuiHuang.HH21001");

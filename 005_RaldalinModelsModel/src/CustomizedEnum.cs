@@ -22,6 +22,12 @@ namespace Raldalin.Models.Model
 
         ValvoTra=6,
 
-        DalraDor = 7
+        DalraDor = 7,
+
+        芳华岩 = 8,
+
+        torrolio = 9,
+
+        Enable = 10
     }
 }

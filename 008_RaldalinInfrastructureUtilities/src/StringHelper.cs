@@ -41,6 +41,14 @@ namespace Raldalin.Infrastructure.Utilities
             if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(separator)) return value;
             return value.EndsWith(separator) ? value.Substring(0, value.Length - separator.Length) : value;
         }
+
+        /// <summary>
+        /// 当前时间加随机数的字符串，如 2024-01-02-130405123-4567（用作单据号）
+        /// </summary>
+        public static string DateTimeRandomString
+        {
+            get { return System.DateTime.Now.ToString("yyyy-MM-dd-HHmmssfff") + "-" + new System.Random().Next(1000, 10000); }
+        }
     }
 
     /// <summary>
@@ -70,14 +78,6 @@ namespace Raldalin.Infrastructure.Utilities
         public static System.DateTime ToDateTime(this string value)
         {
             return ConvertHelper.ToDateTime(value);
-        }
-
-        /// <summary>
-        /// 当前时间加随机数的字符串，如 2024-01-02-130405123-4567（用作单据号）
-        /// </summary>
-        public static string DateTimeRandomString
-        {
-            get { return System.DateTime.Now.ToString("yyyy-MM-dd-HHmmssfff") + "-" + new System.Random().Next(1000, 10000); }
         }
     }
 }

@@ -1,10 +1,7 @@
-using System;
 using System.Linq;
 using System.Text;
 using System.Data;
 
-using Raldalin.Models.Model;
-using Raldalin.Models.Model.EC;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model.Products;

@@ -1,10 +1,7 @@
 using System;
-using System.Linq;
-using Raldalin.Models.Model.EC;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Models.Model;
-using System.Data.SqlClient;
 using System.Data;
 
 namespace Raldalin.Business.SyncDo.BsCode

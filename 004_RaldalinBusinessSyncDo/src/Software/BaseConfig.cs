@@ -78,7 +78,10 @@ namespace Raldalin.Business.SyncDo.Software
         /// 根据账户ID查找账户信息
         /// </summary>
         /// <returns></returns>
-        public abstract WebUserChargeLog GetAtypeInfoByPayTypeNumber(IDataBase db, string atypeid);
+        public virtual WebUserChargeLog GetAtypeInfoByPayTypeNumber(IDataBase db, string atypeid)
+        {
+            return null;
+        }
 
         /// <summary>
         /// 得到账户
@@ -87,13 +90,22 @@ namespace Raldalin.Business.SyncDo.Software
         public abstract DataTable GetDefaultAtype(IDataBase db);
 
         //根据父ID获取部门
-        public abstract List<DtypeInfo> GetDtypeInfoListByParID(IDataBase db, string parid);
+        public virtual List<DtypeInfo> GetDtypeInfoListByParID(IDataBase db, string parid)
+        {
+            return null;
+        }
 
         //根据ID得到档案信息
-        public abstract StypeInfo GetStypeInfoBySTypeID(IDataBase db, string stypeid);
+        public virtual StypeInfo GetStypeInfoBySTypeID(IDataBase db, string stypeid)
+        {
+            return null;
+        }
 
         //根据ID得到部门信息
-        public abstract DtypeInfo GetDtypeInfoByDTypeID(IDataBase db, string dtypeid);
+        public virtual DtypeInfo GetDtypeInfoByDTypeID(IDataBase db, string dtypeid)
+        {
+            return null;
+        }
 
         /// <summary>
         /// 根据父ID获取仓库
@@ -193,7 +205,10 @@ namespace Raldalin.Business.SyncDo.Software
         /// <summary>
         /// 获取已删除的会员
         /// </summary>
-        public abstract List<UserInfo> GetAllSoftWareDeleteUserTest(IDataBase db);
+        public virtual List<UserInfo> GetAllSoftWareDeleteUserTest(IDataBase db)
+        {
+            return null;
+        }
 
         #region 公共方法
         /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Business.SyncDo.Interface;
 using System.Data;
@@ -27,7 +25,7 @@ namespace Raldalin.Business.SyncDo.Software
         public virtual List<Models.Model.CXPrice> Sync_CXPrice(Infrastructure.Utilities.DataBase.IDataBase db, Models.Model.ShopInfo si)
         {
             if (db == null)
-                db = Raldalin.Business.SyncDo.Software.DatabaseContext.GetSoftDB();
+                db = Raldalin.Business.SyncDo.DatabaseContext.GetSoftDB();
 
             List<Models.Model.CXPrice> listPrice = new List<Models.Model.CXPrice>();
             // A promotion row qualifies when no EcShopCXPrice record exists yet for its customer
@@ -83,7 +81,7 @@ namespace Raldalin.Business.SyncDo.Software
         public virtual List<Models.Model.PriceTrack> Sync_PriceTrack(Infrastructure.Utilities.DataBase.IDataBase db, Models.Model.ShopInfo si)
         {
             if (db == null)
-                db = Raldalin.Business.SyncDo.Software.DatabaseContext.GetSoftDB();
+                db = Raldalin.Business.SyncDo.DatabaseContext.GetSoftDB();
             List<Models.Model.PriceTrack> listPrice = new List<Models.Model.PriceTrack>();
             // A price row qualifies when its customer and product pair is missing from
             // EcShopPriceTrack or its sale price differs there. Both sides go through
@@ -129,7 +127,7 @@ namespace Raldalin.Business.SyncDo.Software
         public virtual List<Models.Model.PriceTrack> Sync_DelPriceTrack(Infrastructure.Utilities.DataBase.IDataBase db, Models.Model.ShopInfo si)
         {
             if (db == null)
-                db = Raldalin.Business.SyncDo.Software.DatabaseContext.GetSoftDB();
+                db = Raldalin.Business.SyncDo.DatabaseContext.GetSoftDB();
             List<Models.Model.PriceTrack> listPrice = new List<Models.Model.PriceTrack>();
 
             // The left joins keep the track even when the product or customer row is gone. In that
@@ -183,7 +181,7 @@ namespace Raldalin.Business.SyncDo.Software
         public virtual List<Models.Model.GoodsInfo> Sync_Counts(Infrastructure.Utilities.DataBase.IDataBase db, Models.Model.ShopInfo si)
         {
             if (db == null)
-                db = Raldalin.Business.SyncDo.Software.DatabaseContext.GetSoftDB();
+                db = Raldalin.Business.SyncDo.DatabaseContext.GetSoftDB();
             ((IQuery)db).PageSize = 100;
             string filterSql = string.Empty;
             // The class filter is applied only when the shop has productclassids configured. When
@@ -260,7 +258,7 @@ namespace Raldalin.Business.SyncDo.Software
         public virtual List<Models.Model.ProductInfo> Sync_Products(Infrastructure.Utilities.DataBase.IDataBase db, Models.Model.ShopInfo si)
         {
             if (db == null)
-                db = Raldalin.Business.SyncDo.Software.DatabaseContext.GetSoftDB();
+                db = Raldalin.Business.SyncDo.DatabaseContext.GetSoftDB();
             string filterSql = "";
             if (!ValidationHelper.IsNullOrEmpty(si.productclassids))
             {
@@ -378,7 +376,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
             // Lists products marked in EcShopSyncUpLoadProducts_SyncDelete that are still active
             // locally. This gives the local system a way to pick them up manually.
             if (db == null)
-                db = Raldalin.Business.SyncDo.Software.DatabaseContext.GetSoftDB();
+                db = Raldalin.Business.SyncDo.DatabaseContext.GetSoftDB();
 
             string sql = @"select top 20 a.ptypeid,a.pusercode,a.pfullname,a.unit1,a.unit2,isnull(a.UnitRate1,0) as UnitRate1,isnull(a.preprice4,0) as preprice4,isnull(a.preprice1,0) as preprice1,
 isnull(a.preprice2,0) as preprice2,isnull(a.preprice3,0) as preprice3,a.Standard,a.type,a.Area,a.BarCode,a.pnamepy,a.pname,a.pcomment 
@@ -438,7 +436,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and  a.
         public virtual List<Models.Model.ProductInfo> Sync_Price(Infrastructure.Utilities.DataBase.IDataBase db, Models.Model.ShopInfo si)
         {
             if (db == null)
-                db = Raldalin.Business.SyncDo.Software.DatabaseContext.GetSoftDB();
+                db = Raldalin.Business.SyncDo.DatabaseContext.GetSoftDB();
 
             string filterSql = "";
             if (!ValidationHelper.IsNullOrEmpty(si.productclassids))
@@ -496,7 +494,7 @@ a.ptypeid in (select  PtypeID from [EcShopSyncUpLoadProducts]) and
         public virtual List<Models.Model.ProductInfo> GetSyncSoftProductsHand(Infrastructure.Utilities.DataBase.IDataBase db, Models.Model.ShopInfo si, string ptypeids)
         {
             if (db == null)
-                db = Raldalin.Business.SyncDo.Software.DatabaseContext.GetSoftDB();
+                db = Raldalin.Business.SyncDo.DatabaseContext.GetSoftDB();
 
             string filterSql = "";
             // An empty value or "-1" means no id filter, so every active leaf product is returned
@@ -576,7 +574,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000'  " + fi
         public virtual List<Models.Model.ProductInfo> Sync_DelProducts(Infrastructure.Utilities.DataBase.IDataBase db, Models.Model.ShopInfo si)
         {
             if (db == null)
-                db = Raldalin.Business.SyncDo.Software.DatabaseContext.GetSoftDB();
+                db = Raldalin.Business.SyncDo.DatabaseContext.GetSoftDB();
             List<Models.Model.ProductInfo> list = new List<Models.Model.ProductInfo>();
 
             try

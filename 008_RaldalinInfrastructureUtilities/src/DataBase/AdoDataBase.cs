@@ -185,6 +185,11 @@ namespace Raldalin.Infrastructure.Utilities.DataBase
             }, null);
         }
 
+        public int GetInt32(string sql)
+        {
+            return ConvertHelper.ToInt32(GetString(sql));
+        }
+
         public bool HasData(string sql)
         {
             return Execute(sql, CommandType.Text, cmd =>

@@ -34,6 +34,11 @@ namespace Raldalin.Infrastructure.Utilities.DataBase
         string GetString(string sql);
 
         /// <summary>
+        /// 第一行第一列的整数，没有行或不是整数时为 0
+        /// </summary>
+        int GetInt32(string sql);
+
+        /// <summary>
         /// 查询是否有数据行
         /// </summary>
         bool HasData(string sql);

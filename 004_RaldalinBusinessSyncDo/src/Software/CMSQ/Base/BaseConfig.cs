@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Business.SyncDo.Software;
 
 namespace Raldalin.Business.SyncDo.Software.CMSQ.Base
 {

@@ -3,7 +3,6 @@ using System.Data;
 using System.Text;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Business.SyncDo.Software.CMSQ.Base;
 using Raldalin.Models.Model;
 using System.Collections.Generic;
 using Raldalin.Business.SyncDo.BsCode;

@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Business.SyncDo.Software.CMSQ.Base;
 using Raldalin.Models.Model;
 
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
@@ -11,7 +9,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
     /// <summary>
     /// 商品
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         /// <summary>
         /// 同步商品

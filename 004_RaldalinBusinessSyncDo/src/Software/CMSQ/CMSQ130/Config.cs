@@ -1,18 +1,15 @@
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130
 {
-    using Raldalin.Business.SyncDo.Software.CMSQ.Base;
     using Raldalin.Infrastructure.Utilities;
     using Raldalin.Infrastructure.Utilities.DataBase;
     using Raldalin.Models.Model;
-    using System;
     using System.Collections.Generic;
     using System.Data;
-    using System.Linq;
 
     /// <summary>
     /// 配置业务
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         /// <summary>
         /// 获取软件已同步的供货商

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 using System.Data;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities.DataBase;
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130
 {
-    public class Order:Raldalin.Business.SyncDo.Software.CMSQ.Base.BaseOrder
+    public class Order:Raldalin.Business.SyncDo.Software.BaseOrder
     {
         /// <summary>
         /// 导入充值记录生成充值单

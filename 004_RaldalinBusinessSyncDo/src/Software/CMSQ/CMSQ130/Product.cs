@@ -1,11 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using Raldalin.Infrastructure.Utilities.Cache;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Models.Model;
-using Raldalin.Models;
-using Raldalin.Business.SyncDo;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Data;
 

@@ -1,9 +1,3 @@
-using Raldalin.Infrastructure.Utilities.Cache;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Model;
-using Raldalin.Models;
-using Raldalin.Business.SyncDo;
-using Raldalin.Infrastructure.Utilities.DataBase;
 
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ135
 {

@@ -1,9 +1,3 @@
-using Raldalin.Infrastructure.Utilities.Cache;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Model;
-using Raldalin.Models;
-using Raldalin.Business.SyncDo;
-using Raldalin.Infrastructure.Utilities.DataBase;
 
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ145
 {
@@ -16,7 +10,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ145
     /// <summary>
     /// Order handling here falls back to the shared base, not the earlier version overrides.
     /// </summary>
-    public class Order : Raldalin.Business.SyncDo.Software.CMSQ.Base.BaseOrder
+    public class Order : Raldalin.Business.SyncDo.Software.BaseOrder
     {
     }
     /// <summary>

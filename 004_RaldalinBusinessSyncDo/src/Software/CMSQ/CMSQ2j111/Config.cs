@@ -1,18 +1,12 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Data;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Infrastructure.Utilities;
-using System.Data.SqlClient;
-using System.Data.OleDb;
-using Raldalin.Infrastructure.Utilities.Security;
-using Raldalin.Business.SyncDo.Software.CMSQ.Base;
 
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ2j111
 {
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         /// <summary>
         /// Suppliers whose type id is already in EcShopSupply, one page at a time.

@@ -1,18 +1,15 @@
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ2j111
 {
-    using Raldalin.Business.SyncDo.Software.CMSQ.Base;
     using Raldalin.Infrastructure.Utilities;
     using Raldalin.Infrastructure.Utilities.DataBase;
     using Raldalin.Models.Model;
-    using System;
     using System.Collections.Generic;
     using System.Data;
-    using System.Linq;
 
     /// <summary>
     /// 商品业务
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         /// <summary>
         /// 查询需要同步的软件商品

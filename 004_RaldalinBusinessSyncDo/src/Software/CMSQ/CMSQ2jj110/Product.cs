@@ -1,18 +1,14 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Data;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Business.SyncDo.Software.CMSQ.Base;
 
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ2jj110
 {
     /// <summary>
     /// Product reader that picks new or changed products for upload.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
 
         /// <summary>

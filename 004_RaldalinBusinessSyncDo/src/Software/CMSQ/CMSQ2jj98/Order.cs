@@ -1,9 +1,3 @@
-using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Infrastructure.Utilities;
-using System.Data.SqlClient;
-using System.Data.OleDb;
-using Raldalin.Business.SyncDo.Software.CMSQ.Base;
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ2jj98
 {
     /// <summary>

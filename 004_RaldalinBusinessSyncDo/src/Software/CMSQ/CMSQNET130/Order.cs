@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using Raldalin.Business.SyncDo.BsCode;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
@@ -9,7 +8,7 @@ using Raldalin.Models.Model;
 
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET130
 {
-    public class Order : Raldalin.Business.SyncDo.Software.CMSQ.Base.BaseOrder
+    public class Order : Raldalin.Business.SyncDo.Software.BaseOrder
     {
 
         #region 存储单据查询语句

@@ -1,4 +1,3 @@
-using Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130;
 
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET135
 {

@@ -1,4 +1,3 @@
-using Raldalin.Business.SyncDo.Software.CMSQ.CMSQ135;
 
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET140
 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
-using Raldalin.Business.SyncDo.Software.CMSQ.Base;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
@@ -11,7 +9,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET140
     /// Sync_Counts override for this version; reads per-warehouse stock from GoodsStocks instead of
     /// factgoods.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
 
         /// <summary>

@@ -1,4 +1,3 @@
-using Raldalin.Business.SyncDo.Software.CMSQ.CMSQ140;
 
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET145
 {

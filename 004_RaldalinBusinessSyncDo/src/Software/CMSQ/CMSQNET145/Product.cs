@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
-using Raldalin.Business.SyncDo.Software.CMSQ.Base;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
@@ -10,7 +8,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET145
     /// <summary>
     /// Sync_Counts override for this version; reads per-warehouse stock from factgoods.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
 
         /// <summary>

@@ -1,4 +1,3 @@
-using Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET145;
 
 namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET148
 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
-using Raldalin.Business.SyncDo.Software.CMSQ.Base;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using System.Data;
 using Raldalin.Models.Model;
@@ -766,7 +765,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                 StringBuilder orderresult = new StringBuilder();//订单验证内容
                 // The bill type comes from the shop settings here, while the gift branch always
                 // uses 139. The same OrderID can therefore exist once as each type.
-                string orderType = Raldalin.Business.SyncDo.BsCode.ECSyncFactory.GetConfig().GetVchType(si);//单据类型名称，例如库存订货单
+                string orderType = Raldalin.Business.SyncDo.ECSyncFactory.GetConfig().GetVchType(si);//单据类型名称，例如库存订货单
                 //过滤掉异常订单
                 pCollection = InterruptOrders(pCollection);
                 foreach (OrderInfo orderindex in pCollection)
@@ -798,7 +797,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                                 db.BeginTransaction();
                                 #region 判断是否启用分库以及获取新单号
 
-                                string period = Raldalin.Business.SyncDo.BsCode.ECSyncFactory.GetConfig().GetPeriod(db);
+                                string period = Raldalin.Business.SyncDo.ECSyncFactory.GetConfig().GetPeriod(db);
 
                                 #endregion
                                 #region 表头逻辑
@@ -1000,8 +999,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                                                           @CustomerTotal
                                                         )";
                                 #endregion
-                                bool result = db.ExecSQL(sql);
-                                if (!result)
+                                bool execResult = db.ExecSQL(sql);
+                                if (!execResult)
                                 {
                                     status = "5";//订单库存下载表头失败
                                     appExc = true;
@@ -1653,7 +1652,7 @@ VALUES(0,0,@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit
             StringBuilder orderresult = new StringBuilder();//订单验证内容
             // In this mode the type comes from the shop settings. The finished-order report below
             // looks for BillType 11 in this mode.
-            string orderType = Raldalin.Business.SyncDo.BsCode.ECSyncFactory.GetConfig().GetVchType(si);//单据类型名称，例如销售出库单
+            string orderType = Raldalin.Business.SyncDo.ECSyncFactory.GetConfig().GetVchType(si);//单据类型名称，例如销售出库单
             //过滤掉异常订单
             pCollection = InterruptOrders(pCollection);
             foreach (OrderInfo orderindex in pCollection)
@@ -1700,7 +1699,7 @@ VALUES(0,0,@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit
                             bool appExc = false;//表示应用外部异常
                             db.BeginTransaction();
                             #region 判断是否启用分库以及获取新单号
-                            string period = Raldalin.Business.SyncDo.BsCode.ECSyncFactory.GetConfig().GetPeriod(db);
+                            string period = Raldalin.Business.SyncDo.ECSyncFactory.GetConfig().GetPeriod(db);
                             #endregion
                             #region 表头逻辑
                             string dtypeid = si.DtypeID;
@@ -1857,8 +1856,8 @@ VALUES(0,0,@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit
                                   @ptypeid, @ktypeid2, @vipCZMoney, @ktypeid3, @checkTime, @IfAudit, @Assessor, @Audit_explain, @OtherInOutType,
                                   9999, '', @draft,@preferencemoney )";
                             #endregion
-                            bool result = db.ExecSQL(sql);
-                            if (!result)
+                            bool execResult = db.ExecSQL(sql);
+                            if (!execResult)
                             {
                                 status = "5";//订单库存下载表头失败
                                 appExc = true;

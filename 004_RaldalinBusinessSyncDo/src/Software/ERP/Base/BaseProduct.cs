@@ -1,20 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 using System.Data;
 
 using Raldalin.Models.Model;
-using Raldalin.Models.Enum;
-using Raldalin.Models.DBContext.Orm;
-using Raldalin.Models.DBContext.MainDB;
-using Raldalin.Models.DBView;
 
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.Web;
-using Raldalin.Infrastructure.Utilities.Security;
-using Raldalin.Infrastructure.Utilities.Encrypt;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.Base
 {

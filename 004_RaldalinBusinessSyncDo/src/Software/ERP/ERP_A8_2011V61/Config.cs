@@ -1,8 +1,3 @@
-using Raldalin.Business.SyncDo.Enums;
-using Raldalin.Business.SyncDo.Interfaces;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
-using Raldalin.Models.System;
-using Raldalin.Infrastructure.Utilities;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V61
 {
@@ -10,7 +5,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V61
     /// Adds no members, so configuration for this ERP release is exactly the behaviour inherited
     /// from BaseConfig.
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         public Config()
         {

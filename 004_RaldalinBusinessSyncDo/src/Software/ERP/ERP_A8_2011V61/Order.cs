@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 using System.Data;
-using Raldalin.Business.SyncDo.ServiceReference;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using Raldalin.Business.SyncDo.BsCode;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V61
 {
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
         #region "导入ERP"
 

@@ -1,4 +1,3 @@
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V61
 {
@@ -6,7 +5,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V61
     /// Adds nothing to BaseProduct; the namespace tags it as the product class for release
     /// A8_2011V61.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         public Product()
             : base()

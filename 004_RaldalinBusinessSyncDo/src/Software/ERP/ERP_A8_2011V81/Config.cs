@@ -1,11 +1,10 @@
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V81
 {
     /// <summary>
     /// 用于对ERP的特殊处理
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         /// <summary>
         /// Only calls the base constructor, so all setup comes from BaseConfig.

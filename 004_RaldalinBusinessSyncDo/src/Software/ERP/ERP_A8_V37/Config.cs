@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using System.Data.SqlClient;
 using Raldalin.Infrastructure.Utilities;
 using System.Data;
 using Raldalin.Business.SyncDo.BsCode;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V37
 {
@@ -15,7 +13,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V37
     /// retail database. The sync methods compare source tables with the EcShop* tables to find
     /// records that are new, changed or deleted.
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         /// <summary>
         /// A parid of "00000" on its own returns only the top node itself. Adding a "|select"

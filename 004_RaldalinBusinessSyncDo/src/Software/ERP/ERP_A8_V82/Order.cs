@@ -2,19 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Data;
-using System.Data.OleDb;
-using Raldalin.Models;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure;
 using Raldalin.Business.SyncDo.BsCode;
 using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo.Software;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 using Raldalin.Infrastructure.Utilities.DataBase;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V82
 {
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
         public override string ImportOrder(IDataBase db, List<OrderInfo> list, ShopInfo si, string source)
         {

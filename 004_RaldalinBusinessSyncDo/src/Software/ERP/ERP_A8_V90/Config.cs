@@ -1,7 +1,4 @@
 using System.Data;
-using System.Linq;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Model;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90
 {

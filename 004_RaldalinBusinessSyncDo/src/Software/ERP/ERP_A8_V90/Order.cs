@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using System.Data;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Models.Model;
 using Raldalin.Business.SyncDo.BsCode;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90
 {
@@ -16,7 +14,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90
     /// bill code first, writes one bill per input item inside its own transaction, and reports the
     /// items it handled.
     /// </summary>
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
         /// <summary>
         /// 导入用户充值记录

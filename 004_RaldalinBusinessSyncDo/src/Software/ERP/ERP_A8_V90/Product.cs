@@ -1,13 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using System.Data;
-using Raldalin.EFModel;
-using System.Data.Entity;
-using System.Linq.Expressions;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90
 {

@@ -1,13 +1,12 @@
 using System.Data;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
 {
     /// <summary>
     /// Settlement defaults for this ERP version only.
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         /// <summary>
         /// 配置界面Atype默认值

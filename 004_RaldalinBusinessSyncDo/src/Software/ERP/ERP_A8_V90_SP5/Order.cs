@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Raldalin.Infrastructure.Utilities.Factory;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Data;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
@@ -15,7 +13,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
     /// Writes shop orders, return orders and member top-ups into the accounting tables as draft
     /// bills, one database transaction per order, and reports per-order results back to the caller.
     /// </summary>
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
         /// <summary>
         /// Imports member top-ups as bills of type "4", each with one gatheringBill row. The return
@@ -2300,7 +2298,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
         /// "gallelia" marker and that appear in EcShopSyncOrder. Returns null, not an empty list,
         /// when there are none.
         /// </summary>
-        public override List<OrderInfo> GetSoftFinishOrderList_BELNENIA(IDataBase db, ShopInfo si)
+        public virtual List<OrderInfo> GetSoftFinishOrderList_BELNENIA(IDataBase db, ShopInfo si)
         {
             if (db == null) db = DatabaseContext.GetSoftDB();
             List<OrderInfo> liorder = new List<OrderInfo>();

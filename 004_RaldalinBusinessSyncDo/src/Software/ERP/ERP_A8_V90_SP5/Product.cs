@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Infrastructure.Utilities;
 using System.Data;
 using System.Collections.Generic;
-using Raldalin.Infrastructure.Utilities.Helper;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
 {
@@ -15,7 +13,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
     /// added, updated or removed in the online shop. Each list is decided by comparing ERP data
     /// with the EcShop tables that record what was last sent.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
 
 

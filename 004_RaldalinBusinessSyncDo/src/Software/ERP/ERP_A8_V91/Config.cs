@@ -1,5 +1,3 @@
-using System.Linq;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Data;
 
@@ -8,7 +6,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
     /// <summary>
     /// Per-version config for ERP_A8_V91.
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         public override DataTable GetDefaultAtype(IDataBase db)
         {

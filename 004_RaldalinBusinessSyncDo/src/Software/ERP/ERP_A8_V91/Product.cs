@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Data;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Business.SyncDo.BaseDataManage;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
 {
-    public class Product:BaseProduct
+    public class Product:Base.BaseProduct
     {
 
 

@@ -1,18 +1,12 @@
 using System.Data;
-using Raldalin.Infrastructure.Utilities.Helper;
-using Raldalin.Infrastructure.Utilities.Config;
-using Raldalin.Infrastructure.Utilities.Extensions.ObjectExtensions;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using sdoV3.SaveXML;
-using Raldalin.Business.SyncDo.Module.Pub;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
 {
     /// <summary>
     /// ERP_A8_V92
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         /// <summary>
         /// Returns at most one row with columns nId and FullName; an empty table when no account

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo.BsCode;
 using System.Text;
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
 {

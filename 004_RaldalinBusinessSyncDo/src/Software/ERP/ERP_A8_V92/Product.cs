@@ -1,11 +1,9 @@
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
 {
@@ -13,7 +11,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
     /// Reads the ERP side of the product and price sync. Each Sync_ method returns one capped
     /// batch, so the caller has to call again until an empty list comes back.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
 
         /// <summary>

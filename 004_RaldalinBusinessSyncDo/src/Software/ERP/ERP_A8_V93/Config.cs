@@ -1,13 +1,11 @@
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using System.Linq;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V93
 {
     /// <summary>
     /// A8 V9.3版
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         /// <summary>
         /// Default bank account for this version: a top-level system bank account with no

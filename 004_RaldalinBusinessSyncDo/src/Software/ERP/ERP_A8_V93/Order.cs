@@ -1,25 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using System.Data;
-using System.Security.Cryptography;
-using Raldalin.Infrastructure.Utilities.Config;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo;
-using Raldalin.Business.SyncDo.Syn.Allegro;
-using Raldalin.Business.SyncDo.Syn.AliOp;
-using Raldalin.Business.SyncDo.EnumType;
 using Raldalin.Business.SyncDo.BsCode;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
-using Raldalin.Models.Model.ShipXYTasks;
-using Raldalin.Models.Model.YgBankPay;
-using Raldalin.Models.Model.Point;
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V93
 {
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
         public override string ImportWebUserChargeLog(IDataBase db, List<WebUserChargeLog> li, ShopInfo si)
         {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Data;
 using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V93
 {
@@ -14,7 +12,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V93
     /// returns a small batch per call (TOP 20 or TOP 50), so callers are expected to call again
     /// until the list comes back empty.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
 
         public override List<PriceTrack> Sync_PriceTrack(IDataBase db, ShopInfo si)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using System.Data;
 using Raldalin.Models.Model;
@@ -94,7 +93,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V95
                         else
                         {
                             //验证收款方式编号是否存在,选取第一条记录
-                            AtypeInfo atypeinfo = ECSyncFactory.GetConfig().GetAtypeInfoByPayTypeNumber(db, item.PayTypeNumber);
+                            WebUserChargeLog atypeinfo = ECSyncFactory.GetConfig().GetAtypeInfoByPayTypeNumber(db, item.PayTypeNumber);
                             if (null == atypeinfo)
                             {
                                 isatype = true;

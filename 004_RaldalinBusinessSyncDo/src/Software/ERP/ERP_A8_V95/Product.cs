@@ -1,9 +1,7 @@
 #region
 
-using System;
 using System.Collections.Generic;
 using System.Data;
-using Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V94;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;

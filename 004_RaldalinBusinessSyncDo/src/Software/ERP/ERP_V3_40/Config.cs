@@ -3,14 +3,11 @@ using System.Data;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo.Software;
-using Raldalin.Business.SyncDo.LocalData;
 using Raldalin.Business.SyncDo.BsCode;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_40
 {
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         #region 同步用户信息
 

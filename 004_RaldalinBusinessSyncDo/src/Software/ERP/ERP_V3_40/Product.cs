@@ -2,8 +2,6 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_40 {
     using System;
     using System.Collections.Generic;
     using System.Data;
-    using System.Linq;
-    using System.Text;
     using Raldalin.Business.SyncDo.Software.ERP.Base;
     using Raldalin.Infrastructure.Utilities.DataBase;
     using Raldalin.Infrastructure.Utilities;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Raldalin.Business.SyncDo.BsCode;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
@@ -10,7 +9,7 @@ using Raldalin.Models.Model;
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
 {
     /// <summary> ERP_V3_II_60接口定义 </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         /// <summary> 返回软件里所有会员信息 </summary>
         /// <param name="si">店铺实体</param>

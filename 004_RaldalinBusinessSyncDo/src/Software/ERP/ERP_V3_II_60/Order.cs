@@ -6,12 +6,10 @@ using Raldalin.Infrastructure.Utilities;
 using Raldalin.Business.SyncDo.BsCode;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Data;
-using System.Data.SqlClient;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
 {
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
 
         public override string ImportWebUserChargeLog(IDataBase db, List<WebUserChargeLog> li, ShopInfo si)

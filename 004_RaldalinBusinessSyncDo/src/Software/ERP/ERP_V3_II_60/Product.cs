@@ -1,13 +1,11 @@
 using System;
 using System.Data;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
 {
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         /// <summary>
         /// 获取促销价格

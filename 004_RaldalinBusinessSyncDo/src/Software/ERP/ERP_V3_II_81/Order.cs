@@ -1,15 +1,10 @@
-using Raldalin.Business.SyncDo.Software.ERP.Base;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model.ERP;
-using Raldalin.Models.Model.Models;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_81
 {
     /// <summary>
     /// ERP订单相关动作
     /// </summary>
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
     }
 }

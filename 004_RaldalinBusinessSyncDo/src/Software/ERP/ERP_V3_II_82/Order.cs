@@ -1,8 +1,3 @@
-using Raldalin.Business.SyncDo.Software.ERP.Base;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model.ERP;
-using Raldalin.Models.Model.Models;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_82
 {

@@ -1,9 +1,5 @@
 using System.Data;
-using System.Linq;
-using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model.ERP;
-using Raldalin.Models.Model.Models;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
 {

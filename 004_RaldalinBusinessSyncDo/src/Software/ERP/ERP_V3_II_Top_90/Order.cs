@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Raldalin.Business.SyncDo.BsCode;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;

@@ -1,11 +1,9 @@
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using System.Linq;
 using System.Data;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91
 {
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         /// <summary>
         /// Default bank account: system row, bank, no sub-accounts; returns nId and FullName.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using System.Text;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities.DataBase;
@@ -2379,7 +2378,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                                         if (nohaveproducts.Trim().Length > 0)
                                         {
                                             //记录错误信息
-                                            bool ss = new RaldalinTableLogic().InsertIntoNotSucOrders(order.OrderID, "", "", si.AppKey, "商品编码为：" + nohaveproducts + "的商品在管家婆软件里不存在", order.CreateTime.ToString());
+                                            new RaldalinTableLogic().InsertIntoNotSucOrders(order.OrderID, "", "", si.AppKey, "商品编码为：" + nohaveproducts + "的商品在管家婆软件里不存在", order.CreateTime.ToString());
                                         }
                                     }
                                     #endregion

@@ -1,9 +1,6 @@
 using System;
 using System.Data;
 using System.Collections.Generic;
-using System.Linq;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91

@@ -4,14 +4,13 @@ using System.Text;
 using System.Data;
 
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91_SP1
 {
     /// <summary>
     /// ERP v3. II V91 SP1 SQL版网店订单与赠送单之间的操作
     /// </summary>
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
         #region 存预存款
         /// <summary>

@@ -1,11 +1,9 @@
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91_SP1
 {
@@ -13,7 +11,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91_SP1
     /// Reads items, unit conversions, tiered prices and customer-specific prices from the ERP
     /// database and picks out what is new, changed or removed since the last upload to the shop.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         /// <summary>
         /// Returns customer-specific price rows that were never uploaded or whose sale price has

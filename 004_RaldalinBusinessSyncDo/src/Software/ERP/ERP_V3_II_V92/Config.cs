@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Data;
 using Raldalin.Infrastructure.Utilities.DataBase;
 

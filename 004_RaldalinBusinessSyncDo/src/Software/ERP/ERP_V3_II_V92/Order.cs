@@ -1,24 +1,18 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using Raldalin.Infrastructure.Utilities;
 using System.Data;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Infrastructure.Utilities.Configuration;
-using Raldalin.Common.ConfigurationService.Configuration;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 using Raldalin.Business.SyncDo.BsCode;
-using Raldalin.Models.OpenModel;
-using Raldalin.Business.SyncDo.Software.PackUp;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V92
 {
     /// <summary>
     /// 订单模块的构造者
     /// </summary>
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
         /// <summary>
         /// Imports member top-up logs as receipts: a BillIndex header of type "4" plus one

@@ -1,7 +1,6 @@
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,7 +11,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V92
     /*
      * 功能：ERP_V3_II_V92产品及价格同步类
      */
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         /// <summary>
         /// Builds a batch of per-customer prices to send: at most 50 new rows from the first SELECT

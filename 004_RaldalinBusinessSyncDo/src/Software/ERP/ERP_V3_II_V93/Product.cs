@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Config;
 using DataTable = System.Data.DataTable;
 using DataSet = System.Data.DataSet;
 

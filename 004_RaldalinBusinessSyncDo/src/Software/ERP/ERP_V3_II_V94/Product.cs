@@ -1,10 +1,6 @@
-using System;
 using System.Collections.Generic;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Config;
-using DataTable = System.Data.DataTable;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V94
 {

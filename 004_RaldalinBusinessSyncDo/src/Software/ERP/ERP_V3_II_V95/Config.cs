@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Config;
 using Raldalin.Models.Model;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V95

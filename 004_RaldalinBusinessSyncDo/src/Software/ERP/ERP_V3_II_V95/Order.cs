@@ -1,7 +1,3 @@
-using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Infrastructure.Utilities.Enums;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V95
 {

@@ -1,5 +1,4 @@
 using System.Data;
-using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_V90_SP6

@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using System.Data;
 
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Defaultconfig;
 using Raldalin.Business.SyncDo.BsCode;
-using Raldalin.Business.SyncDo.Taobao;
-using Raldalin.Models.Model.TaoBao;
 
 namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_V90_SP6
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Text.RegularExpressions;
-using Raldalin.Business.SyncDo.Software.ERP.Base;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
@@ -12,7 +11,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_V90_SP6
     /// Reads product, price, unit and customer price data from this accounting database for the
     /// shop sync. Each method uses the default database when db is null.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         #region 基础接口
         public override List<PriceTrack> Sync_PriceTrack(IDataBase db, ShopInfo si)

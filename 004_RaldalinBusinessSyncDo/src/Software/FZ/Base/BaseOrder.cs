@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 
-using Raldalin.Models;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Business.SyncDo;
-using Raldalin.Business.SyncDo.Software;
 using Raldalin.Business.SyncDo.BsCode;
-using Raldalin.Business.SyncDo.Interface;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.Base
 {

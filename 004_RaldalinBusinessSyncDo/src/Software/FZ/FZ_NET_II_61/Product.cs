@@ -1,10 +1,6 @@
 using System.Collections.Generic;
-using System.Data.SqlClient;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.TextExt;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
-using Raldalin.Models.Model.Products;
 using Raldalin.Business.SyncDo.BsCode;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_61 {

@@ -1,13 +1,10 @@
-using Raldalin.Business.SyncDo.Software.FZ.Base;
-using System.IO.Ports;
-using Raldalin.Infrastructure.Utilities;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_62
 {
     /// <summary>
     /// Product descriptor for this analyzer model; all behavior comes from BaseProduct.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         public Product()
         {

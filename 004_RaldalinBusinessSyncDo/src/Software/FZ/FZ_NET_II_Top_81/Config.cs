@@ -4,7 +4,6 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_81
     using System.Collections.Generic;
     using System.Data;
     using Raldalin.Business.SyncDo.BsCode;
-    using Raldalin.Business.SyncDo.Software.FZ.Base;
     using Raldalin.Infrastructure.Utilities;
     using Raldalin.Infrastructure.Utilities.DataBase;
     using Raldalin.Models.Model;
@@ -12,7 +11,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_81
     /// <summary>
     /// 数据库操作类
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         /// <summary>
         /// 1.1 获取客户信息,会员，零售客户 

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model.Orders;
 using Raldalin.Models.Model;
 using System.Data;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_81;
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82
 {
     /// <summary>

@@ -1,5 +1,3 @@
-using Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_81;
-using Raldalin.Infrastructure.Utilities.DataBase;
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82
 {
     /// <summary>

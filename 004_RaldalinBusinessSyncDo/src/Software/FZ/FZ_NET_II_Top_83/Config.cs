@@ -1,7 +1,3 @@
-using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82;
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_83
 {
     /// <summary>

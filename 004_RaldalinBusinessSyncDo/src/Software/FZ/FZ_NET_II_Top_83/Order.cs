@@ -1,9 +1,3 @@
-using Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model.Orders;
-using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Emums;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_83
 {

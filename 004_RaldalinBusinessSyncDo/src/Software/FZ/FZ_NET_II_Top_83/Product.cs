@@ -1,5 +1,3 @@
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82;
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_83
 {
    /// <summary>

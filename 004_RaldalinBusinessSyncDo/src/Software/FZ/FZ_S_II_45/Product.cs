@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities.DataBase;

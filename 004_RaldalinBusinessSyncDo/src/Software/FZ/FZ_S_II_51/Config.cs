@@ -1,12 +1,11 @@
 using System.Collections.Generic;
-using Raldalin.Business.SyncDo.Software.FZ.Base;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
 {
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         #region 同步客户
 

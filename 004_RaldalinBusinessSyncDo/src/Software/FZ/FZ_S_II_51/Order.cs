@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Data;
-using Raldalin.Business.SyncDo.Software.FZ.Base;
 using Raldalin.Business.SyncDo.BsCode;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
@@ -15,7 +13,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
     /// voucher, then written as a draft inside its own transaction, and its ID is added to a
     /// comma-separated list that is returned.
     /// </summary>
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
 
         /// <summary>

@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Data;
-using Raldalin.Infrastructure.Utilities.IO;
-using Raldalin.Infrastructure.Utilities.SerializerFormatter;
 using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo.Software.FZ.Base;
 
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
@@ -15,7 +11,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
     /// <summary>
     /// 单位配置（飞腾Ⅱ版双普通套餐（单、双普通 一体化））
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         #region 同步往来单位
 

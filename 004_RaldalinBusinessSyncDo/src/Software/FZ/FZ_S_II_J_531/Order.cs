@@ -1,18 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Business.SyncDo.Interface;
 using System.Data;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Business.SyncDo.BsCode;
-using Raldalin.Business.SyncDo.Software.FZ.Base;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
 {
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
         /// <summary>
         /// Imports each order in its own transaction and returns an XML status for each one. A null

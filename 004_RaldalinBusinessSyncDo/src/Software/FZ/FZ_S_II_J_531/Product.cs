@@ -1,16 +1,12 @@
 using System.Collections.Generic;
-using System.Linq;
-using Raldalin.Business.SyncDo.Output;
-using Raldalin.Business.SyncDo.Software.JC.ViewModel;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using System.Data;
-using Raldalin.Business.SyncDo.Software.FZ.Base;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
 {
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
          
 

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using System.Linq;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Business.SyncDo.Software.FZ.Base;
-using Raldalin.Models.Model.Products;
 using Raldalin.Infrastructure.Utilities;
 using System.Data;
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
@@ -12,7 +9,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
     /// Stock and customer price sync for this software version; later versions inherit it
     /// unchanged.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
          /// <summary>
         /// 商品即时库存量 ok

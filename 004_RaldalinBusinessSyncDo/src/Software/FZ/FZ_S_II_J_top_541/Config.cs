@@ -2,7 +2,6 @@ using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_541
 {

@@ -1,9 +1,3 @@
-using Raldalin.Business.SyncDo.Software.FZ.Base;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model;
-using Raldalin.Models.Model.Products;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Business.SyncDo.Interface;
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_541
 {
     /// <summary>

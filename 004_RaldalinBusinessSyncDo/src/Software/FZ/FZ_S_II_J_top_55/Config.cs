@@ -1,10 +1,3 @@
-using System.Xml.Serialization;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Business.SyncDo.Interface;
-using Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54;
-using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_541;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_55
 {

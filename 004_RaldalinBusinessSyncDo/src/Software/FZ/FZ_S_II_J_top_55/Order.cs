@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.Caching;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
-using Raldalin.Models.XmlModel;
-using Raldalin.Business.SyncDo.Interface;
 using Raldalin.Business.SyncDo.BsCode;
 using System.Text;
-using Raldalin.Infrastructure.Utilities.Collections;
 using System.Data;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_55

@@ -1,4 +1,3 @@
-using Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_55;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_551
 {

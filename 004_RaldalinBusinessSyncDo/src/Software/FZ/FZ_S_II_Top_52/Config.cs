@@ -2,20 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Business.SyncDo.Software.FZ.Base;
 using Raldalin.Infrastructure.Utilities;
-using System.Data.SqlClient;
 using Raldalin.Models.Model;
-using System.Data.Odbc;
-using System.Data.OleDb;
-using Raldalin.Infrastructure.Configuration;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_52 {
     /// <summary>
     /// Config supplies version-specific SQL for matching customers, suppliers and employees between
     /// btype/employee and the EcShop mirror tables.
     /// </summary>
-    public class Config : BaseConfig {
+    public class Config : Base.BaseConfig {
         /// <summary>
         ///  客户顶置优化项
         /// </summary>

@@ -2,7 +2,6 @@ using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_52
 {

@@ -2,11 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Business.SyncDo.Software.FZ.Base;
 #endregion
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_53
@@ -14,7 +12,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_53
     /// <summary>
     /// FZ_S_II_Top_53版本软件配置相关
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         /// <summary>
         /// 返回软件里客户信息(要赊销和现付的)

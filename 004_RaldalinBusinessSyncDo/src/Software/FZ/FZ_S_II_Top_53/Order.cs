@@ -1,7 +1,6 @@
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_53
 {
     using Raldalin.Business.SyncDo.BsCode;
-    using Raldalin.Business.SyncDo.Software.FZ.Base;
     using Raldalin.Infrastructure.Utilities;
     using Raldalin.Infrastructure.Utilities.DataBase;
     using Raldalin.Models.Model;
@@ -12,7 +11,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_53
     /// This class is the order importer for this software version; it writes top-ups and returns
     /// into the accounting tables through BaseOrder.
     /// </summary>
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
         /// <summary>
         /// This method imports member top-up records as vouchers of type 4, each with one header

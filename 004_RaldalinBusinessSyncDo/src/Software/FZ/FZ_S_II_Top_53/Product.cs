@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Raldalin.Business.SyncDo.Software.FZ.Base;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Data;
 using Raldalin.Infrastructure.Utilities;
@@ -10,7 +9,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_53
     /// <summary>
     /// Stock sync for this software variant, returning pending color/size/warehouse stock rows.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         #region 库存同步
         // 批量每次仅没有同步的上20个商品出来处理

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Model.Interface;
 using Raldalin.Infrastructure.Utilities.DataBase;
 
 namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51

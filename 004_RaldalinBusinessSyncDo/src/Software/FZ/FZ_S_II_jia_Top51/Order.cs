@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Raldalin.Business.SyncDo.Software.FZ.Base;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo.Interface;
 using Raldalin.Infrastructure.Utilities;
 using System.Data;
 
@@ -12,7 +10,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
     /// <summary>
     /// Function:远程购物订单类.
     /// </summary>
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
         /// <summary>
         /// 导入会员充值单数据.

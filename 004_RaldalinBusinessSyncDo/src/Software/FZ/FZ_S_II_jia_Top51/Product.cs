@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
-using Raldalin.Business.SyncDo.Software.FZ.Base;
 using Raldalin.Models.Model;
 using System.Data;
 using Raldalin.Infrastructure.Utilities.DataBase;
@@ -11,7 +9,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
     /// <summary>
     /// 商品相关类
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         /// <summary>
         /// 查询需上传的库存，每类最多加载20条

@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Data;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Business.SyncDo;
-using Raldalin.Business.SyncDo.Software;
 
 namespace Raldalin.Business.SyncDo.Software.GRASP.Base
 {

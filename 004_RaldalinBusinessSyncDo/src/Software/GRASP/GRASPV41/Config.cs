@@ -1,7 +1,3 @@
-using Raldalin.Infrastructure.Utilities.Helpers;
-using Raldalin.Models.Model.Model;
-using Raldalin.Business.SyncDo.Config;
-using Raldalin.Business.SyncDo.Software.GRASP.Base;
 
 
 namespace Raldalin.Business.SyncDo.Software.GRASP.GRASPV41
@@ -10,7 +6,7 @@ namespace Raldalin.Business.SyncDo.Software.GRASP.GRASPV41
     /// Adds nothing to BaseConfig, so configuration for this release behaves exactly as the shared
     /// base defines it.
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         #region Private Methods
 

@@ -1,7 +1,3 @@
-using Raldalin.Infrastructure.Utilities.Helpers;
-using Raldalin.Models.Model.Model;
-using Raldalin.Business.SyncDo.Config;
-using Raldalin.Business.SyncDo.Software.GRASP.Base;
 namespace Raldalin.Business.SyncDo.Software.GRASP.GRASPV41
 {
     /// <summary>

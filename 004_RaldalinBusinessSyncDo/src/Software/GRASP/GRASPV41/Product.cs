@@ -1,7 +1,3 @@
-using Raldalin.Infrastructure.Utilities.Helpers;
-using Raldalin.Models.Model.Model;
-using Raldalin.Business.SyncDo.Config;
-using Raldalin.Business.SyncDo.Software.GRASP.Base;
 
 namespace Raldalin.Business.SyncDo.Software.GRASP.GRASPV41
 {
@@ -9,7 +5,7 @@ namespace Raldalin.Business.SyncDo.Software.GRASP.GRASPV41
     /// Inherits all product handling from BaseProduct; this release needs no product-specific
     /// overrides.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         #region Public Methods
         public Product()

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Models.Model;
 using System.Data;
-using Raldalin.Infrastructure.Utilities.Security;
 
 namespace Raldalin.Business.SyncDo.Software.GongMao.Base
 {

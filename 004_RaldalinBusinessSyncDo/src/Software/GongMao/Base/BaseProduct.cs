@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
 using System.Data;
-using System.Data.SqlClient;
 
 namespace Raldalin.Business.SyncDo.Software.GongMao.Base
 {

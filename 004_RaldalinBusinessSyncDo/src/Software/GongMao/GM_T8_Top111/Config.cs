@@ -1,4 +1,3 @@
-using Raldalin.Models.Model.Common;
 
 namespace Raldalin.Business.SyncDo.Software.GongMao.GM_T8_Top111
 {

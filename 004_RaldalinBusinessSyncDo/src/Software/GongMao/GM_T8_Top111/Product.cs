@@ -1,4 +1,3 @@
-using Raldalin.Business.SyncDo;
 
 namespace Raldalin.Business.SyncDo.Software.GongMao.GM_T8_Top111
 {

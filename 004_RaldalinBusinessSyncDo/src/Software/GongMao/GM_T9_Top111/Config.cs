@@ -1,5 +1,3 @@
-using Raldalin.Models.Model.Common;
-using Raldalin.Infrastructure.Utilities;
 
 namespace Raldalin.Business.SyncDo.Software.GongMao.GM_T9_Top111
 {

@@ -3,7 +3,6 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.Base
     using Raldalin.Infrastructure.Utilities;
     using Raldalin.Infrastructure.Utilities.DataBase;
     using Raldalin.Business.SyncDo.BsCode;
-    using Raldalin.Business.SyncDo.Software;
     using Raldalin.Models.Model;
     using System;
     using System.Collections.Generic;

@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Infrastructure.Utilities.Extensions;
-using Raldalin.Infrastructure.Utilities.Serialize;
-using Raldalin.Infrastructure.Utilities.Security;
-using Raldalin.Infrastructure.Utilities.Communication;
 using Raldalin.Models.Model;
 
 namespace Raldalin.Business.SyncDo.Software.HuiHuang.Base

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Data;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo;
 using Raldalin.Business.SyncDo.BsCode;
-using Raldalin.Business.SyncDo.Software.HuiHuang.HH0000;
 
 namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH131
 {

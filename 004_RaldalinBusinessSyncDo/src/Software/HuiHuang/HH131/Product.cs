@@ -1,8 +1,3 @@
-using System;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Model.BO;
-using Raldalin.Models.Model.Code;
-using Raldalin.Infrastructure.Utilities.SqlServerDAL;
 
 namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH131
 {

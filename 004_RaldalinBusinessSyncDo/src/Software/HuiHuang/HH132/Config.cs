@@ -1,8 +1,3 @@
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Model.BO;
-using Raldalin.Models.Model.Code;
-using Raldalin.Infrastructure.Utilities.SqlServerDAL;
-using Raldalin.Business.SyncDo.Software.HuiHuang.HH131;
 namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH132
 {
 	/// <summary>

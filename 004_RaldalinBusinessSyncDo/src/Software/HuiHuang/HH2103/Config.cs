@@ -1,13 +1,11 @@
 using System.Collections.Generic;
-using System.Linq;
-using Raldalin.Business.SyncDo.Software.HuiHuang.Base;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using System.Data;
 using Raldalin.Infrastructure.Utilities;
 namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2103
 {
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         /// <summary>
         /// Returns up to userCount customers not yet in EcShopCustomer, followed by up to 50

@@ -1,6 +1,3 @@
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model;
 
 
 namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2106

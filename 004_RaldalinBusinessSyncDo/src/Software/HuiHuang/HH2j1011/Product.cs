@@ -1,10 +1,8 @@
-using System;
 using System.Data;
 using System.Collections.Generic;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo.Software.HuiHuang.Base;
 
 namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j1011
 {
@@ -13,7 +11,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j1011
     /// UnitID = 0, so only base-unit prices and barcodes are read, and the batch methods return at
     /// most 20 rows per result set.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         /// <summary>
         /// 获取要同步的价格跟进数据

@@ -1,4 +1,3 @@
-using Raldalin.Business.SyncDo.Software.HuiHuang.Base;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
@@ -9,7 +8,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j102
     /// <summary>
     /// 辉煌 2j102 配置
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         #region 同步顾客
         /// <summary>

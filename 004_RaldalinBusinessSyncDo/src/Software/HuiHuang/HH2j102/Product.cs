@@ -1,25 +1,15 @@
-using System;
 using System.Collections.Generic;
 
 using System.Data;
-using System.Data.SqlClient;
-using System.Data.OleDb;
-using Raldalin.Infrastructure.DBAccess;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.Extensions;
-using Raldalin.Infrastructure.Utilities.Data;
 
 using Raldalin.Models.Model;
 
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model.Request;
-using Raldalin.Models.Model.Response;
-using Raldalin.Business.SyncDo.Software.HuiHuang.Base;
-using Raldalin.Models.Model.Extensions;
 
 namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j102
 {
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         public override List<PriceTrack> Sync_PriceTrack(IDataBase db, ShopInfo si)
         {

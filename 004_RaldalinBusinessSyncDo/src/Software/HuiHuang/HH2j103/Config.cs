@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 
 using Raldalin.Models.Model;
 using System.Data;

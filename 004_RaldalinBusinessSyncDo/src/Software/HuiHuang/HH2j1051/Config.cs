@@ -1,7 +1,3 @@
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo.Software.HuiHuang.HH2j105;
 
 namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j1051
 {

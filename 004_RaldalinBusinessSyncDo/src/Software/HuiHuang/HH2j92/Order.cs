@@ -1,15 +1,10 @@
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model;
-using System.Data.SqlClient;
-using Raldalin.Business.SyncDo.Software.HuiHuang.Base;
 
 namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j92
 {
     /// <summary>
     /// 惠煌ERP
     /// </summary>
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
     }
 }

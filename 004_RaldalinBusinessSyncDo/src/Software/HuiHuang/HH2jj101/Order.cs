@@ -1,12 +1,5 @@
 #region
 
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.Communication;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Infrastructure.Utilities.Extensions;
-using Raldalin.Infrastructure.Utilities.Security;
-using Raldalin.Infrastructure.Utilities.Serialize;
-using Raldalin.Models.Model;
 
 #endregion
 

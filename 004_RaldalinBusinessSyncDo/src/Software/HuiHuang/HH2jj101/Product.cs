@@ -1,14 +1,12 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Raldalin.Business.SyncDo.Software.HuiHuang.Base;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
 namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2jj101
 {
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         /// <summary>
         /// 同步价格表

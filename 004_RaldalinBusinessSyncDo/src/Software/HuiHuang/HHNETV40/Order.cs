@@ -1,8 +1,6 @@
 using System;
 using System.Data;
-using System.Data.Common;
 using Raldalin.Business.SyncDo.BsCode;
-using Raldalin.Business.SyncDo.Software.HuiHuang.Base;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
@@ -11,7 +9,7 @@ using System.Text;
 
 namespace Raldalin.Business.SyncDo.Software.HuiHuang.HHNETV40
 {
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
         public override string ImportOrder(IDataBase db, List<OrderInfo> orders, ShopInfo si, string source)
         {

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Raldalin.Business.SyncDo.Software.HuiHuang.Base;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 
 namespace Raldalin.Business.SyncDo.Software.HuiHuang.HHNETV40
 {
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
         /// <summary>
         /// 软件促销价比对择数据

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Data;
@@ -239,7 +238,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
         {
             if (db == null)
             {
-                db = Raldalin.Infrastructure.Utilities.DataBase.DatabaseContext.GetSoftDB();
+                db = DatabaseContext.GetSoftDB();
             }
             // Picks at most 20 leaf warehouses that are not deleted and whose typeid contains
             // neither D nor T. A warehouse qualifies if it has no EcShopStock row yet, or if its
@@ -300,7 +299,7 @@ or typeId in(select c.ktypeid from EcShopStock c where c.KUserCode!=UserCode and
         {
             if (db == null)
             {
-                db = Raldalin.Infrastructure.Utilities.DataBase.DatabaseContext.GetSoftDB();
+                db = DatabaseContext.GetSoftDB();
             }
             List<UserInfo> list = new List<UserInfo>();
             // The new-customer query is capped at 30 rows whatever the caller asks for. userCount
@@ -373,7 +372,7 @@ or typeId in(select c.ktypeid from EcShopStock c where c.KUserCode!=UserCode and
         {
             if (db == null)
             {
-                db = Raldalin.Infrastructure.Utilities.DataBase.DatabaseContext.GetSoftDB();
+                db = DatabaseContext.GetSoftDB();
             }
             // Any failure while querying or mapping suppliers returns null instead of a list, so
             // callers must handle both null and an empty list.
@@ -443,7 +442,7 @@ or typeId in(select c.ktypeid from EcShopStock c where c.KUserCode!=UserCode and
         {
             if (db == null)
             {
-                db = Raldalin.Infrastructure.Utilities.DataBase.DatabaseContext.GetSoftDB();
+                db = DatabaseContext.GetSoftDB();
             }
             List<Models.Model.EmployeeInfo> list = new List<EmployeeInfo>();
             // UNION combines up to 10 unsynced employees with up to 10 employees whose shop
@@ -684,7 +683,7 @@ or typeId in(select c.ktypeid from EcShopStock c where c.KUserCode!=UserCode and
         {
             if (db == null)
             {
-                db = Raldalin.Infrastructure.Utilities.DataBase.DatabaseContext.GetSoftDB();
+                db = DatabaseContext.GetSoftDB();
             }
             List<Models.Model.EmployeeInfo> list = new List<EmployeeInfo>();
             // Shop employees whose CardID no longer exists in employee, or whose employee row is
@@ -713,7 +712,7 @@ or typeId in(select c.ktypeid from EcShopStock c where c.KUserCode!=UserCode and
         {
             if (db == null)
             {
-                db = Raldalin.Infrastructure.Utilities.DataBase.DatabaseContext.GetSoftDB();
+                db = DatabaseContext.GetSoftDB();
             }
             List<Models.Model.UserInfo> list = new List<UserInfo>();
             // AND binds tighter than OR, so the EcShopSelectCustomer condition applies only to the
@@ -741,7 +740,7 @@ or typeId in(select c.ktypeid from EcShopStock c where c.KUserCode!=UserCode and
         {
             if (db == null)
             {
-                db = Raldalin.Infrastructure.Utilities.DataBase.DatabaseContext.GetSoftDB();
+                db = DatabaseContext.GetSoftDB();
             }
             List<Models.Model.UserInfo> list = new List<UserInfo>();
             // A supplier is returned as removed when its CardID is missing from btype or its btype

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Data;
 
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 
-using Raldalin.Business.EcShopSync;
 
 
 namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
@@ -70,7 +68,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                     }
                     else
                     {
-                        BtypeInfo m = Raldalin.Business.EcShopSync.ECSyncFactory.GetConfig().GetBtypeInfoByUserCode(db, orderindex.MemberCode.ToString());
+                        BtypeInfo m = ECSyncFactory.GetConfig().GetBtypeInfoByUserCode(db, orderindex.MemberCode.ToString());
                         if(m==null)
                         {
                             BtypeId = si.BtypeID;
@@ -96,7 +94,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                     }
                     else
                     {
-                        EmployeeInfo em = Raldalin.Business.EcShopSync.ECSyncFactory.GetConfig().GetEmployeeInfoByUserCode(db, orderindex.Employee.ToString());
+                        EmployeeInfo em = ECSyncFactory.GetConfig().GetEmployeeInfoByUserCode(db, orderindex.Employee.ToString());
                         if (em==null)
                         {
                             EtypeId = si.EtypeID;
@@ -121,7 +119,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                     }
                     else
                     {
-                        KtypeInfo k = Raldalin.Business.EcShopSync.ECSyncFactory.GetConfig().GetKtypeInfoByUserCode(db, orderindex.KUserCode.ToString());
+                        KtypeInfo k = ECSyncFactory.GetConfig().GetKtypeInfoByUserCode(db, orderindex.KUserCode.ToString());
                         if (k==null)
                         {
                             KtypeId = si.KtypeID;
@@ -263,7 +261,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                             {
                                 OrderItemInfo oi = ii;
                                 string itemid = "";
-                                ProductInfo pr = Raldalin.Business.EcShopSync.ECSyncFactory.GetProduct().GetProductInfo(db, oi.Goods.ProductNo);
+                                ProductInfo pr = ECSyncFactory.GetProduct().GetProductInfo(db, oi.Goods.ProductNo);
                                 if (pr == null)
                                 {
                                     isFailItem++;

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Data;
 
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 
-using Raldalin.Business.EcShopSync;
-using Raldalin.Business.SyncDo.Software;
 
 namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
 {
@@ -53,7 +50,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
             string response = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Orders>{0}</Orders>";
             string format = "<Order><OrderId>{0}</OrderId><Status>{1}</Status></Order>";
             System.Text.StringBuilder xmlStr = new System.Text.StringBuilder();
-            string vchType = Raldalin.Business.EcShopSync.ECSyncFactory.GetConfig().GetVchType(si);
+            string vchType = ECSyncFactory.GetConfig().GetVchType(si);
             string status = "1";
             // An empty order list yields an empty Orders element and touches no table.
             foreach (OrderInfo item in pq)
@@ -77,7 +74,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                         // transaction. Any failure below rolls back the whole order, so no partial
                         // sales order is left behind.
                         db.BeginTransaction();
-                        string BillPeriod = Raldalin.Business.EcShopSync.ECSyncFactory.GetConfig().GetPeriod(db);
+                        string BillPeriod = ECSyncFactory.GetConfig().GetPeriod(db);
                         string dtypeid = si.DtypeID;
                         string stypeid = si.StypeID;
                         string BtypeId = "";
@@ -90,7 +87,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                         }
                         else
                         {
-                            BtypeInfo m = Raldalin.Business.EcShopSync.ECSyncFactory.GetConfig().GetBtypeInfoByUserCode(db, item.MemberCode.ToString());
+                            BtypeInfo m = ECSyncFactory.GetConfig().GetBtypeInfoByUserCode(db, item.MemberCode.ToString());
                             if(m==null)
                             {
                                 BtypeId = si.BtypeID;
@@ -107,7 +104,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                         }
                         else
                         {
-                            EmployeeInfo em = Raldalin.Business.EcShopSync.ECSyncFactory.GetConfig().GetEmployeeInfoByUserCode(db, item.Employee.ToString());
+                            EmployeeInfo em = ECSyncFactory.GetConfig().GetEmployeeInfoByUserCode(db, item.Employee.ToString());
                             if (em==null)
                             {
                                 EtypeId = si.EtypeID;
@@ -124,7 +121,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                         }
                         else
                         {
-                            KtypeInfo k = Raldalin.Business.EcShopSync.ECSyncFactory.GetConfig().GetKtypeInfoByUserCode(db, item.KUserCode.ToString());
+                            KtypeInfo k = ECSyncFactory.GetConfig().GetKtypeInfoByUserCode(db, item.KUserCode.ToString());
                             if (k==null)
                             {
                                 KtypeId = si.KtypeID;
@@ -315,7 +312,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                                     // The shop product code is looked up in the accounting product
                                     // table. A missing product fails the order, but the loop
                                     // continues so every missing code can be listed.
-                                    ProductInfo procut = Raldalin.Business.EcShopSync.ECSyncFactory.GetProduct().GetProductInfo(db, ii.Goods.ProductNo);
+                                    ProductInfo procut = ECSyncFactory.GetProduct().GetProductInfo(db, ii.Goods.ProductNo);
                                     if (procut==null)
                                     {
                                         isFailItem++;
@@ -515,7 +512,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
             string response = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Orders>{0}</Orders>";
             string format = "<Order><OrderId>{0}</OrderId><Status>{1}</Status></Order>";
             System.Text.StringBuilder xmlStr = new System.Text.StringBuilder();
-            string vchType = Raldalin.Business.EcShopSync.ECSyncFactory.GetConfig().GetVchType(si);
+            string vchType = ECSyncFactory.GetConfig().GetVchType(si);
             string status = "1";
             foreach (OrderInfo item in pq)
             {
@@ -530,7 +527,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                     {
                         bool transError = false;
                         db.BeginTransaction();
-                        string BillPeriod = Raldalin.Business.EcShopSync.ECSyncFactory.GetConfig().GetPeriod(db);
+                        string BillPeriod = ECSyncFactory.GetConfig().GetPeriod(db);
                         string dtypeid = si.DtypeID;
                         string stypeid = si.StypeID;
                         string BtypeId = "";
@@ -540,7 +537,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                         }
                         else
                         {
-                            BtypeInfo m = Raldalin.Business.EcShopSync.ECSyncFactory.GetConfig().GetBtypeInfoByUserCode(db, item.MemberCode.ToString());
+                            BtypeInfo m = ECSyncFactory.GetConfig().GetBtypeInfoByUserCode(db, item.MemberCode.ToString());
                             if (m == null)
                             {
                                 BtypeId = si.BtypeID;
@@ -559,7 +556,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                         }
                         else
                         {
-                            EmployeeInfo em = Raldalin.Business.EcShopSync.ECSyncFactory.GetConfig().GetEmployeeInfoByUserCode(db, item.Employee.ToString());
+                            EmployeeInfo em = ECSyncFactory.GetConfig().GetEmployeeInfoByUserCode(db, item.Employee.ToString());
                             if (em == null)
                             {
                                 EtypeId = si.EtypeID;
@@ -576,7 +573,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                         }
                         else
                         {
-                            KtypeInfo k = Raldalin.Business.EcShopSync.ECSyncFactory.GetConfig().GetKtypeInfoByUserCode(db, item.KUserCode.ToString());
+                            KtypeInfo k = ECSyncFactory.GetConfig().GetKtypeInfoByUserCode(db, item.KUserCode.ToString());
                             if (k == null)
                             {
                                 KtypeId = si.KtypeID;
@@ -761,7 +758,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                                 foreach (OrderItemInfo ii in item.OrderItems)
                                 {
                                     string itemid = "";
-                                    ProductInfo procut = Raldalin.Business.EcShopSync.ECSyncFactory.GetProduct().GetProductInfo(db, ii.Goods.ProductNo);
+                                    ProductInfo procut = ECSyncFactory.GetProduct().GetProductInfo(db, ii.Goods.ProductNo);
                                     if (procut == null)
                                     {
                                         isFailItem++;

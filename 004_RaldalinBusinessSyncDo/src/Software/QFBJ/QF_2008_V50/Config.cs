@@ -1,14 +1,10 @@
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Business.SyncDo.Software.QFBJ.Base;
 
 namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_2008_V50
 {
     /// <summary>
     /// Adds nothing to BaseConfig, so this version reads master data exactly as the base does.
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
     }
 }

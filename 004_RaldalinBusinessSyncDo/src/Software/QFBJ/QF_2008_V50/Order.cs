@@ -1,7 +1,3 @@
-using Raldalin.Business.SyncDo.Software.QFBJ.Base;
-using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Infrastructure.Utilities;
 
 namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_2008_V50
 {
@@ -9,7 +5,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_2008_V50
     /// Adds nothing to BaseOrder, so orders for this version go through the base behaviour
     /// unchanged.
     /// </summary>
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
     }
 }

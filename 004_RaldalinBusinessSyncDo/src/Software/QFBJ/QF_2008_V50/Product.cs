@@ -1,6 +1,3 @@
-using Raldalin.Business.SyncDo.Software.QFBJ.Base;
-using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Utilities.DataBase;
 
 namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_2008_V50
 {
@@ -8,7 +5,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_2008_V50
     /// Adds nothing to BaseProduct, so products for this version go through the base behaviour
     /// unchanged.
     /// </summary>
-    public class Product : BaseProduct
+    public class Product : Base.BaseProduct
     {
     }
 }

@@ -4,7 +4,6 @@ using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
 using System.Data;
-using Raldalin.Business.SyncDo.Software.QFBJ.Base;
 
 namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_II_top_V711
 {
@@ -12,7 +11,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_II_top_V711
     /// Overrides the base lookups with queries against this version's employee, btype and stock
     /// tables; rows marked deleted are left out of the list and user-code queries.
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
         /// <summary>
         /// Returns the direct children of parid, not the whole subtree; soncount is passed through

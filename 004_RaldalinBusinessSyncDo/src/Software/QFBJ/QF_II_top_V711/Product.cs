@@ -1,18 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Infrastructure.Utilities.Extend;
 using System.Data;
-using Raldalin.Business.SyncDo.Software.QFBJ.Base;
-using Raldalin.Infrastructure.Data;
 
 namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_II_top_V711
 {
-	public class Product : BaseProduct
+	public class Product : Base.BaseProduct
 	{
 		//价格档
 		public override List<CXPrice> Sync_CXPrice(IDataBase db, ShopInfo si)

@@ -1,5 +1,3 @@
-using Raldalin.Infrastructure.Utilities.Extension;
-using Raldalin.Models.Model;
 
 namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_II_top_V741
 {

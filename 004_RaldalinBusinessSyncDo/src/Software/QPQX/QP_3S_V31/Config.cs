@@ -1,11 +1,10 @@
-using Raldalin.Business.SyncDo.Software.QPQX.Base;
 
 namespace Raldalin.Business.SyncDo.Software.QPQX.QP_3S_V31
 {
     /// <summary>
     /// 软件同步具体实现类
     /// </summary>
-    public class Config : BaseConfig
+    public class Config : Base.BaseConfig
     {
     }
 }

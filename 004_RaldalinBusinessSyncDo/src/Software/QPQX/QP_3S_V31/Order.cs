@@ -1,11 +1,10 @@
-using Raldalin.Business.SyncDo.Software.QPQX.Base;
 
 namespace Raldalin.Business.SyncDo.Software.QPQX.QP_3S_V31
 {
     /// <summary>
     /// 订单信息类
     /// </summary>
-    public class Order : BaseOrder
+    public class Order : Base.BaseOrder
     {
     }
 }

@@ -1,5 +1,3 @@
-using System;
-using Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET148;
 
 namespace Raldalin.Business.SyncDo.Version.CMSQ.CMSQNET158
 {

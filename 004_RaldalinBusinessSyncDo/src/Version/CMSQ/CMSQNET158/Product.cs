@@ -1,8 +1,3 @@
-using System;
-using Raldalin.Business.SyncDo.Software.CMSQ.Base;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Utilities;
 
 namespace Raldalin.Business.SyncDo.Version.CMSQ.CMSQNET158
 {

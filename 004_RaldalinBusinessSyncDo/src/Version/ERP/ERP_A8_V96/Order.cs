@@ -1,8 +1,5 @@
 #region
 
-using System;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Model;
 
 #endregion
 

@@ -1,7 +1,5 @@
 #region
 
-using System;
-using Raldalin.Models.Model;
 
 #endregion
 

@@ -1247,7 +1247,7 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97
                         }
                         else
                         {
-                            AtypeInfo atypeinfo = ECSyncFactory.GetConfig().GetAtypeInfoByPayTypeNumber(db, info.PayTypeNumber);
+                            WebUserChargeLog atypeinfo = ECSyncFactory.GetConfig().GetAtypeInfoByPayTypeNumber(db, info.PayTypeNumber);
                             if (atypeinfo == null)
                             {
                                 isPayNumber = true;

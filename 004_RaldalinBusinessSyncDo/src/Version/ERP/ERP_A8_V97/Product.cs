@@ -1,8 +1,3 @@
-using System;
-using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Business.SyncDo.Software;
 
 namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97
 {

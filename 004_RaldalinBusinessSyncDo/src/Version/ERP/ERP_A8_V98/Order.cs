@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
-using System.Data.SqlClient;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Data;
 using Raldalin.Infrastructure.Utilities;

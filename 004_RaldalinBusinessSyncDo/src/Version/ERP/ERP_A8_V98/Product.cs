@@ -1,10 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Models.Model;
-using Raldalin.Business.SyncDo;
 using Raldalin.Infrastructure.Utilities.DataBase;
 
 namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V98

@@ -1,7 +1,3 @@
-using System;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Utilities.DataBase;
 
 namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V988
 {

@@ -1,4 +1,3 @@
-using System;
 
 namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V988
 {

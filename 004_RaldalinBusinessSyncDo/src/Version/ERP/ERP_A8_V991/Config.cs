@@ -1,5 +1,3 @@
-using System;
-using Raldalin.Infrastructure.Utilities.DataBase;
 
 namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V991 
 {

@@ -1,9 +1,3 @@
-using System;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Config;
-using DataTable = System.Data.DataTable;
 
 namespace Raldalin.Business.SyncDo.Version.ERP.ERP_V3_II_V97
 {

@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
-using Raldalin.Infrastructure.Utilities;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities.DataBase;
 

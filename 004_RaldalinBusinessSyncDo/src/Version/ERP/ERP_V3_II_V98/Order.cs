@@ -1,7 +1,3 @@
-using System;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Model;
 
 namespace Raldalin.Business.SyncDo.Version.ERP.ERP_V3_II_V98 
 {

@@ -1,6 +1,3 @@
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model;
-using System;
 
 namespace Raldalin.Business.SyncDo.Version.ERP.ERP_V3_II_V988
 {

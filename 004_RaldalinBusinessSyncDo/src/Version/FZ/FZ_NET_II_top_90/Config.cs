@@ -1,4 +1,3 @@
-using Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_83;
 
 namespace Raldalin.Business.SyncDo.Version.FZ.FZ_NET_II_top_90
 {

@@ -1,7 +1,4 @@
-using System;
 using System.Data;
-using System.Data.SqlClient;
-using Raldalin.Infrastructure.Utilities;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities.DataBase;
 

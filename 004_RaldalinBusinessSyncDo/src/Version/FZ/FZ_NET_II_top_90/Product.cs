@@ -1,8 +1,3 @@
-using System;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Models.Model;
-using System.Data.SqlClient;
 
 namespace Raldalin.Business.SyncDo.Version.FZ.FZ_NET_II_top_90
 {

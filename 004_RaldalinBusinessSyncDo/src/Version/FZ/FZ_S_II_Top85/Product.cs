@@ -1,9 +1,3 @@
-using System;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Infrastructure.Utilities.DataBase.Oracle;
-using Raldalin.Infrastructure.Utilities.DataBase.SQLServer;
-using Raldalin.Models.Model;
 namespace Raldalin.Business.SyncDo.Version.FZ.FZ_S_II_Top85
 {
     /// <summary>

@@ -1,11 +1,8 @@
 using System;  
 using System.Collections.Generic;  
 using System.Data;  
-using System.Linq;  
-using System.Data.OleDb;  
 using Raldalin.Infrastructure.Utilities; 
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Business.SyncDo.MoveData;
 using Raldalin.Models.Model;
 namespace  Raldalin.Business.SyncDo.Version.GRASP.DRP_OBNOTEC
 {

@@ -1,6 +1,3 @@
-using System;
-using Raldalin.Models.Model.Common;
-using Raldalin.Infrastructure.Utilities;
 
 namespace Raldalin.Business.SyncDo.Version.GongMao.GM_T9_top158
 {

@@ -1,5 +1,3 @@
-using System;
-using Raldalin.Models.Model.Common;
 
 namespace Raldalin.Business.SyncDo.Version.GongMao.GM_T9_top158
 {

@@ -1,4 +1,3 @@
-using System;
 
 namespace Raldalin.Business.SyncDo.Version.GongMao.GM_T9_top158
 {

@@ -1,9 +1,3 @@
-using System;
-using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Model.BO;
-using Raldalin.Models.Model.Code;
-using Raldalin.Infrastructure.Utilities.SqlServerDAL;
-using Raldalin.Business.SyncDo.Software.HuiHuang.HH131;
 
 namespace Raldalin.Business.SyncDo.Version.HuiHuang.HH2125
 {

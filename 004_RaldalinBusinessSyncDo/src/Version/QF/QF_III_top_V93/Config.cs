@@ -1,5 +1,3 @@
-using Raldalin.Business.SyncDo.Version.QF.QF_II_top_V825;
-using System;
 
 namespace Raldalin.Business.SyncDo.Version.QF.QF_III_top_V93
 {

@@ -1,10 +1,7 @@
-using Raldalin.Business.SyncDo.Software.QFBJ.QF_II_top_V741;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model.Software;
-using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 
 namespace Raldalin.Business.SyncDo.Version.QF.QF_II_top_V823
 {

@@ -1,5 +1,3 @@
-using Raldalin.Business.SyncDo.Version.QF.QF_II_top_V823;
-using System;
 
 namespace Raldalin.Business.SyncDo.Version.QF.QF_II_top_V825
 {

@@ -1,6 +1,3 @@
-using System;
-using Raldalin.Infrastructure.Utilities.Extension;
-using Raldalin.Models.Model;
 
 namespace Raldalin.Business.SyncDo.Version.QF.QF_II_top_V825
 {

@@ -1,0 +1,9 @@
+namespace Raldalin.Business.SyncDo.Version.ERP.ERP_V3_II_V98
+{
+    /// <summary>
+    /// Products are synced exactly as in ERP_A8_V98.
+    /// </summary>
+    public class Product : Version.ERP.ERP_A8_V98.Product
+    {
+    }
+}

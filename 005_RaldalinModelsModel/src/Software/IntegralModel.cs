@@ -1,0 +1,9 @@
+namespace Raldalin.Models.Model.Software
+{
+    /// <summary>
+    /// 会员积分
+    /// </summary>
+    public class IntegralModel
+    {
+    }
+}
