@@ -8,11 +8,9 @@ using System.Web.UI.HtmlControls;
 using System.Collections.Generic;
 
 using Raldalin.Business.Sync.BsCode;
-using Raldalin.Business.Sync.CallYS;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Business.SyncDo;
 using Raldalin.Infrastructure.Utilities.DataBase;
-using Raldalin.Infrastructure.Utilities.Log;
 using Raldalin.Models.Model;
 using Raldalin.Business.SyncDo.Interface;
 

@@ -8,14 +8,11 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 
 using Raldalin.Business.Sync.BsCode;
-using Raldalin.Business.Sync.CallYS;
-using Raldalin.Infrastructure.Utilities.Log;
 using Raldalin.Business.SyncDo;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Infrastructure.Utilities;
 using ECSyncBS.UI.Common;
 using Raldalin.Business.SyncDo.Interface;
-using Raldalin.Infrastructure.Utilities.Config;
 
 namespace ECSyncBS.UI.Order
 {

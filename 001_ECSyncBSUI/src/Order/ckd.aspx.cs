@@ -8,8 +8,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 
 using Raldalin.Business.Sync.BsCode;
-using Raldalin.Business.Sync.CallYS;
-using Raldalin.Infrastructure.Utilities.Log;
 using Raldalin.Business.SyncDo;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Infrastructure.Utilities;

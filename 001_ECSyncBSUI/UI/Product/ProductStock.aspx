@@ -1,0 +1,17 @@
+<%@ Page Language="C#" Inherits="ECSyncBS.UI.Product.ProductStock" %>
+<!DOCTYPE html>
+<html>
+<head id="Head1" runat="server">
+    <meta charset="utf-8" />
+    <title>选择仓库</title>
+    <script src="/js/jquery.min.js"></script>
+    <script src="/js/ecshop.js"></script>
+</head>
+<body>
+    <form id="form1" runat="server">
+    <div id="tree"></div>
+    <input type="button" value="确定" onclick="Ecshop.Tree.OK('setstockids', '<%=parent_inputId %>')" />
+    </form>
+    <script>Ecshop.Tree.load('getallproductstock');</script>
+</body>
+</html>

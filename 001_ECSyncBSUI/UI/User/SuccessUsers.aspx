@@ -1,0 +1,11 @@
+<%@ Page Language="C#" Inherits="ECSyncBS.UI.User.SuccessUsers" MasterPageFile="~/UI/Common/main.master" %>
+<asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
+    <h3>已同步<%=currentTitle %>（用户数 <%=userCount %>）</h3>
+    <p>编号：<asp:TextBox ID="kpno" runat="server" /> 名称：<asp:TextBox ID="keyname" runat="server" /> <asp:Button ID="search" runat="server" Text="搜索" OnClick="sear_Click" /></p>
+    <table border="1"><tr><th>编号</th><th>名称</th></tr>
+    <asp:Repeater ID="Repeater1" runat="server"><ItemTemplate>
+    <tr><td><%# Eval("UserCode") %></td><td><%# Eval("UserName") %></td></tr>
+    </ItemTemplate></asp:Repeater>
+    </table>
+    <uc:pager ID="autopage1" runat="server" />
+</asp:Content>
