@@ -26,7 +26,7 @@ INSERT [EcShops] ( [shopid] , [shopcode] , [shopname] , [shopurl] , [appkey] , [
     [syncpricetrack] , [newuser] , [newcustomer] , [newsupply] , [newproduct] , [newstockmount] , [newcuxiaoprice] ,
     [newpricetrack] , [downloadtuihuodan] , [rebacktuihuodan] , [downyushoukuandan] , [syncprice] , [importordertax] ,
     [payname] , [isUploadStype] , [isUploadStypePrice] ) VALUES ( 1 , '' , N'示例店铺测试' , 'http://127.0.0.1:810' ,
-    '$(setting ShopAppKey)' , '$(setting ShopAppSecret)' , '00001' , '0000100001' , '00001' , '00001' , '00001' , '1' , '1' , '1' ,
+    '$(setting ShopAppKey)' , '$(setting ShopAppSecret)' , '0000100001' , '0000100001' , '00001' , '00001' , '00001' , '1' , '1' , '1' ,
     '2' , '2' , '1' , '1' , '1' , '1' , '1' , '1' , '1' , '1' , '1' , '1' , '1' , '1' , '1' , '1' , '1' , '1' , '1' ,
     '1' , '1' , '1' , '1' , '2' , '2' , '2' , '2' , '2' , '2' , '2' , '1' , '1' , '1' , '1' , '0' , '0' , '0' , '0' )
 SET IDENTITY_INSERT [EcShops] OFF

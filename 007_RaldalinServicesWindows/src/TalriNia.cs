@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Raldalin.Business.Sync;
 using Raldalin.Business.Sync.BsCode.SyncHelper;
-using Raldalin.Business.Sync.SyncHelper;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 
@@ -59,7 +58,7 @@ namespace Raldalin.Services.Windows
                     //sync Return
                     _services.Add(new SyncTuiHuodanHelper());
                     //门店实时价格监控
-                    _services.Add(new SyncPriceTrack());
+                    _services.Add(new SyncUploadPriceTrack());
                     _services.Begin();
                 }
             }
@@ -126,8 +125,8 @@ namespace Raldalin.Services.Windows
                 //按GO分隔执行SQL
                 string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 string file = "table.sql";
-                //取上上级目录
-                string path = Path.Combine(Directory.GetParent(baseDirectory).Parent.FullName, file);
+                //取上级目录（网站根目录）
+                string path = Path.Combine(Directory.GetParent(baseDirectory.TrimEnd('/', '\\')).FullName, file);
                 if (File.Exists(path))
                 {
                     string content = File.ReadAllText(path, Encoding.Default);

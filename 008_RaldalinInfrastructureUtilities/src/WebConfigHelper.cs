@@ -34,7 +34,7 @@ namespace Raldalin.Infrastructure.Utilities
 
         private static string WebRootConfigPath
         {
-            get { return Path.Combine(Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "Web.config"); }
+            get { return Path.Combine(LogHelper.WebRoot, "Web.config"); }
         }
 
         /// <summary>

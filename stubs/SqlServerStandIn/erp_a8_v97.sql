@@ -2,7 +2,7 @@
 -- that version (V97 -> V96 -> V95 -> V94 -> V93 -> ERP Base) reads or writes, and a few rows. T-SQL; run with
 -- mono bin/SqlServerStandIn.exe ERPDB erp_a8_v97.sql (stubs/setup.sh does it). Ids follow the ERP's 5-digit tree codes.
 CREATE TABLE [dbo].[billindex] (
-    [orderid] int NULL, [ptypeid] varchar(50) NULL,
+    [orderid] int NULL, [ptypeid] varchar(50) NULL, [posttime] datetime NULL,
     [alertday] int NULL, [assessor] int NULL, [atypeid] varchar(50) NULL, [atypeid1] nvarchar(200) NULL,
     [audit_explain] nvarchar(200) NULL, [billcode] varchar(50) NULL, [billdate] datetime NULL, [billnumberid] [int]
     IDENTITY(1,1) NOT NULL PRIMARY KEY, [billtime] datetime NULL, [billtype] int NULL, [btypeid] varchar(50) NULL,
@@ -45,7 +45,7 @@ CREATE TABLE [dbo].[ptype_price] (
     decimal(18,4) NULL, [topsaleprice] decimal(18,4) NULL)
 GO
 CREATE TABLE [dbo].[btype] (
-    [arlimit] decimal(18,4) NULL, [comment] nvarchar(200) NULL, [deleted] int NULL, [email] nvarchar(200) NULL,
+    [arlimit] decimal(18,4) NULL, [comment] nvarchar(200) NULL, [deleted] int NULL, [email] nvarchar(200) NULL, [isclient] int NULL,
     [fullname] varchar(50) NULL, [linkman1] nvarchar(200) NULL, [linkman2] nvarchar(200) NULL, [parid] varchar(50)
     NULL, [price] int NULL, [soncount] int NULL, [tel1] nvarchar(200) NULL, [tel2] nvarchar(200) NULL, [typeid]
     varchar(50) NULL, [usercode] varchar(50) NULL)
@@ -152,7 +152,7 @@ CREATE TABLE [dbo].[pricetrack] (
     NULL, [stypeid] varchar(50) NULL)
 GO
 CREATE TABLE [dbo].[pricetrack_sale] (
-    [btypeid] varchar(50) NULL, [price] int NULL, [ptypeid] varchar(50) NULL, [stypeid] varchar(50) NULL, [uid] int
+    [discountprice] decimal(18,4) NULL, [btypeid] varchar(50) NULL, [price] int NULL, [ptypeid] varchar(50) NULL, [stypeid] varchar(50) NULL, [uid] int
     NULL)
 GO
 CREATE TABLE [dbo].[promoteprice] (
@@ -202,6 +202,10 @@ CREATE TABLE [dbo].[auditingflowset] (
     [billtype] int NULL, [ifuse] int NULL
 )
 GO
+CREATE TABLE [dbo].[branch] (
+    [branchid] varchar(50) NULL, [deleted] int NULL, [fullname] varchar(50) NULL, [parid] varchar(50) NULL,
+    [soncount] int NULL)
+GO
 CREATE TABLE [dbo].[billatype] (
     [billtypeid] int NULL, [stypeid] varchar(50) NULL)
 GO
@@ -216,8 +220,11 @@ INSERT INTO ptype_price (ptypeid, retailprice, topsaleprice, prebuyprice1, presa
 SELECT '0000100001', 59, 79, 30, 55, 50, 48, 0, 0, 0, 0, 0, 0, 0 UNION ALL
 SELECT '0000100002', 129, 159, 70, 120, 110, 100, 0, 0, 0, 0, 0, 0, 0 UNION ALL
 SELECT '00002', 25, 35, 10, 22, 20, 18, 0, 0, 0, 0, 0, 0, 0
+UPDATE ptype SET baseunitid = 1, saleunitid = 1 WHERE typeid = '0000100001'
+UPDATE ptype SET baseunitid = 3, saleunitid = 3 WHERE typeid = '0000100002'
 INSERT INTO ptype_units (unitsid, fullname) SELECT 1, N'件' UNION ALL SELECT 2, N'箱' UNION ALL SELECT 3, N'条'
 INSERT INTO ptype_units_ext (ptypeid, unitsid, rate, isdefaultunit) SELECT '0000100001', 1, 1, 1 UNION ALL SELECT '0000100001', 2, 10, 0 UNION ALL SELECT '0000100002', 3, 1, 1
+INSERT INTO branch (branchid, parid, fullname, soncount, deleted) SELECT '00001', '00000', N'库存分支', 0, 0
 INSERT INTO stype (typeid, parid, usercode, fullname, soncount, deleted) SELECT '00001', '00000', 'S01', N'总部', 0, 0
 INSERT INTO stock (typeid, parid, usercode, fullname, soncount, deleted, stypeid)
 SELECT '00001', '00000', 'K01', N'主仓库', 0, 0, '00001' UNION ALL SELECT '00002', '00000', 'K02', N'分仓库', 0, 0, '00001'
@@ -226,14 +233,17 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty)
 SELECT '0000100001', '00001', 100 UNION ALL SELECT '0000100001', '00002', 20 UNION ALL
 SELECT '0000100002', '00001', 35 UNION ALL SELECT '00002', '00002', 8
 INSERT INTO btype (typeid, parid, usercode, fullname, soncount, deleted, price, arlimit, comment, email, tel1, tel2, linkman1, linkman2)
-SELECT '00001', '00000', 'KH', N'客户', 2, 0, 0, 0, '', '', '', '', '', '' UNION ALL
+SELECT '00001', '00000', 'KH', N'客户', 3, 0, 0, 0, '', '', '', '', '', '' UNION ALL
 SELECT '0000100001', '00001', 'KH001', N'网店散客', 0, 0, 1, 0, N'网店默认客户', 'guest@example.com', '13800000001', '', N'张三', '' UNION ALL
 SELECT '0000100002', '00001', 'KH002', N'华南批发部', 0, 0, 2, 5000, N'月结', 'hn@example.com', '13800000002', '020-1234567', N'李四', '' UNION ALL
+SELECT '0000100003', '00001', 'hyklskh', N'会员卡零售客户', 0, 0, 1, 0, N'会员订单的客户', '', '', '', '', '' UNION ALL
 SELECT '00002', '00000', 'GYS', N'供应商', 1, 0, 0, 0, '', '', '', '', '', '' UNION ALL
 SELECT '0000200001', '00002', 'GYS001', N'广州服装厂', 0, 0, 0, 0, N'主要供应商', 'gz@example.com', '13900000001', '', N'王五', ''
+UPDATE btype SET isclient = CASE WHEN typeid LIKE '00001%' THEN 1 ELSE 0 END
 INSERT INTO btype_araptotal (btypeid, artotal, aptotal, ystotal) SELECT '0000100002', 800, 0, 300 UNION ALL SELECT '0000200001', 0, 1200, 0
 INSERT INTO employee (typeid, parid, usercode, fullname, soncount, deleted)
-SELECT '00001', '00000', 'E01', N'网店客服', 0, 0 UNION ALL SELECT '00002', '00000', 'E02', N'销售员', 0, 0
+SELECT '00001', '00000', 'E', N'员工', 2, 0 UNION ALL
+SELECT '0000100001', '00001', 'E01', N'网店客服', 0, 0 UNION ALL SELECT '0000100002', '00001', 'E02', N'销售员', 0, 0
 INSERT INTO department (typeid, parid, usercode, fullname, soncount, deleted)
 SELECT '00001', '00000', 'D01', N'电商部', 0, 0 UNION ALL SELECT '00002', '00000', 'D02', N'门店', 0, 0
 INSERT INTO atype (typeid, fullname, soncount, sysflag) SELECT '00001', N'现金', 0, 0
@@ -241,7 +251,7 @@ INSERT INTO ac_items (nid, usercode, fullname, soncount, isbank, sysrow) SELECT 
 INSERT INTO ptype_stypeprice (stypeid, ptypeid, retailprice, presaleprice1, presaleprice2, presaleprice3, presaleprice4, presaleprice5,
     presaleprice6, presaleprice7, presaleprice8, presaleprice9, presaleprice10)
 SELECT '00001', '0000100001', 58, 54, 49, 47, 0, 0, 0, 0, 0, 0, 0
-INSERT INTO pricetrack_sale (btypeid, ptypeid, stypeid, price, uid) SELECT '0000100002', '0000100001', '00001', 52, 1
+INSERT INTO pricetrack_sale (btypeid, ptypeid, stypeid, price, uid, discountprice) SELECT '0000100002', '0000100001', '00001', 52, 1, 52
 INSERT INTO pricetrack (btypeid, ptypeid, stypeid, saleprice, costprice) SELECT '0000100002', '0000100001', '00001', 52, 30
 INSERT INTO promoteprice (ptypeid, btypeid, startdate, enddate, promoteprice)
 SELECT '0000100002', '0000100001', '2024-01-01', '2030-12-31', 99
@@ -252,7 +262,7 @@ SELECT '2', 'VIP0002', N'钱七', '1', 0, 30, 0, 0, '2024-02-01'
 GO
 INSERT INTO billindex (billcode, billdate, billtype, btypeid, etypeid, ktypeid, dtypeid, stypeid, totalmoney, ntotalmoney, totalqty,
     period, redword, draft, ifcheck, deleted, comment, explain)
-SELECT 'XS-2024-0001', '2024-03-01', 11, '0000100002', '00002', '00001', '00002', '00001', 110, 110, 2, 1, 0, 0, 't', 0, N'门店销售', ''
+SELECT 'XS-2024-0001', '2024-03-01', 11, '0000100002', '0000100002', '00001', '00002', '00001', 110, 110, 2, 1, 0, 0, 't', 0, N'门店销售', ''
 INSERT INTO salebill (billnumberid, ptypeid, ktypeid, stypeid, qty, saleprice, total, ntotal, unitid, itemid, comment)
 SELECT 1, '0000100001', '00001', '00001', 2, 55, 110, 110, 1, 1, ''
 GO

@@ -1,6 +1,3 @@
-using Raldalin.Services.Crm;
-using Raldalin.Models.Model.CrmModel;
-
 namespace Raldalin.Business.Sync.BsCode
 {
     public class CrmGateWay

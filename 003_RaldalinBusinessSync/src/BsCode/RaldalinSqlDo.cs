@@ -224,7 +224,7 @@ ELSE
         /// A null shopid selects the first shop row and leaves ShopInfo.shopid null; returns null
         /// when no row is found.
         /// </summary>
-        public ShopInfo GetShopInfo(IDataBase db, string shopid)
+        public ShopInfo GetShopInfo(IDataBase db, string shopid = null)
         {
             ShopInfo si = new ShopInfo();
             db.AddInParam("shopid", shopid);
@@ -500,31 +500,29 @@ ELSE
                                 db.AddInParam("UnitRate", ((string)tempPi.UnitRate).CheckSingleSpace());
                                 db.AddInParam("UnitRate2", ((string)tempPi.UnitRate2).CheckSingleSpace());
                                 db.AddInParam("UnitRate3", ((string)tempPi.UnitRate3).CheckSingleSpace());
-                                db.AddInParam("Price",((string) tempPi.Price).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice1", ((string) tempPi.PrePrice1).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice2", ((string) tempPi.PrePrice2).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice3", ((string) tempPi.PrePrice3).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice4", ((string) tempPi.PrePrice4).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice5", ((string) tempPi.PrePrice5).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice6", ((string) tempPi.PrePrice6).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice7", ((string) tempPi.PrePrice7).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice8", ((string) tempPi.PrePrice8).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice9",((string) tempPi.PrePrice9).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice10",((string) tempPi.PrePrice10).CheckSingleSpaceToDecimal());
+                                db.AddInParam("Price",tempPi.Price);
+                                db.AddInParam("PrePrice1", tempPi.PrePrice1);
+                                db.AddInParam("PrePrice2", tempPi.PrePrice2);
+                                db.AddInParam("PrePrice3", tempPi.PrePrice3);
+                                db.AddInParam("PrePrice4", tempPi.PrePrice4);
+                                db.AddInParam("PrePrice5", tempPi.PrePrice5);
+                                db.AddInParam("PrePrice6", tempPi.PrePrice6);
+                                db.AddInParam("PrePrice7", tempPi.PrePrice7);
+                                db.AddInParam("PrePrice8", tempPi.PrePrice8);
+                                db.AddInParam("PrePrice9",tempPi.PrePrice9);
+                                db.AddInParam("PrePrice10",tempPi.PrePrice10);
                                 db.AddInParam("Type", ((string)tempPi.Type).CheckSingleSpace());
                                 db.AddInParam("Area", ((string)tempPi.Area).CheckSingleSpace());
                                 db.AddInParam("BarCode", ((string)tempPi.BarCode).CheckSingleSpace());
                                 db.AddInParam("Standard", ((string)tempPi.Standard).CheckSingleSpace());
-                                db.AddInParam("MktPrice",((string) tempPi.MktPrice).CheckSingleSpaceToDecimal());
-                                db.AddInParam("MemberPrice",((string) tempPi.MemberPrice).CheckSingleSpaceToDecimal());
-                                db.AddInParam("CostPrice",((string) tempPi.CostPrice).CheckSingleSpaceToDecimal());
+                                db.AddInParam("MktPrice",tempPi.MktPrice);
+                                db.AddInParam("MemberPrice",tempPi.MemberPrice);
+                                db.AddInParam("CostPrice",tempPi.CostPrice);
                                 db.AddInParam("ColorIdList", tempPi.ColorIdList);
                                 db.AddInParam("SizeIdList", tempPi.SizeIdList);
                                 db.AddInParam("ProductNos", tempPi.ProductNo);
                                 db.AddInParam("PyCode", tempPi.PYCode);
-                                // batchDate is never added in this branch, so the batch relies on
-                                // whatever value an earlier call left in the shared parameter set,
-                                // or on the library's handling of a missing parameter.
+                                db.AddInParam("batchDate", tempPi.batchDate);
                                 db.ExecSQL(str);
                             }
                         }
@@ -578,24 +576,24 @@ ELSE
                                 db.AddInParam("UnitRate", ((string)proInfo.UnitRate).CheckSingleSpace());
                                 db.AddInParam("UnitRate2", ((string)proInfo.UnitRate2).CheckSingleSpace());
                                 db.AddInParam("UnitRate3", ((string)proInfo.UnitRate3).CheckSingleSpace());
-                                db.AddInParam("Price", ((string)proInfo.Price).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice1", ((string)proInfo.PrePrice1).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice2", ((string)proInfo.PrePrice2).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice3", ((string)proInfo.PrePrice3).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice4", ((string)proInfo.PrePrice4).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice5", ((string)proInfo.PrePrice5).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice6", ((string)proInfo.PrePrice6).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice7", ((string)proInfo.PrePrice7).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice8", ((string)proInfo.PrePrice8).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice9", ((string)proInfo.PrePrice9).CheckSingleSpaceToDecimal());
-                                db.AddInParam("PrePrice10", ((string)proInfo.PrePrice10).CheckSingleSpaceToDecimal());
+                                db.AddInParam("Price", proInfo.Price);
+                                db.AddInParam("PrePrice1", proInfo.PrePrice1);
+                                db.AddInParam("PrePrice2", proInfo.PrePrice2);
+                                db.AddInParam("PrePrice3", proInfo.PrePrice3);
+                                db.AddInParam("PrePrice4", proInfo.PrePrice4);
+                                db.AddInParam("PrePrice5", proInfo.PrePrice5);
+                                db.AddInParam("PrePrice6", proInfo.PrePrice6);
+                                db.AddInParam("PrePrice7", proInfo.PrePrice7);
+                                db.AddInParam("PrePrice8", proInfo.PrePrice8);
+                                db.AddInParam("PrePrice9", proInfo.PrePrice9);
+                                db.AddInParam("PrePrice10", proInfo.PrePrice10);
                                 db.AddInParam("Type", ((string)proInfo.Type).CheckSingleSpace());
                                 db.AddInParam("Area", ((string)proInfo.Area).CheckSingleSpace());
                                 db.AddInParam("BarCode", ((string)proInfo.BarCode).CheckSingleSpace());
                                 db.AddInParam("Standard", ((string)proInfo.Standard).CheckSingleSpace());
-                                db.AddInParam("MktPrice", ((string)proInfo.MktPrice).CheckSingleSpaceToDecimal());
-                                db.AddInParam("MemberPrice", ((string)proInfo.MemberPrice).CheckSingleSpaceToDecimal());
-                                db.AddInParam("CostPrice", ((string)proInfo.CostPrice).CheckSingleSpaceToDecimal());
+                                db.AddInParam("MktPrice", proInfo.MktPrice);
+                                db.AddInParam("MemberPrice", proInfo.MemberPrice);
+                                db.AddInParam("CostPrice", proInfo.CostPrice);
                                 db.AddInParam("ColorIdList", proInfo.ColorIdList);
                                 db.AddInParam("SizeIdList", proInfo.SizeIdList);
                                 db.AddInParam("ProductNos", pNo);

@@ -4,13 +4,10 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using Raldalin.Models.Model;
 using Raldalin.Infrastructure.Utilities;
-using Raldalin.Models.Enums;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using System.Text;
-using Raldalin.Infrastructure.Utilities.Enums;
 using System.Linq;
 using System.Xml;
-using ECCentral.Service.CRM;
 using Raldalin.Business.SyncDo;
 
 namespace Raldalin.Business.Sync.BsCode.SyncHelper

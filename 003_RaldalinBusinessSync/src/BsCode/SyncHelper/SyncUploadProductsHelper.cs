@@ -8,7 +8,6 @@ using Raldalin.Business.SyncDo.Interface;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
 using Raldalin.Models.Model;
-using Raldalin.Services.Crm;
 
 
 namespace Raldalin.Business.Sync.BsCode.SyncHelper
