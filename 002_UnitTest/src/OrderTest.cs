@@ -163,7 +163,7 @@ namespace UnitTest
         [TestMethod()]
         public void SyncTaobaoOrderToSoftTest()
         {
-            List<OrderInfo> orders = new EcsServices(si).GetSiteOrders(EcsServices.WebSiteEnum.taobao);
+            List<OrderInfo> orders = new EcsServices(si).GetSiteOrders(EcsServices.WebSiteEnum.Taobao);
             if (orders != null && orders.Count > 0)
             {
 
@@ -174,7 +174,7 @@ namespace UnitTest
                 // The write-back is skipped when the import returns null or an empty string.
                 if (!ValidationHelper.IsNullOrEmpty(strWriteBack) && strWriteBack != "")
                 {
-                    new EcsServices(si).RebackImportedSiteOrders(EcsServices.WebSiteEnum.taobao, strWriteBack);
+                    new EcsServices(si).RebackImportedSiteOrders(EcsServices.WebSiteEnum.Taobao, strWriteBack);
                 }
             }
             else
@@ -189,7 +189,7 @@ namespace UnitTest
         [TestMethod()]
         public void SyncAlibabaOrderToSoftTest()
         {
-            List<OrderInfo> orders = new EcsServices(si).GetSiteOrders(EcsServices.WebSiteEnum.alibaba);
+            List<OrderInfo> orders = new EcsServices(si).GetSiteOrders(EcsServices.WebSiteEnum.Alibaba);
             if (orders != null && orders.Count > 0)
             {
 
@@ -199,7 +199,7 @@ namespace UnitTest
                 string strWriteBack = order.ImportOrder(db, orders, si, "alibaba_");
                 if (!ValidationHelper.IsNullOrEmpty(strWriteBack) && strWriteBack != "")
                 {
-                    new EcsServices(si).RebackImportedSiteOrders(EcsServices.WebSiteEnum.alibaba, strWriteBack);
+                    new EcsServices(si).RebackImportedSiteOrders(EcsServices.WebSiteEnum.Alibaba, strWriteBack);
                 }
             }
             else
@@ -213,7 +213,7 @@ namespace UnitTest
         [TestMethod()]
         public void SyncYiHaoDianOrderToSoftTest()
         {
-            List<OrderInfo> orders = new EcsServices(si).GetSiteOrders(EcsServices.WebSiteEnum.yihaodian);
+            List<OrderInfo> orders = new EcsServices(si).GetSiteOrders(EcsServices.WebSiteEnum.YiHaoDian);
             if (orders != null && orders.Count > 0)
             {
 
@@ -223,7 +223,7 @@ namespace UnitTest
                 string strWriteBack = order.ImportOrder(db, orders, si,"taobao_");
                 if (!ValidationHelper.IsNullOrEmpty(strWriteBack) && strWriteBack != "")
                 {
-                    new EcsServices(si).RebackImportedSiteOrders(EcsServices.WebSiteEnum.taobao, strWriteBack);
+                    new EcsServices(si).RebackImportedSiteOrders(EcsServices.WebSiteEnum.Taobao, strWriteBack);
                 }
             }
             else
@@ -238,7 +238,7 @@ namespace UnitTest
         [TestMethod()]
         public void SyncJingDongOrderToSoftTest()
         {
-            List<OrderInfo> orders = new EcsServices(si).GetSiteOrders(EcsServices.WebSiteEnum.jingdong);
+            List<OrderInfo> orders = new EcsServices(si).GetSiteOrders(EcsServices.WebSiteEnum.JingDong);
             if (orders != null && orders.Count > 0)
             {
 
@@ -248,7 +248,7 @@ namespace UnitTest
                 string strWriteBack = order.ImportOrder(db, orders, si,"taobao_");
                 if (!ValidationHelper.IsNullOrEmpty(strWriteBack) && strWriteBack != "")
                 {
-                    new EcsServices(si).RebackImportedSiteOrders(EcsServices.WebSiteEnum.taobao, strWriteBack);
+                    new EcsServices(si).RebackImportedSiteOrders(EcsServices.WebSiteEnum.Taobao, strWriteBack);
                 }
             }
             else

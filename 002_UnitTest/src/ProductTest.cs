@@ -201,7 +201,7 @@ namespace UnitTest
         public void text1()
         {
             // The timer callback is called directly, with a null state argument.
-            new Raldalin.Business.Sync.SyncHelper.SyncPriceTrack().TimeCallBack(null);
+            new Raldalin.Business.Sync.BsCode.SyncHelper.SyncUploadPriceTrack().TimeCallBack(null);
         }
     }
 

@@ -34,11 +34,12 @@ namespace Raldalin.Infrastructure.Utilities
         }
 
         /// <summary>
-        /// 把 "~/..." 解析为站点内的绝对路径
+        /// 把 "~/..." 解析为站点内的绝对路径；null 为空字符串
         /// </summary>
         public static string ResolveURL(string url)
         {
-            return string.IsNullOrEmpty(url) || !url.StartsWith("~") ? url : VirtualPathUtility.ToAbsolute(url);
+            if (string.IsNullOrEmpty(url)) return string.Empty;
+            return !url.StartsWith("~") ? url : VirtualPathUtility.ToAbsolute(url);
         }
 
         /// <summary>

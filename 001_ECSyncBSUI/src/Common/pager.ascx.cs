@@ -265,7 +265,7 @@ namespace ECSyncBS.UI.Common
         private string GetPage()
         {
             string _page = "page=";
-            if (BaseURL != null && BaseURL.IndexOf('?') > -1)
+            if (BaseURL.IndexOf('?') > -1)
             {
                 _page = "&" + _page;
             }

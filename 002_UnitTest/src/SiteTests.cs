@@ -1,0 +1,121 @@
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
+namespace UnitTest
+{
+    /// <summary>
+    /// 网站（http://127.0.0.1:8088）：登录被拒、退出、未登录转到登录页、每个页面、类别树处理程序
+    /// </summary>
+    [TestClass]
+    public class SiteTests
+    {
+        const string Site = "http://127.0.0.1:8088";
+        static readonly string LoggedIn = "mgr_log_name=" + HttpUtility.UrlEncode(Raldalin.DESEncrypt.DESEncrypt.Encrypt("tester"));
+
+        static HttpWebResponse Request(string path, string cookie, string form = null)
+        {
+            var req = (HttpWebRequest)WebRequest.Create(Site + path);
+            req.AllowAutoRedirect = false;
+            req.Timeout = 120000;
+            if (cookie != null) req.Headers[HttpRequestHeader.Cookie] = cookie;
+            if (form != null)
+            {
+                req.Method = "POST";
+                req.ContentType = "application/x-www-form-urlencoded";
+                byte[] body = Encoding.UTF8.GetBytes(form);
+                using (Stream s = req.GetRequestStream()) s.Write(body, 0, body.Length);
+            }
+            try { return (HttpWebResponse)req.GetResponse(); }
+            catch (WebException e) when (e.Response != null) { return (HttpWebResponse)e.Response; }
+        }
+
+        static string Body(HttpWebResponse res)
+        {
+            using (res) using (var r = new StreamReader(res.GetResponseStream(), Encoding.UTF8)) return r.ReadToEnd();
+        }
+
+        public static IEnumerable<object[]> Pages
+        {
+            get
+            {
+                return Directory.GetFiles(Stand.WebRoot, "*.aspx", SearchOption.AllDirectories)
+                    .Select(f => f.Substring(Stand.WebRoot.Length).Replace('\\', '/'))
+                    .Where(p => !p.StartsWith("/bin/") && !p.StartsWith("/obj/") && !p.StartsWith("/ui/") && p != "/logout.aspx")
+                    .OrderBy(p => p).Select(p => new object[] { p });
+            }
+        }
+
+        /// <summary>
+        /// 登录：授权服务拒绝，提示其消息，不发登录 cookie
+        /// </summary>
+        [TestMethod]
+        public void LoginIsRefused()
+        {
+            string page = Body(Request("/Default.aspx", null));
+            string form = string.Join("&", Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
+                .Select(m => m.Groups[1].Value + "=" + HttpUtility.UrlEncode(HttpUtility.HtmlDecode(m.Groups[2].Value))))
+                + "&UserName=admin&Password=admin&btnLogin=" + HttpUtility.UrlEncode("登录");
+            HttpWebResponse res = Request("/Default.aspx", null, form);
+            string cookie = res.Headers[HttpResponseHeader.SetCookie] ?? "";
+            Assert.AreEqual(HttpStatusCode.OK, res.StatusCode);
+            StringAssert.Contains(Body(res), "用户名或密码错误");
+            Assert.IsFalse(cookie.Contains("mgr_log_name=") && !cookie.Contains("mgr_log_name=;"), cookie);
+        }
+
+        /// <summary>
+        /// 退出：清掉登录 cookie，回到登录页
+        /// </summary>
+        [TestMethod]
+        public void LogoutClearsCookie()
+        {
+            HttpWebResponse res = Request("/logout.aspx", LoggedIn);
+            res.Close();
+            Assert.AreEqual(HttpStatusCode.Found, res.StatusCode);
+            StringAssert.EndsWith(res.Headers[HttpResponseHeader.Location], "/Default.aspx");
+            StringAssert.Contains(res.Headers[HttpResponseHeader.SetCookie], "mgr_log_name=;");
+        }
+
+        /// <summary>
+        /// 未登录打开主页转到登录页
+        /// </summary>
+        [TestMethod]
+        public void IndexNeedsLogin()
+        {
+            HttpWebResponse res = Request("/UI/index.aspx", null);
+            res.Close();
+            Assert.AreEqual(HttpStatusCode.Found, res.StatusCode);
+            StringAssert.EndsWith(res.Headers[HttpResponseHeader.Location], "/Default.aspx");
+        }
+
+        /// <summary>
+        /// 登录后每个页面都打得开，没有服务器错误
+        /// </summary>
+        [DataTestMethod]
+        [DynamicData(nameof(Pages))]
+        public void PageOpens(string page)
+        {
+            HttpWebResponse res = Request(page, LoggedIn);
+            HttpStatusCode status = res.StatusCode;
+            string body = Body(res);
+            Assert.AreEqual(HttpStatusCode.OK, status, body);
+            Assert.IsFalse(body.Contains("Server Error") || body.Contains("Exception"), body);
+        }
+
+        /// <summary>
+        /// 类别树：进销存商品类别的 ztree 数据
+        /// </summary>
+        [TestMethod]
+        public void ProductClassTreeHandler()
+        {
+            string body = Body(Request("/UI/Product/productclass.ashx", LoggedIn, "type=getallproductclass"));
+            StringAssert.Contains(body, "id:\"00001\"");
+            StringAssert.Contains(body, "服装");
+        }
+    }
+}
