@@ -105,10 +105,11 @@ namespace SyncDBtool
         public static string GetSoftTypeByVersionName(string versionName)
         {
             // Order matters: the first substring match wins, so a name holding both "A8" and "V3"
-            // maps to A8. Matching is case-sensitive, and a null versionName throws.
+            // maps to A8; "ERP V3" keeps other series' "V3.x" versions out of V3. Matching is
+            // case-sensitive, and a null versionName throws.
             if (versionName.Contains("A8"))
                 return "A8";
-            if (versionName.Contains("V3"))
+            if (versionName.Contains("ERP V3"))
                 return "V3";
             if (versionName.Contains("服装"))
                 return "FZ";
