@@ -2,8 +2,7 @@
 // Stands in for the web shop's SOAP interface {shopurl}/ECSync/index.asmx (operation RouterRest).
 // It checks app_key and sign (rule of CommonDo.CreateSign) against the key/secret in ../Web.config, appends every call
 // with its params to App_Data/<method>.log (uploads and write-backs), and answers with the file App_Data/<method>.xml
-// that a tester put there. Without that file an upload (xml param) is answered with what was uploaded, any other call
-// with an empty result (RetCount, RowCount, PageCount 0). GetUserCount never grants a licence.
+// that a tester put there. Without that file it answers an empty result (RetCount, RowCount, PageCount 0). GetUserCount never grants a licence.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -43,9 +42,7 @@ public class ECSyncServer : WebService
         if (method == "GetUserCount") // no licence from here: Status 0, no dealerLimit
             return "<UserCounts><UserCount><totalUser></totalUser><existingUser>0</existingUser><Status>0</Status></UserCount></UserCounts>";
         string answer = Path.Combine(dir, method + ".xml");
-        if (File.Exists(answer)) return File.ReadAllText(answer);
-        string xml; // an upload without a prepared answer is taken as it is: the shop hands back what it kept
-        return dic.TryGetValue("xml", out xml) ? xml : "<Result><RetCount>0</RetCount><RowCount>0</RowCount><PageCount>0</PageCount></Result>";
+        return File.Exists(answer) ? File.ReadAllText(answer) : "<Result><RetCount>0</RetCount><RowCount>0</RowCount><PageCount>0</PageCount></Result>";
     }
 
     // MD5 over secret + sorted key+value pairs (empty values skipped) + secret, upper-case hex, as CommonDo.CreateSign.
