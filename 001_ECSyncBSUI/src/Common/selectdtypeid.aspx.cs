@@ -87,9 +87,8 @@ namespace ECSyncBS.UI.Common
                 {
                     IDataBase db = DatabaseContext.GetSoftDB();
                     IConfig ys = ECSyncFactory.GetConfig();
-                    // The parent's ParID is resolved with the Btype lookup.
-                    BtypeInfo btype = ys.GetBtypeInfoByBTypeID(db, hidparentid.Value.Trim());
-                    string mm = btype.ParID;
+                    DtypeInfo dtype = ys.GetDtypeInfoByDTypeID(db, hidparentid.Value.Trim());
+                    string mm = dtype.ParID;
                     hidparentid.Value = mm;
                 }
             }

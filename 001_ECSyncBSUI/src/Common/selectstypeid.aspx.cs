@@ -96,10 +96,8 @@ namespace ECSyncBS.UI.Common
                 {
                     IDataBase db = DatabaseContext.GetSoftDB();
                     IConfig ys = ECSyncFactory.GetConfig();
-                    // The parent is resolved through the Btype lookup with the untrimmed hidden
-                    // value, even though the call above used the trimmed one.
-                    BtypeInfo btype = ys.GetBtypeInfoByBTypeID(db, hidparentid.Value);
-                    string mm = btype.ParID;
+                    StypeInfo stype = ys.GetStypeInfoBySTypeID(db, hidparentid.Value.Trim());
+                    string mm = stype.ParID;
                     hidparentid.Value = mm;
                 }
             }

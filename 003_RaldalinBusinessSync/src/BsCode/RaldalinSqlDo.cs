@@ -415,6 +415,14 @@ ELSE
         }
 
         /// <summary>
+        /// decimal.MaxValue is EcsServices.ChangeValuesByConfig's "no value" marker: stored as NULL
+        /// </summary>
+        private static object NoValueToNull(decimal price)
+        {
+            return price == decimal.MaxValue ? (object)DBNull.Value : price;
+        }
+
+        /// <summary>
         /// Records the result of a product upload: notsucbtypeids is either a failure marker, an
         /// "ok|" prefix followed by the ids that failed, or the service's XML reply with one
         /// Product node per item.
@@ -500,24 +508,24 @@ ELSE
                                 db.AddInParam("UnitRate", ((string)tempPi.UnitRate).CheckSingleSpace());
                                 db.AddInParam("UnitRate2", ((string)tempPi.UnitRate2).CheckSingleSpace());
                                 db.AddInParam("UnitRate3", ((string)tempPi.UnitRate3).CheckSingleSpace());
-                                db.AddInParam("Price",tempPi.Price);
-                                db.AddInParam("PrePrice1", tempPi.PrePrice1);
-                                db.AddInParam("PrePrice2", tempPi.PrePrice2);
-                                db.AddInParam("PrePrice3", tempPi.PrePrice3);
-                                db.AddInParam("PrePrice4", tempPi.PrePrice4);
-                                db.AddInParam("PrePrice5", tempPi.PrePrice5);
-                                db.AddInParam("PrePrice6", tempPi.PrePrice6);
-                                db.AddInParam("PrePrice7", tempPi.PrePrice7);
-                                db.AddInParam("PrePrice8", tempPi.PrePrice8);
-                                db.AddInParam("PrePrice9",tempPi.PrePrice9);
-                                db.AddInParam("PrePrice10",tempPi.PrePrice10);
+                                db.AddInParam("Price",NoValueToNull(tempPi.Price));
+                                db.AddInParam("PrePrice1", NoValueToNull(tempPi.PrePrice1));
+                                db.AddInParam("PrePrice2", NoValueToNull(tempPi.PrePrice2));
+                                db.AddInParam("PrePrice3", NoValueToNull(tempPi.PrePrice3));
+                                db.AddInParam("PrePrice4", NoValueToNull(tempPi.PrePrice4));
+                                db.AddInParam("PrePrice5", NoValueToNull(tempPi.PrePrice5));
+                                db.AddInParam("PrePrice6", NoValueToNull(tempPi.PrePrice6));
+                                db.AddInParam("PrePrice7", NoValueToNull(tempPi.PrePrice7));
+                                db.AddInParam("PrePrice8", NoValueToNull(tempPi.PrePrice8));
+                                db.AddInParam("PrePrice9",NoValueToNull(tempPi.PrePrice9));
+                                db.AddInParam("PrePrice10",NoValueToNull(tempPi.PrePrice10));
                                 db.AddInParam("Type", ((string)tempPi.Type).CheckSingleSpace());
                                 db.AddInParam("Area", ((string)tempPi.Area).CheckSingleSpace());
                                 db.AddInParam("BarCode", ((string)tempPi.BarCode).CheckSingleSpace());
                                 db.AddInParam("Standard", ((string)tempPi.Standard).CheckSingleSpace());
-                                db.AddInParam("MktPrice",tempPi.MktPrice);
-                                db.AddInParam("MemberPrice",tempPi.MemberPrice);
-                                db.AddInParam("CostPrice",tempPi.CostPrice);
+                                db.AddInParam("MktPrice",NoValueToNull(tempPi.MktPrice));
+                                db.AddInParam("MemberPrice",NoValueToNull(tempPi.MemberPrice));
+                                db.AddInParam("CostPrice",NoValueToNull(tempPi.CostPrice));
                                 db.AddInParam("ColorIdList", tempPi.ColorIdList);
                                 db.AddInParam("SizeIdList", tempPi.SizeIdList);
                                 db.AddInParam("ProductNos", tempPi.ProductNo);
@@ -576,24 +584,24 @@ ELSE
                                 db.AddInParam("UnitRate", ((string)proInfo.UnitRate).CheckSingleSpace());
                                 db.AddInParam("UnitRate2", ((string)proInfo.UnitRate2).CheckSingleSpace());
                                 db.AddInParam("UnitRate3", ((string)proInfo.UnitRate3).CheckSingleSpace());
-                                db.AddInParam("Price", proInfo.Price);
-                                db.AddInParam("PrePrice1", proInfo.PrePrice1);
-                                db.AddInParam("PrePrice2", proInfo.PrePrice2);
-                                db.AddInParam("PrePrice3", proInfo.PrePrice3);
-                                db.AddInParam("PrePrice4", proInfo.PrePrice4);
-                                db.AddInParam("PrePrice5", proInfo.PrePrice5);
-                                db.AddInParam("PrePrice6", proInfo.PrePrice6);
-                                db.AddInParam("PrePrice7", proInfo.PrePrice7);
-                                db.AddInParam("PrePrice8", proInfo.PrePrice8);
-                                db.AddInParam("PrePrice9", proInfo.PrePrice9);
-                                db.AddInParam("PrePrice10", proInfo.PrePrice10);
+                                db.AddInParam("Price", NoValueToNull(proInfo.Price));
+                                db.AddInParam("PrePrice1", NoValueToNull(proInfo.PrePrice1));
+                                db.AddInParam("PrePrice2", NoValueToNull(proInfo.PrePrice2));
+                                db.AddInParam("PrePrice3", NoValueToNull(proInfo.PrePrice3));
+                                db.AddInParam("PrePrice4", NoValueToNull(proInfo.PrePrice4));
+                                db.AddInParam("PrePrice5", NoValueToNull(proInfo.PrePrice5));
+                                db.AddInParam("PrePrice6", NoValueToNull(proInfo.PrePrice6));
+                                db.AddInParam("PrePrice7", NoValueToNull(proInfo.PrePrice7));
+                                db.AddInParam("PrePrice8", NoValueToNull(proInfo.PrePrice8));
+                                db.AddInParam("PrePrice9", NoValueToNull(proInfo.PrePrice9));
+                                db.AddInParam("PrePrice10", NoValueToNull(proInfo.PrePrice10));
                                 db.AddInParam("Type", ((string)proInfo.Type).CheckSingleSpace());
                                 db.AddInParam("Area", ((string)proInfo.Area).CheckSingleSpace());
                                 db.AddInParam("BarCode", ((string)proInfo.BarCode).CheckSingleSpace());
                                 db.AddInParam("Standard", ((string)proInfo.Standard).CheckSingleSpace());
-                                db.AddInParam("MktPrice", proInfo.MktPrice);
-                                db.AddInParam("MemberPrice", proInfo.MemberPrice);
-                                db.AddInParam("CostPrice", proInfo.CostPrice);
+                                db.AddInParam("MktPrice", NoValueToNull(proInfo.MktPrice));
+                                db.AddInParam("MemberPrice", NoValueToNull(proInfo.MemberPrice));
+                                db.AddInParam("CostPrice", NoValueToNull(proInfo.CostPrice));
                                 db.AddInParam("ColorIdList", proInfo.ColorIdList);
                                 db.AddInParam("SizeIdList", proInfo.SizeIdList);
                                 db.AddInParam("ProductNos", pNo);
