@@ -26,7 +26,9 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
             #region
 
             // The parameter is registered on db before the SQL text is chosen. Both SQL variants
-            // reference @parid, so the parameter must be in place whichever branch runs.
+            // reference @parid, so the parameter must be in place whichever branch runs. The picker
+            // asks for a branch's children as "<id>|select": only the id before '|' is bound.
+            parid = parid.Split('|')[0];
             db.AddInParam("parid", parid);
 
             string sql = "";

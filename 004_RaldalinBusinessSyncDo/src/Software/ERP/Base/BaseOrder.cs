@@ -2449,9 +2449,9 @@ delete from [EcShopSyncOrder] where orderid='''+a1.billcode
                                 case when a.orderstate=1 then '已完成'  when c.IfAudit=0 then '未处理' when c.IfAudit=1 then '已审核' else '未处理' end as 订单状态,a.comment as 订单摘要";
                 }
             }
-            // Only orders downloaded by this tool are listed, identified by the "366ec_" or
+            // Only orders downloaded by this tool are listed, identified by the "gallelia_" or
             // "taobao_" code markers.
-            db.AddFilter("(a.Billcode  like '%366ec_%' or a.Billcode  like '%taobao_%')");
+            db.AddFilter("(a.Billcode  like '%gallelia_%' or a.Billcode  like '%taobao_%')");
             db.AddWhereByTextBox("a.Billcode", no, QueryOperator.Like);
             db.SortColumnNames = "a.BillDate desc";
             DataTable customTable = db.GetResultToTable(current_page, out rowCount, out pageCount);
@@ -2651,7 +2651,7 @@ delete from [EcShopSyncOrder] where orderid='''+a1.billcode
             // The pair is matched by concatenating order code and bill code, the same key format
             // the finished-order query writes into the temp table.
             db.AddFilter("d1.billcode + a1.BillCode NOT IN (SELECT  orderid + billnumid AS num FROM    EcShopSyncOrderTemp )");
-            db.AddFilter("d1.billcode LIKE '%366ec_%' OR d1.Comment LIKE '%366ec_%'");
+            db.AddFilter("d1.billcode LIKE '%gallelia_%' OR d1.Comment LIKE '%gallelia_%'");
             db.SortColumnNames = "a1.posttime asc";
             DataTable orderTable = db.GetResultToTable(current_page, out rowCount, out pageCount);
             if (orderTable == null || orderTable.Rows.Count == 0)
@@ -2688,7 +2688,7 @@ delete from [EcShopSyncOrder] where orderid='''+a1.billcode
             db.AddFilter("a.billcode not in (select orderid from EcShopSyncOrderTemp)");
             db.AddFilter("a.billtype=11");
             db.AddFilter("a.ifcheck='t'");
-            db.AddFilter("a.billcode LIKE '%366ec_%' OR a.Comment LIKE '%366ec_%'");
+            db.AddFilter("a.billcode LIKE '%gallelia_%' OR a.Comment LIKE '%gallelia_%'");
             db.SortColumnNames = "a.posttime asc";
             DataTable orderTable = db.GetResultToTable(current_page, out rowCount, out pageCount);
             if (orderTable == null || orderTable.Rows.Count == 0)
