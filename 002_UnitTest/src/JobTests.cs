@@ -1,5 +1,6 @@
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Raldalin.Business.Sync;
+using Raldalin.Business.Sync.BsCode;
 using Raldalin.Business.Sync.BsCode.SyncHelper;
 using Raldalin.Business.SyncDo;
 using Raldalin.Infrastructure.Utilities;
@@ -32,11 +33,6 @@ INSERT INTO ptype_price (ptypeid, retailprice, topsaleprice, prebuyprice1, presa
 INSERT INTO ptype_units_ext (ptypeid, unitsid, rate, isdefaultunit) VALUES ('0000100099', 1, 1, 1)
 INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7)";
 
-        /// <summary>
-        /// 商品 UTP099 已上传到网店（EcShopSyncUpLoadProducts 中有它）
-        /// </summary>
-        const string OwnProductUploaded = "INSERT INTO EcShopSyncUpLoadProducts (PtypeID, ProductNo, ProductName) VALUES ('0000100099', 'UTP099', N'测试商品')";
-
         static void Exec(string sql)
         {
             Assert.IsTrue(DatabaseContext.GetSoftDB().ExecSQL(sql), sql);
@@ -47,6 +43,11 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
             IDataBase db = DatabaseContext.GetSoftDB();
             db.AddInParam("code", code);
             return db.GetString(sql);
+        }
+
+        static EcsServices Shop()
+        {
+            return new EcsServices(new RaldalinSqlDo().GetShopInfo(DatabaseContext.GetSoftDB()));
         }
 
         static bool Wait(Func<bool> done)
@@ -117,12 +118,13 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
             string id = "UT" + DateTime.Now.Ticks;
             using (Stand s = new Stand())
             {
-                s.Answer("GetOrders", "<Result><RetCount>1</RetCount><Trades>" + string.Format(Trade, id, 1) + "</Trades></Result>");
+                s.Place("Orders", "<Trades>" + string.Format(Trade, id, 1) + "</Trades>");
                 new SyncOrderHelper().TimeCallBack(null);
                 int bills = int.Parse(Count("select count(1) from OrderIndex where billcode=@code", "gallelia_" + id))
                     + int.Parse(Count("select count(1) from BillIndex where billcode=@code", "gallelia_" + id));
                 Assert.AreEqual(1, bills, "订单没有导入进销存");
                 StringAssert.Contains(s.Calls("Update_Suc_Orders"), id);
+                Assert.IsNull(Shop().GetOrders(), "回写过的订单网店又给了");
             }
         }
 
@@ -136,10 +138,11 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
             using (Stand s = new Stand())
             {
                 string rid = DateTime.Now.Ticks.ToString();
-                s.Answer("GetTuiHuoRequests", "<Result><RetCount>1</RetCount><Trades>" + string.Format(Trade, id, rid) + "</Trades></Result>");
+                s.Place("Returns", "<Trades>" + string.Format(Trade, id, rid) + "</Trades>");
                 new SyncTuiHuodanHelper().TimeCallBack(null);
                 Assert.AreEqual("1", Count("select count(1) from BillIndex where billcode=@code", "galleliaTH_" + id + "_" + rid), "退货单没有导入进销存");
                 StringAssert.Contains(s.Calls("Update_Suc_ImportTuiHuodan"), rid);
+                Assert.IsNull(Shop().GetTuiHuodanOrders(), "退货单没有回写");
             }
         }
 
@@ -154,6 +157,7 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
                 Exec(OwnProduct);
                 new SyncUploadProductsHelper().TimeCallBack(null);
                 StringAssert.Contains(s.Calls("UploadProductInfo"), "UTP099");
+                Assert.AreEqual("1", Count("select count(1) from EcShopSyncUpLoadProducts where PtypeID=@code", "0000100099"), "网店确认的商品没有记录");
             }
         }
 
@@ -170,6 +174,8 @@ INSERT INTO employee (typeid, parid, usercode, fullname, soncount, deleted) VALU
                 new SyncSupplyHelper().TimeCallBack(null);
                 StringAssert.Contains(s.Calls("UpLoadUser"), "UTS099");
                 StringAssert.Contains(s.Calls("UpLoadEmployee"), "UTE099");
+                Assert.AreEqual("1", Count("select count(1) from EcShopSupply where CardID=@code", "0000200099"), "网店确认的供应商没有记录");
+                Assert.AreEqual("1", Count("select count(1) from EcShopEmployee where CardID=@code", "0000100099"), "网店确认的职员没有记录");
             }
         }
 
@@ -181,10 +187,12 @@ INSERT INTO employee (typeid, parid, usercode, fullname, soncount, deleted) VALU
         {
             using (Stand s = new Stand())
             {
-                Exec(OwnProduct + "\n" + OwnProductUploaded + "\nINSERT INTO stock (typeid, parid, usercode, fullname, soncount, deleted, stypeid) VALUES ('00099', '00000', 'UTK099', N'测试仓库', 0, 0, '00001')");
+                Exec(OwnProduct + "\nINSERT INTO stock (typeid, parid, usercode, fullname, soncount, deleted, stypeid) VALUES ('00099', '00000', 'UTK099', N'测试仓库', 0, 0, '00001')");
+                new SyncUploadProductsHelper().TimeCallBack(null);
                 new SyncStockHelper().TimeCallBack(null);
                 StringAssert.Contains(s.Calls("UpLoadStock"), "UTK099");
                 StringAssert.Contains(s.Calls("UpdateQty"), "UTP099");
+                Assert.AreEqual("1", Count("select count(1) from EcShopStock where KtypeID=@code", "00099"), "网店确认的仓库没有记录");
             }
         }
 
@@ -210,10 +218,10 @@ INSERT INTO employee (typeid, parid, usercode, fullname, soncount, deleted) VALU
         {
             using (Stand s = new Stand())
             {
-                Exec(OwnProduct + "\n" + OwnProductUploaded + @"
+                Exec(OwnProduct + @"
 INSERT INTO EcShopCustomer (CardID, UserCode, UserName) VALUES ('0000100002', 'KH002', N'华南批发部')
 INSERT INTO pricetrack_sale (btypeid, ptypeid, stypeid, price, uid) VALUES ('0000100002', '0000100099', '00001', 9, 1)");
-                s.Answer("UpLoadPriceTrack", "<RetPriceTracks><RetPriceTrack><RetPtypeID>0000100099</RetPtypeID><Status>0</Status></RetPriceTrack></RetPriceTracks>");
+                new SyncUploadProductsHelper().TimeCallBack(null);
                 new SyncUploadPriceTrack().TimeCallBack(null);
                 StringAssert.Contains(s.WaitCalls("UpLoadPriceTrack"), "UTP099");
                 Assert.IsTrue(Wait(() => Count("select count(1) from EcShopPriceTrack where PtypeID=@code", "0000100099") == "1"), "价格跟踪没有记录");

@@ -6,7 +6,7 @@ using System.Text;
 namespace UnitTest
 {
     /// <summary>
-    /// 测试现场：保存数据库文件和网店替身各方法日志的长度，结束时还原数据库、删掉放进去的网店应答
+    /// 测试现场：保存数据库文件、网店替身存的数据和各方法日志的长度，结束时还原数据库和网店数据
     /// </summary>
     public sealed class Stand : IDisposable
     {
@@ -16,22 +16,21 @@ namespace UnitTest
 
         readonly byte[] db = File.ReadAllBytes(DbFile);
         readonly Dictionary<string, long> logs;
-        readonly List<string> answers = new List<string>();
+        readonly Dictionary<string, byte[]> shop;
 
         public Stand()
         {
             Directory.CreateDirectory(ShopData);
             logs = Directory.GetFiles(ShopData, "*.log").ToDictionary(f => Path.GetFileNameWithoutExtension(f), f => new FileInfo(f).Length);
+            shop = Directory.GetFiles(ShopData, "*.xml").ToDictionary(f => f, f => File.ReadAllBytes(f));
         }
 
         /// <summary>
-        /// 网店对 method 的应答
+        /// 放进网店自己的数据（如 Orders、Returns：顾客下的订单、退货）
         /// </summary>
-        public void Answer(string method, string xml)
+        public void Place(string kind, string xml)
         {
-            string file = Path.Combine(ShopData, method + ".xml");
-            File.WriteAllText(file, xml);
-            answers.Add(file);
+            File.WriteAllText(Path.Combine(ShopData, kind + ".xml"), xml);
         }
 
         /// <summary>
@@ -58,7 +57,8 @@ namespace UnitTest
 
         public void Dispose()
         {
-            foreach (string file in answers) File.Delete(file);
+            foreach (string file in Directory.GetFiles(ShopData, "*.xml")) if (!shop.ContainsKey(file)) File.Delete(file);
+            foreach (var file in shop) File.WriteAllBytes(file.Key, file.Value);
             File.WriteAllBytes(DbFile, db);
         }
     }

@@ -226,14 +226,9 @@ namespace UnitTest
             styleInfoList = config.GetStypeInfoList(db);
             if (styleInfoList != null && styleInfoList.Count > 0)
             {
-                // The shop stand-in answers with the categories it keeps, put in place here.
-                string answer = System.IO.Path.Combine(Stand.ShopData, "UpdateStypeInfo.xml");
-                System.IO.File.WriteAllText(answer, new XElement("Stypes", styleInfoList.ConvertAll(s => new XElement("Stype", new XElement("TypeID", s.StypeID),
-                    new XElement("UserCode", s.SUserCode), new XElement("FullName", s.SFullName), new XElement("ParID", s.ParID), new XElement("SonCount", s.Soncount), new XElement("Status", s.Status)))).ToString());
                 // Price categories are uploaded first, because the prices uploaded in the next
                 // test refer to them.
                 List<StypeInfo> styleInfoListTo = new EcsServices(si).UpLoadStype(styleInfoList);
-                System.IO.File.Delete(answer);
                 Assert.IsTrue(styleInfoListTo != null && styleInfoListTo.Count > 0);
                 // The server's returned list, not the local one, is written back, so any
                 // server-side identifiers are recorded.
