@@ -1,6 +1,7 @@
 // Stands in for SQL Server (System.Data.SqlClient) here: an ADO.NET provider over SQLite (Mono.Data.Sqlite).
 // The connection string's Initial Catalog picks the file <folder of SqlServerStandIn.exe>/../App_Data/<name>.db;
 // each command rewrites the T-SQL the jobs send into SQLite and fails, as a server would, on what it doesn't understand.
+// Like a server it lets a connection write while another connection's transaction is open (see StandInTransaction).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -26,6 +27,7 @@ namespace SqlServerStandIn
     public sealed class StandInConnection : DbConnection
     {
         internal SqliteConnection Inner;
+        internal string FileName;
         string connStr = "", database = "", dataSource = "";
 
         public StandInConnection() { }
@@ -57,7 +59,7 @@ namespace SqlServerStandIn
 
         public override void Open()
         {
-            string file = Path.Combine(DataFolder, database + ".db");
+            string file = FileName = Path.Combine(DataFolder, database + ".db");
             if (database.Length == 0 || (!CreateIfMissing && !File.Exists(file)))
                 throw new StandInException("Cannot open database \"" + database + "\" requested by the login. The login failed.");
             Directory.CreateDirectory(DataFolder);
@@ -85,15 +87,42 @@ namespace SqlServerStandIn
         protected override DbCommand CreateDbCommand() { return new StandInCommand { Connection = this }; }
     }
 
+    /// <summary>
+    /// A transaction (SQLite BEGIN IMMEDIATE: one open transaction a file). SQLite locks the whole file, a server only rows:
+    /// so while it is open, other connections of this program without a transaction run their statements on its connection
+    /// (StandInCommand.Run), and their writes, kept here, are run again after a rollback so that they stay.
+    /// </summary>
     public sealed class StandInTransaction : DbTransaction
     {
-        readonly StandInConnection conn;
+        static readonly Dictionary<string, StandInTransaction> open = new Dictionary<string, StandInTransaction>();
+        internal readonly StandInConnection Conn;
         internal readonly SqliteTransaction Inner;
-        internal StandInTransaction(StandInConnection c, SqliteTransaction t) { conn = c; Inner = t; }
-        protected override DbConnection DbConnection { get { return conn; } }
+        internal readonly List<SqliteCommand> Others = new List<SqliteCommand>();
+        internal StandInTransaction(StandInConnection c, SqliteTransaction t) { Conn = c; Inner = t; lock (open) open[c.FileName] = this; }
+        /// <summary>The open transaction of another connection on c's file, or null.</summary>
+        internal static StandInTransaction Of(StandInConnection c)
+        {
+            StandInTransaction t;
+            lock (open) return open.TryGetValue(c.FileName, out t) && t.Conn != c ? t : null;
+        }
+        void End()
+        {
+            StandInTransaction t;
+            lock (open) if (open.TryGetValue(Conn.FileName, out t) && t == this) open.Remove(Conn.FileName);
+        }
+        protected override DbConnection DbConnection { get { return Conn; } }
         public override IsolationLevel IsolationLevel { get { return IsolationLevel.ReadCommitted; } }
-        public override void Commit() { Inner.Commit(); }
-        public override void Rollback() { Inner.Rollback(); }
+        public override void Commit() { lock (Conn) { End(); Inner.Commit(); } }
+        public override void Rollback()
+        {
+            lock (Conn)
+            {
+                End();
+                Inner.Rollback();
+                foreach (var c in Others) { c.Transaction = null; c.ExecuteNonQuery(); }
+            }
+        }
+        protected override void Dispose(bool disposing) { if (disposing) lock (Conn) End(); base.Dispose(disposing); }
     }
 
     public sealed class StandInException : DbException
@@ -105,7 +134,7 @@ namespace SqlServerStandIn
     {
         readonly SqliteCommand holder = new SqliteCommand(); // only its parameter collection is used
         StandInConnection conn;
-        StandInTransaction tx;
+        StandInTransaction tx, via;
         Dictionary<string, object> vars;
         List<DataTable> results;
         int affected;
@@ -145,7 +174,18 @@ namespace SqlServerStandIn
             affected = 0;
             var t = Lex(CommandText ?? "");
             int i = 0;
-            Exec(ParseBlock(t, ref i, false));
+            var block = ParseBlock(t, ref i, false);
+            for (;;)
+            {
+                // another connection's transaction open on this file: run on its connection, as a server would not wait
+                via = tx == null ? StandInTransaction.Of(conn) : null;
+                lock (via != null ? via.Conn : conn)
+                {
+                    if (via != null && via != StandInTransaction.Of(conn)) continue;
+                    Exec(block);
+                    return;
+                }
+            }
         }
 
         // ---------- execution ----------
@@ -203,9 +243,9 @@ namespace SqlServerStandIn
 
         void Query(string sql, List<DataTable> into)
         {
-            using (var c = new SqliteCommand(sql, conn.Inner))
+            using (var c = new SqliteCommand(sql, (via != null ? via.Conn : conn).Inner))
             {
-                if (tx != null) c.Transaction = tx.Inner;
+                if (tx != null || via != null) c.Transaction = (via ?? tx).Inner;
                 foreach (var w in Lex(sql).Where(w => w.StartsWith("@")).Distinct())
                 {
                     object v;
@@ -218,6 +258,7 @@ namespace SqlServerStandIn
                     r.Close();
                     affected += Math.Max(0, r.RecordsAffected);
                 }
+                if (via != null && !sql.StartsWith("SELECT", StringComparison.OrdinalIgnoreCase)) via.Others.Add((SqliteCommand)c.Clone());
             }
         }
 

@@ -1,5 +1,5 @@
 -- Stands in for the ERP database of version ERP_A8_V97 (SQL Server): its tables with only the columns the code of
--- that version (V97 -> V96 -> V95 -> V94 -> V93 -> ERP Base) reads or writes, and a few rows. T-SQL; run with
+-- that version (V97 -> V96 -> V95 -> V94 -> V93 -> ERP Base -> Software base) reads or writes, and a few rows. T-SQL; run with
 -- mono bin/SqlServerStandIn.exe ERPDB erp_a8_v97.sql (stubs/setup.sh does it). Ids follow the ERP's 5-digit tree codes.
 CREATE TABLE [dbo].[billindex] (
     [orderid] int NULL, [ptypeid] varchar(50) NULL, [posttime] datetime NULL,
@@ -55,7 +55,7 @@ CREATE TABLE [dbo].[btype_araptotal] (
     NULL)
 GO
 CREATE TABLE [dbo].[stock] (
-    [deleted] int NULL, [fullname] varchar(50) NULL, [parid] varchar(50) NULL, [soncount] int NULL, [stypeid]
+    [branchid] varchar(50) NULL, [deleted] int NULL, [fullname] varchar(50) NULL, [parid] varchar(50) NULL, [soncount] int NULL, [stypeid]
     varchar(50) NULL, [typeid] varchar(50) NULL, [usercode] varchar(50) NULL)
 GO
 CREATE TABLE [dbo].[employee] (
@@ -202,6 +202,9 @@ CREATE TABLE [dbo].[auditingflowset] (
     [billtype] int NULL, [ifuse] int NULL
 )
 GO
+CREATE TABLE [dbo].[auditingbill] (
+    [billnumberid] int NULL, [ifaudit] int NULL)
+GO
 CREATE TABLE [dbo].[branch] (
     [branchid] varchar(50) NULL, [deleted] int NULL, [fullname] varchar(50) NULL, [parid] varchar(50) NULL,
     [soncount] int NULL)
@@ -224,10 +227,11 @@ UPDATE ptype SET baseunitid = 1, saleunitid = 1 WHERE typeid = '0000100001'
 UPDATE ptype SET baseunitid = 3, saleunitid = 3 WHERE typeid = '0000100002'
 INSERT INTO ptype_units (unitsid, fullname) SELECT 1, N'件' UNION ALL SELECT 2, N'箱' UNION ALL SELECT 3, N'条'
 INSERT INTO ptype_units_ext (ptypeid, unitsid, rate, isdefaultunit) SELECT '0000100001', 1, 1, 1 UNION ALL SELECT '0000100001', 2, 10, 0 UNION ALL SELECT '0000100002', 3, 1, 1
-INSERT INTO branch (branchid, parid, fullname, soncount, deleted) SELECT '00001', '00000', N'库存分支', 0, 0
+INSERT INTO branch (branchid, parid, fullname, soncount, deleted)
+SELECT '00001', '00000', N'总部', 1, 0 UNION ALL SELECT '0000100001', '00001', N'库存分支', 0, 0
 INSERT INTO stype (typeid, parid, usercode, fullname, soncount, deleted) SELECT '00001', '00000', 'S01', N'总部', 0, 0
-INSERT INTO stock (typeid, parid, usercode, fullname, soncount, deleted, stypeid)
-SELECT '00001', '00000', 'K01', N'主仓库', 0, 0, '00001' UNION ALL SELECT '00002', '00000', 'K02', N'分仓库', 0, 0, '00001'
+INSERT INTO stock (typeid, parid, usercode, fullname, soncount, deleted, stypeid, branchid)
+SELECT '00001', '00000', 'K01', N'主仓库', 0, 0, '00001', '0000100001' UNION ALL SELECT '00002', '00000', 'K02', N'分仓库', 0, 0, '00001', '0000100001'
 INSERT INTO cargotype (ktypeid, cargoid) SELECT '00001', '0' UNION ALL SELECT '00002', '0'
 INSERT INTO goodsstocks (ptypeid, ktypeid, qty)
 SELECT '0000100001', '00001', 100 UNION ALL SELECT '0000100001', '00002', 20 UNION ALL
