@@ -110,7 +110,7 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
         }
 
         /// <summary>
-        /// 下载订单：网店订单导入进销存，并回写网店
+        /// 下载订单：网店订单导入进销存（订单），并回写网店；已下载订单列表列出它，过账后未回写订单列表列出它
         /// </summary>
         [TestMethod]
         public void OrderDownloadJob()
@@ -118,13 +118,19 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
             string id = "UT" + DateTime.Now.Ticks;
             using (Stand s = new Stand())
             {
+                Exec("UPDATE EcShops SET softordertype='1'");
                 s.Place("Orders", "<Trades>" + string.Format(Trade, id, 1) + "</Trades>");
                 new SyncOrderHelper().TimeCallBack(null);
-                int bills = int.Parse(Count("select count(1) from OrderIndex where billcode=@code", "gallelia_" + id))
-                    + int.Parse(Count("select count(1) from BillIndex where billcode=@code", "gallelia_" + id));
-                Assert.AreEqual(1, bills, "订单没有导入进销存");
+                Assert.AreEqual("1", Count("select count(1) from OrderIndex where billcode=@code", "gallelia_" + id), "订单没有导入进销存");
                 StringAssert.Contains(s.Calls("Update_Suc_Orders"), id);
                 Assert.IsNull(Shop().GetOrders(), "回写过的订单网店又给了");
+                int rows, pages;
+                var order = ECSyncFactory.GetOrder();
+                Assert.AreEqual("gallelia_" + id, order.GetDownloadOrders(DatabaseContext.GetSoftDB(), id, 1, out rows, out pages)?.Rows[0][0], "已下载订单列表没有它");
+                Exec("UPDATE orderbill SET orderid='P" + id + "' WHERE billnumberid IN (SELECT billnumberid FROM OrderIndex WHERE billcode='gallelia_" + id + "')"
+                    + "\nINSERT INTO billindex (billcode, billtype, ifcheck, draft, posttime) VALUES ('XS-" + id + "', 11, 't', 0, GETDATE())"
+                    + "\nINSERT INTO salebill (billnumberid, orderid) SELECT billnumberid, 'P" + id + "' FROM billindex WHERE billcode='XS-" + id + "'");
+                Assert.IsNotNull(order.GetOrderNoReturn(DatabaseContext.GetSoftDB(), "XS-" + id, 1, out rows, out pages), "过账后的订单不在未回写订单列表");
             }
         }
 
@@ -158,6 +164,12 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
                 new SyncUploadProductsHelper().TimeCallBack(null);
                 StringAssert.Contains(s.Calls("UploadProductInfo"), "UTP099");
                 Assert.AreEqual("1", Count("select count(1) from EcShopSyncUpLoadProducts where PtypeID=@code", "0000100099"), "网店确认的商品没有记录");
+                // 手动上传（PersonHandUpLoadProducts、ProductNotSuc）：网店配置没选的价格（MemberPrice）记为 NULL
+                IDataBase db = DatabaseContext.GetSoftDB();
+                var shop = new RaldalinSqlDo().GetShopInfo(db, new RaldalinSqlDo().GetEcShopForDLL(db).Rows[0]["shopid"].ToString());
+                var list = ECSyncFactory.GetProduct().GetSyncSoftProductsHand(db, shop, "'0000100099'");
+                new RaldalinSqlDo().SyncUploadProductsHelperInsertChanged(db, list, new EcsServices(shop).UploadProductInfo(list), null);
+                Assert.AreEqual("1", Count("select count(1) from EcShopSyncUpLoadProducts where PtypeID=@code and Price=10 and MktPrice=12 and CostPrice=5 and MemberPrice is null", "0000100099"));
             }
         }
 

@@ -108,6 +108,27 @@ namespace UnitTest
         }
 
         /// <summary>
+        /// 部门、分支机构选择：逐级打开到第三级，再逐级返回上级
+        /// </summary>
+        [DataTestMethod]
+        [DataRow("/UI/Common/selectdtypeid.aspx", "仓配部", "打包组", "打包一班")]
+        [DataRow("/UI/Common/selectstypeid.aspx", "分部", "华南", "广州")]
+        public void PickerOpensLevelsAndGoesBack(string page, string top, string middle, string leaf)
+        {
+            Func<string, string, string> post = (body, field) => Body(Request(page, LoggedIn, string.Join("&",
+                Regex.Matches(body, "<input[^>]*type=\"hidden\"[^>]*>").Cast<Match>().Select(m => Regex.Match(m.Value, "name=\"([^\"]+)\"[^>]*value=\"([^\"]*)\"|value=\"([^\"]*)\"[^>]*name=\"([^\"]+)\""))
+                .Where(m => m.Success).Select(m => m.Groups[1].Value + m.Groups[4].Value + "=" + HttpUtility.UrlEncode(HttpUtility.HtmlDecode(m.Groups[2].Value + m.Groups[3].Value)))) + "&" + field));
+            Func<string, string, string> open = (body, name) => post(body, "selectok=" + HttpUtility.UrlEncode("确定") + "&selectid="
+                + HttpUtility.UrlEncode(Regex.Match(body, "value=\"([^\"]*\\^" + name + ")\"").Groups[1].Value));
+            string goback = "goback=" + HttpUtility.UrlEncode("返回上级");
+            string page3 = open(open(Body(Request(page, LoggedIn)), top), middle);
+            StringAssert.Contains(page3, leaf);
+            string page2 = post(page3, goback);
+            StringAssert.Contains(page2, "^" + middle);
+            StringAssert.Contains(post(page2, goback), "^" + top);
+        }
+
+        /// <summary>
         /// 类别树：进销存商品类别的 ztree 数据
         /// </summary>
         [TestMethod]

@@ -229,7 +229,9 @@ INSERT INTO ptype_units (unitsid, fullname) SELECT 1, N'件' UNION ALL SELECT 2,
 INSERT INTO ptype_units_ext (ptypeid, unitsid, rate, isdefaultunit) SELECT '0000100001', 1, 1, 1 UNION ALL SELECT '0000100001', 2, 10, 0 UNION ALL SELECT '0000100002', 3, 1, 1
 INSERT INTO branch (branchid, parid, fullname, soncount, deleted)
 SELECT '00001', '00000', N'总部', 1, 0 UNION ALL SELECT '0000100001', '00001', N'库存分支', 0, 0
-INSERT INTO stype (typeid, parid, usercode, fullname, soncount, deleted) SELECT '00001', '00000', 'S01', N'总部', 0, 0
+INSERT INTO stype (typeid, parid, usercode, fullname, soncount, deleted) SELECT '00001', '00000', 'S01', N'总部', 0, 0 UNION ALL
+SELECT '00003', '00000', 'S03', N'分部', 1, 0 UNION ALL SELECT '0000300001', '00003', 'S0301', N'华南', 1, 0 UNION ALL
+SELECT '000030000100001', '0000300001', 'S030101', N'广州', 0, 0
 INSERT INTO stock (typeid, parid, usercode, fullname, soncount, deleted, stypeid, branchid)
 SELECT '00001', '00000', 'K01', N'主仓库', 0, 0, '00001', '0000100001' UNION ALL SELECT '00002', '00000', 'K02', N'分仓库', 0, 0, '00001', '0000100001'
 INSERT INTO cargotype (ktypeid, cargoid) SELECT '00001', '0' UNION ALL SELECT '00002', '0'
@@ -249,7 +251,9 @@ INSERT INTO employee (typeid, parid, usercode, fullname, soncount, deleted)
 SELECT '00001', '00000', 'E', N'员工', 2, 0 UNION ALL
 SELECT '0000100001', '00001', 'E01', N'网店客服', 0, 0 UNION ALL SELECT '0000100002', '00001', 'E02', N'销售员', 0, 0
 INSERT INTO department (typeid, parid, usercode, fullname, soncount, deleted)
-SELECT '00001', '00000', 'D01', N'电商部', 0, 0 UNION ALL SELECT '00002', '00000', 'D02', N'门店', 0, 0
+SELECT '00001', '00000', 'D01', N'电商部', 0, 0 UNION ALL SELECT '00002', '00000', 'D02', N'门店', 0, 0 UNION ALL
+SELECT '00003', '00000', 'D03', N'仓配部', 1, 0 UNION ALL SELECT '0000300001', '00003', 'D0301', N'打包组', 1, 0 UNION ALL
+SELECT '000030000100001', '0000300001', 'D030101', N'打包一班', 0, 0
 INSERT INTO atype (typeid, fullname, soncount, sysflag) SELECT '00001', N'现金', 0, 0
 INSERT INTO ac_items (nid, usercode, fullname, soncount, isbank, sysrow) SELECT 39, '1001', N'现金', 0, 0, 0 UNION ALL SELECT 40, '1002', N'银行存款', 0, 1, 0
 INSERT INTO ptype_stypeprice (stypeid, ptypeid, retailprice, presaleprice1, presaleprice2, presaleprice3, presaleprice4, presaleprice5,
