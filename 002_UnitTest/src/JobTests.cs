@@ -110,7 +110,7 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
         }
 
         /// <summary>
-        /// 下载订单：网店订单导入进销存（订单），并回写网店；已下载订单列表列出它，过账后未回写订单列表列出它
+        /// 下载订单：网店订单导入进销存（订单），并回写网店；已下载订单列表列出它，过账后未回写订单列表列出它；商品不存在的订单记入导入失败的订单
         /// </summary>
         [TestMethod]
         public void OrderDownloadJob()
@@ -119,11 +119,12 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
             using (Stand s = new Stand())
             {
                 Exec("UPDATE EcShops SET softordertype='1'");
-                s.Place("Orders", "<Trades>" + string.Format(Trade, id, 1) + "</Trades>");
+                s.Place("Orders", "<Trades>" + string.Format(Trade, id, 1) + string.Format(Trade, id + "X", 1).Replace("<ProductNo>P001<", "<ProductNo>NOPE<") + "</Trades>");
                 new SyncOrderHelper().TimeCallBack(null);
                 Assert.AreEqual("1", Count("select count(1) from OrderIndex where billcode=@code", "gallelia_" + id), "订单没有导入进销存");
+                StringAssert.Contains(Count("select description from EcShopSyncNotSucOrder where orderid=@code", id + "X"), "NOPE", "商品不存在的订单没有记入导入失败的订单");
                 StringAssert.Contains(s.Calls("Update_Suc_Orders"), id);
-                Assert.IsNull(Shop().GetOrders(), "回写过的订单网店又给了");
+                Assert.AreEqual(id + "X", Shop().GetOrders().Single().OrderID, "回写过的订单网店又给了");
                 int rows, pages;
                 var order = ECSyncFactory.GetOrder();
                 Assert.AreEqual("gallelia_" + id, order.GetDownloadOrders(DatabaseContext.GetSoftDB(), id, 1, out rows, out pages)?.Rows[0][0], "已下载订单列表没有它");
@@ -169,7 +170,7 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
                 var shop = new RaldalinSqlDo().GetShopInfo(db, new RaldalinSqlDo().GetEcShopForDLL(db).Rows[0]["shopid"].ToString());
                 var list = ECSyncFactory.GetProduct().GetSyncSoftProductsHand(db, shop, "'0000100099'");
                 new RaldalinSqlDo().SyncUploadProductsHelperInsertChanged(db, list, new EcsServices(shop).UploadProductInfo(list), null);
-                Assert.AreEqual("1", Count("select count(1) from EcShopSyncUpLoadProducts where PtypeID=@code and Price=10 and MktPrice=12 and CostPrice=5 and MemberPrice is null", "0000100099"));
+                Assert.AreEqual("1", Count("select count(1) from EcShopSyncUpLoadProducts where PtypeID=@code and Price=10 and MktPrice=12 and CostPrice=5 and MemberPrice is null", "0000100099"), "手动上传的价格不对：网店配置没选的价格应为 NULL");
             }
         }
 

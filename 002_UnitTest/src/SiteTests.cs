@@ -40,6 +40,16 @@ namespace UnitTest
             using (res) using (var r = new StreamReader(res.GetResponseStream(), Encoding.UTF8)) return r.ReadToEnd();
         }
 
+        /// <summary>
+        /// 页面里隐藏字段的表单数据（回发时带上）
+        /// </summary>
+        static string HiddenFields(string page)
+        {
+            return string.Join("&", Regex.Matches(page, "<input[^>]*type=\"hidden\"[^>]*>").Cast<Match>()
+                .Select(m => Regex.Match(m.Value, "name=\"([^\"]+)\".*value=\"([^\"]*)\"")).Where(m => m.Success)
+                .Select(m => m.Groups[1].Value + "=" + HttpUtility.UrlEncode(HttpUtility.HtmlDecode(m.Groups[2].Value))));
+        }
+
         public static IEnumerable<object[]> Pages
         {
             get
@@ -58,9 +68,7 @@ namespace UnitTest
         public void LoginIsRefused()
         {
             string page = Body(Request("/Default.aspx", null));
-            string form = string.Join("&", Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
-                .Select(m => m.Groups[1].Value + "=" + HttpUtility.UrlEncode(HttpUtility.HtmlDecode(m.Groups[2].Value))))
-                + "&UserName=admin&Password=admin&btnLogin=" + HttpUtility.UrlEncode("登录");
+            string form = HiddenFields(page) + "&UserName=admin&Password=admin&btnLogin=" + HttpUtility.UrlEncode("登录");
             HttpWebResponse res = Request("/Default.aspx", null, form);
             string cookie = res.Headers[HttpResponseHeader.SetCookie] ?? "";
             Assert.AreEqual(HttpStatusCode.OK, res.StatusCode);
@@ -115,9 +123,7 @@ namespace UnitTest
         [DataRow("/UI/Common/selectstypeid.aspx", "分部", "华南", "广州")]
         public void PickerOpensLevelsAndGoesBack(string page, string top, string middle, string leaf)
         {
-            Func<string, string, string> post = (body, field) => Body(Request(page, LoggedIn, string.Join("&",
-                Regex.Matches(body, "<input[^>]*type=\"hidden\"[^>]*>").Cast<Match>().Select(m => Regex.Match(m.Value, "name=\"([^\"]+)\"[^>]*value=\"([^\"]*)\"|value=\"([^\"]*)\"[^>]*name=\"([^\"]+)\""))
-                .Where(m => m.Success).Select(m => m.Groups[1].Value + m.Groups[4].Value + "=" + HttpUtility.UrlEncode(HttpUtility.HtmlDecode(m.Groups[2].Value + m.Groups[3].Value)))) + "&" + field));
+            Func<string, string, string> post = (body, field) => Body(Request(page, LoggedIn, HiddenFields(body) + "&" + field));
             Func<string, string, string> open = (body, name) => post(body, "selectok=" + HttpUtility.UrlEncode("确定") + "&selectid="
                 + HttpUtility.UrlEncode(Regex.Match(body, "value=\"([^\"]*\\^" + name + ")\"").Groups[1].Value));
             string goback = "goback=" + HttpUtility.UrlEncode("返回上级");
@@ -129,14 +135,16 @@ namespace UnitTest
         }
 
         /// <summary>
-        /// 类别树：进销存商品类别的 ztree 数据
+        /// 类别树：进销存商品类别的 ztree 数据；库存分支下的仓库
         /// </summary>
-        [TestMethod]
-        public void ProductClassTreeHandler()
+        [DataTestMethod]
+        [DataRow("type=getallproductclass", "id:\"00001\"", "服装")]
+        [DataRow("type=getchildstock&cid=00001", "主仓库", "分仓库")]
+        public void ProductClassTreeHandler(string form, string first, string second)
         {
-            string body = Body(Request("/UI/Product/productclass.ashx", LoggedIn, "type=getallproductclass"));
-            StringAssert.Contains(body, "id:\"00001\"");
-            StringAssert.Contains(body, "服装");
+            string body = Body(Request("/UI/Product/productclass.ashx", LoggedIn, form));
+            StringAssert.Contains(body, first);
+            StringAssert.Contains(body, second);
         }
     }
 }
