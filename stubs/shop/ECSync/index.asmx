@@ -4,11 +4,14 @@
 // with its params to App_Data/<method>.log, and answers each method the product calls in the form its caller reads,
 // computed from the call and what it holds. What uploads send it keeps in App_Data/<store>.xml, one element per item
 // under the item's id (Products with the shop's own goods numbers, Prices, Stock, Warehouses, Users, Employees, Stypes,
-// StypePrices, PriceTracks, CXPrices, Prestores, BusinessScopes, Integrals, ...Scopes); an item without its id is
-// answered as not kept. The shop's own data a tester places there as its customers would: Orders.xml, Returns.xml and
-// Charges.xml (<Trade> elements as EcsServices reads them; charges of UserType 1 are wholesale members') and
-// ProductTypes.xml (<Type><TypeId/><TypeName/><Category id name><SpecValue id name/></Category></Type>). An order,
-// return or charge written back gets synced="1" and is not handed out again. GetUserCount never grants a licence.
+// StypePrices, PriceTracks, CXPrices, Prestores, BusinessScopes, Integrals, ...Scopes, SoftOrders: the ERP's own orders
+// by OrderID, DlyName, DlyNo); an item without its id is answered as not kept. The shop's own data a tester places there
+// as its customers would: Orders.xml, Returns.xml and Charges.xml (<Trade> elements as EcsServices reads them; charges of
+// UserType 1 are wholesale members'), <site>Orders.xml for the orders of another sales site (site = the webSiteName
+// asked, Taobao, Alibaba, YiHaoDian, JingDong, PaiPai) and ProductTypes.xml (<Type><TypeId/><TypeName/><Category id
+// name><SpecValue id name/></Category></Type>). An order, return or charge written back gets synced="1" and is not
+// handed out again (a site's orders by the table the write-back names: TaobaoTrade, Alibaba_Order, ...). GetUserCount
+// never grants a licence.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -58,6 +61,7 @@ public class ECSyncServer : WebService
         new[] { "UpLoadCustomerBusinessScope", "CustomerScopes", "Rec,PtypeClassID", "1,1,0", "Record=3" },
         new[] { "UpLoadProductBusinessScope", "ProductScopes", "Rec,PtypeClassID", "1,1,0", "Record=3" },
         new[] { "UpLoadEmployeeBusinessScope", "EmployeeScopes", "Rec,PtypeClassID", "1,1,0", "Record=3" },
+        new[] { "UpdateSoftOrderToWeb", "SoftOrders", "OrderID,DlyName,DlyNo", "1,,0", "" },
     };
 
     string dir;
@@ -83,7 +87,7 @@ public class ECSyncServer : WebService
             return "<UserCounts><UserCount><totalUser></totalUser><existingUser>0</existingUser><Status>0</Status></UserCount></UserCounts>";
         try
         {
-            lock (typeof(ECSyncServer)) return Answer(method, dic.ContainsKey("xml") ? XElement.Parse(dic["xml"]) : null);
+            lock (typeof(ECSyncServer)) return Answer(method, dic.ContainsKey("xml") ? XElement.Parse(dic["xml"]) : null, dic);
         }
         catch (Exception e) // a call it can't read
         {
@@ -91,7 +95,7 @@ public class ECSyncServer : WebService
         }
     }
 
-    string Answer(string method, XElement x)
+    string Answer(string method, XElement x, Dictionary<string, string> dic)
     {
         var up = Uploads.FirstOrDefault(u => u[0] == method);
         if (up != null) return Keep(x, up);
@@ -100,12 +104,17 @@ public class ECSyncServer : WebService
         {
             case "GetOrders": return Trades("Orders", null);
             case "GetTuiHuoRequests": return Trades("Returns", null);
+            case "GetOrderInfoListBySite": return Trades(dic["webSiteName"] + "Orders", null);
+            case "GetWebUserCharges": return Trades("Charges", null);
             case "GetUserPrestoreMoney": return Trades("Charges", "0");
             case "GetVipUserPrestoreMoney": return Trades("Charges", "1");
-            case "Update_Suc_Orders": // orders imported (Status 1) are written back
-                return "<Result><RetCount>" + Synced("Orders", "OrderID", x.Elements("Order").Where(o => V(o, "Status") == "1").Select(o => V(o, "OrderId"))) + "</RetCount></Result>";
+            case "Update_Suc_Orders": // orders imported (Status 1) are written back; a site's (TableName TaobaoTrade, Alibaba_Order, ...) in <site>Orders
+            case "UpdateSuccessSiteOrders":
+                return "<Result><RetCount>" + Synced(V(x, "TableName").Replace("Trade", "").Replace("_Order", "") + "Orders", "OrderID", x.Elements("Order").Where(o => V(o, "Status") == "1").Select(o => V(o, "OrderId"))) + "</RetCount></Result>";
             case "Update_WriteBackUserPrestoreMoney":
                 return "<Result><RetCount>" + Synced("Charges", "UID", x.Elements("UIDs").Where(o => V(o, "Status") == "1").Select(o => V(o, "UID"))) + "</RetCount></Result>";
+            case "Update_Suc_UserChargeBanlanceLog": // the UIDs imported
+                return "<Result><RetCount>" + Synced("Charges", "UID", x.Value.Split(',')) + "</RetCount></Result>";
             case "Update_Suc_ImportTuiHuodan": // the RIDs imported; the caller reads the root's text as a bool
                 string[] rids = x.Value.Split(',');
                 return new XElement("Result", Synced("Returns", "RID", rids) == rids.Length ? "true" : "false").ToString();
