@@ -135,6 +135,25 @@ namespace UnitTest
         }
 
         /// <summary>
+        /// 分页的跳转：留在地址选定的列表（未同步客户），不落到会员列表
+        /// </summary>
+        [TestMethod]
+        public void PagerJumpKeepsTheList()
+        {
+            const string list = "/UI/User/FailUsers.aspx?type=customers";
+            string page = Body(Request(list, LoggedIn));
+            string jump = Regex.Match(page, "name=\"([^\"]*numtext)\"").Groups[1].Value + "=1&"
+                + Regex.Match(page, "name=\"([^\"]*goo)\"").Groups[1].Value + "=" + HttpUtility.UrlEncode("跳转");
+            HttpWebResponse res = Request(list, LoggedIn, HiddenFields(page) + "&" + jump);
+            res.Close();
+            string location = new Uri(new Uri(Site), res.Headers[HttpResponseHeader.Location]).PathAndQuery;
+            StringAssert.Contains(location, "type=customers");
+            string listed = Body(Request(location, LoggedIn));
+            StringAssert.Contains(listed, "未同步客户");
+            StringAssert.Contains(listed, "KH001");
+        }
+
+        /// <summary>
         /// 类别树：进销存商品类别的 ztree 数据；库存分支下的仓库
         /// </summary>
         [DataTestMethod]

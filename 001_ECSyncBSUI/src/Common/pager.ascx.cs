@@ -49,6 +49,7 @@ namespace ECSyncBS.UI.Common
         {
             set
             {
+                hidBaseURL.Value = value;
                 _baseURL = value;
             }
             get
@@ -329,7 +330,8 @@ namespace ECSyncBS.UI.Common
             pagestr = int.Parse(pagestr) > ConvertHelper.ToInt32(hidpagecount.Value == "" ? "0" : hidpagecount.Value) ?
                 hidpagecount.Value.ToString() : pagestr;
 
-            Response.Redirect(Request.AppRelativeCurrentExecutionFilePath + GetPage() + pagestr + GetUrlEncode(Params));
+            _baseURL = hidBaseURL.Value == "" ? Request.AppRelativeCurrentExecutionFilePath : hidBaseURL.Value;
+            Response.Redirect(BaseURL + GetPage() + pagestr + GetUrlEncode(Params));
         }
     }
 }
