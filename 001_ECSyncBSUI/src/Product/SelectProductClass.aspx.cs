@@ -46,7 +46,7 @@ namespace ECSyncBS.UI.Product
 
             foreach (ProductClassInfo item in firstList)
             {
-                sb.AppendFormat("<li class='option isparent' cat_id='" + item.ClassID.ToString() + "' onclick=\"javascript:Ecshop.SelectClass.SelectProductClass($(this),true);\">" + item.ClassName + "</li>");
+                sb.AppendFormat("<li class='option isparent' cat_id='" + item.ClassID.ToString() + "' onclick=\"javascript:Ecshop.SelectClass.SelectProductClass($(this),true);\">" + HttpUtility.HtmlEncode(item.ClassName) + "</li>");
             }
 
             sb.Append("</ul>");
