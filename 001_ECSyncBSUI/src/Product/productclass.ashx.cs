@@ -101,7 +101,7 @@ namespace ECSyncBS.UI.Product
                     List<ProductClassInfo> childListcheck = iproduct.GetSoftChildProductClassByID(conn, item.ClassID.ToString());
 
                     bool isparent = childListcheck.Count > 0;
-                    sb.AppendFormat("<li class='option " + (isparent ? "isparent" : "") + "' cat_id='" + item.ClassID.ToString() + "' onclick=\"javascript:Ecshop.SelectClass.SelectProductClass($(this)," + (isparent ? "true" : "false") + ");\">" + item.ClassName + "</li>");
+                    sb.AppendFormat("<li class='option " + (isparent ? "isparent" : "") + "' cat_id='" + item.ClassID.ToString() + "' onclick=\"javascript:Ecshop.SelectClass.SelectProductClass($(this)," + (isparent ? "true" : "false") + ");\">" + HttpUtility.HtmlEncode(item.ClassName) + "</li>");
                 }
                 sb.Append("</ul></td>");
             }
@@ -131,7 +131,7 @@ namespace ECSyncBS.UI.Product
                     List<ProductClassInfo> childListcheck = iproduct.GetSoftChildProductBranchStockByID(conn, item.ClassID.ToString());
 
                     bool isparent = childListcheck.Count > 0;
-                    sb.AppendFormat("<li class='option " + (isparent ? "isparent" : "") + "' cat_id='" + item.ClassID.ToString() + "' onclick=\"javascript:Ecshop.StockBranch.SelectStock($(this)," + (isparent ? "true" : "false") + ");\">" + item.ClassName + "</li>");
+                    sb.AppendFormat("<li class='option " + (isparent ? "isparent" : "") + "' cat_id='" + item.ClassID.ToString() + "' onclick=\"javascript:Ecshop.StockBranch.SelectStock($(this)," + (isparent ? "true" : "false") + ");\">" + HttpUtility.HtmlEncode(item.ClassName) + "</li>");
                 }
                 sb.Append("</ul></td>");
             }
@@ -142,7 +142,12 @@ namespace ECSyncBS.UI.Product
         {
             IDataBase conn = DatabaseContext.GetSoftDB();
             ShopInfo currentShopInfo = new RaldalinSqlDo().GetShopInfo(conn, null);
-            string[] selectedClassIds = currentShopInfo.StockBranchIDs.Split(',');
+            string stockBranchIds = string.Empty;
+            if (currentShopInfo != null && currentShopInfo.StockBranchIDs != null)
+            {
+                stockBranchIds = currentShopInfo.StockBranchIDs;
+            }
+            string[] selectedClassIds = stockBranchIds.Split(',');
 
             for (int i = 0; i < selectedClassIds.Length; i++)
             {
