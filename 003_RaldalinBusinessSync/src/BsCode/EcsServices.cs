@@ -1356,9 +1356,6 @@ namespace Raldalin.Business.Sync.BsCode
                           , li.MemberPrice > 0 ? new XElement("MemberPrice", li.MemberPrice) : null
                           , new XElement("BarCode", li.BarCode ?? " ")
                           , new XElement("CostPrice", li.CostPrice)
-                          , from g in li.Goods
-                            select
-                            (object)new XElement("BarCode", li.BarCode ?? " ")
                           , new XElement("Goods"
                               , from g in li.Goods
                                 select
@@ -1377,7 +1374,7 @@ namespace Raldalin.Business.Sync.BsCode
                                     , new XElement("PrePrice9", li.PrePrice9)
                                     , new XElement("PrePrice10", li.PrePrice10)
                                     , new XElement("CostPrice", li.CostPrice)
-                                    , new XElement("BarCode", li.BarCode ?? " ")
+                                    , new XElement("BarCode", g.BarCode ?? " ")
                                 )
                             )
                       )
@@ -1682,8 +1679,6 @@ namespace Raldalin.Business.Sync.BsCode
                 var info = li.Find(_ => _.ID == BillCode);
 
 
-                // Parameters accumulate on db until ExecSQL runs, so the lookup's BalanceNumber is
-                // still present when the insert adds it again.
                 db.AddInParam("BalanceNumber", BillCode);
                 var retval = db.GetDataTable("select ID,FailureReasons from EcShopUserBalanceMoney where BalanceNumber=@BalanceNumber");
                 // A new balance row is written only the first time this BillCode is seen. Later
@@ -1745,11 +1740,11 @@ namespace Raldalin.Business.Sync.BsCode
                 }
                 else
                 {
-                    db.AddInParam("BtypeID", BtypeID);
+                    db.AddInParam("BalanceNumber", BillCode);
                     db.AddInParam("IsSuccess", Status);
                     db.AddInParam("FailureReasons", retval.Rows[0]["FailureReasons"] + "," + FailureReasons);
                     db.AddInParam("UpdateTime", DateTime.Now);
-                    bool IsSeccess = db.ExecSQL("update EcShopUserBalanceMoney set IsSuccess=@IsSuccess,FailureReasons=@FailureReasons,UpdateTime=@UpdateTime where Btype=@BtypeID");
+                    bool IsSeccess = db.ExecSQL("update EcShopUserBalanceMoney set IsSuccess=@IsSuccess,FailureReasons=@FailureReasons,UpdateTime=@UpdateTime where BalanceNumber=@BalanceNumber");
                 }
             }
         }
@@ -1833,11 +1828,11 @@ namespace Raldalin.Business.Sync.BsCode
                 }
                 else
                 {
-                    db.AddInParam("BtypeID", BtypeID);
+                    db.AddInParam("BalanceNumber", BillCode);
                     db.AddInParam("IsSuccess", Status);
                     db.AddInParam("FailureReasons", retval.Rows[0]["FailureReasons"] + "," + FailureReasons);
                     db.AddInParam("UpdateTime", DateTime.Now);
-                    bool IsSeccess = db.ExecSQL("update EcShopUserBalanceMoney set IsSuccess=@IsSuccess,FailureReasons=@FailureReasons,UpdateTime=@UpdateTime where Btype=@BtypeID");
+                    bool IsSeccess = db.ExecSQL("update EcShopUserBalanceMoney set IsSuccess=@IsSuccess,FailureReasons=@FailureReasons,UpdateTime=@UpdateTime where BalanceNumber=@BalanceNumber");
                 }
             }
         }
