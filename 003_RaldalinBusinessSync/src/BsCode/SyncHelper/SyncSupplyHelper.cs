@@ -41,15 +41,15 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
                 if (isUpdate)
                 {
                     // The upsert runs as one batch keyed on CardID plus stypeid, so there is no
-                    // separate select round trip. On update, UserCode is set from CardID, while
-                    // the insert takes @UserCode.
+                    // separate select round trip. Both the update and the insert take
+                    // @UserCode.
                     sb.AppendFormat(@"
                         IF EXISTS ( 
                             SELECT * 
                             FROM EcShopSupply 
                             WHERE CardID = @CardID AND stypeid = @Stypeid )  
                         UPDATE EcShopSupply 
-                        SET UserCode = @CardID , UserName = @UserName , UserMoney = @UserMoney , UserCreade = @UserCreade , PriceType = @PriceType 
+                        SET UserCode = @UserCode , UserName = @UserName , UserMoney = @UserMoney , UserCreade = @UserCreade , PriceType = @PriceType 
                         WHERE CardID = @CardID AND stypeid = @Stypeid;
                         ELSE  
                         INSERT INTO EcShopSupply ( CardID , UserCode , UserName , UserMoney , UserCreade , PriceType , stypeid ) 
@@ -92,10 +92,9 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
             {
                 foreach (UserInfo us in li)
                 {
-                    // This is a substring test on the raw id string, not a split list. An id
-                    // contained inside a longer id also counts as failed, for example "12" inside
-                    // "123".
-                    if (!notsucbtypeids.Contains(us.UserID))
+                    // An id counts as failed only as a whole id of the list, not inside a
+                    // longer id (for example "12" inside "123").
+                    if (!SyncUserHelper.ContainsId(notsucbtypeids, us.UserID))
                     {
                         _ecsShopSuccessList.Add(us);
                     }
