@@ -154,9 +154,9 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
                 {
                     List<PriceTrack> dt = retxml;// 新增不同步的数据 
                     // A record counts as returned when BtypeID, PtypeID, Stypeid and UnitID all
-                    // match. Here Stypeid is compared as received, so a null or empty Stypeid is
-                    // not mapped to "00001" as it is in the insert and update below.
-                    var isExn = dt.Where(e => e.BtypeID == pricetrack.BtypeID && e.PtypeID == pricetrack.PtypeID && e.Stypeid == pricetrack.Stypeid && e.UnitID == pricetrack.UnitID).Count();
+                    // match. Here a null or empty Stypeid is mapped to "00001" on both sides, as it
+                    // is in the insert and update below.
+                    var isExn = dt.Where(e => e.BtypeID == pricetrack.BtypeID && e.PtypeID == pricetrack.PtypeID && (string.IsNullOrEmpty(e.Stypeid) ? "00001" : e.Stypeid) == (string.IsNullOrEmpty(pricetrack.Stypeid) ? "00001" : pricetrack.Stypeid) && e.UnitID == pricetrack.UnitID).Count();
                     if (isExn == 0)
                     {
                         lics.Add(pricetrack);
@@ -228,11 +228,11 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
             {
                 foreach (PriceTrack pricetrack in lics)
                 {
-                    // Unlike the insert and update, this passes Stypeid without the "00001"
-                    // default and does not filter on PUserCode. It can therefore remove rows that
-                    // differ from the returned ones only in product code.
+                    // Like the insert and update, this maps an empty Stypeid to "00001", but it
+                    // does not filter on PUserCode. It can therefore remove rows that differ from
+                    // the returned ones only in product code.
                     db.AddInParam("PtypeID", pricetrack.PtypeID);
-                    db.AddInParam("StypeID", pricetrack.Stypeid);
+                    db.AddInParam("StypeID", string.IsNullOrEmpty(pricetrack.Stypeid) ? "00001" : pricetrack.Stypeid);
                     db.AddInParam("BtypeID", pricetrack.BtypeID);
                     db.AddInParam("UnitID", pricetrack.UnitID);
                     db.ExecSQL("delete from  EcShopPriceTrack where  PtypeID=@PtypeID and BtypeID=@BtypeID and Stypeid=@StypeID and UnitID=@UnitID");
@@ -253,10 +253,10 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
                 {
                     foreach (PriceTrack pricetrack in li)
                     {
-                        // Unlike the insert path, Stypeid is used as received here. UnitRate is
-                        // also part of the match, so a row whose stored UnitRate differs is left
-                        // in place.
-                        db.AddInParam("Stypeid", pricetrack.Stypeid);
+                        // A null or empty Stypeid is matched as "00001", as on the insert path.
+                        // UnitRate is also part of the match, so a row whose stored UnitRate
+                        // differs is left in place.
+                        db.AddInParam("Stypeid", string.IsNullOrEmpty(pricetrack.Stypeid) ? "00001" : pricetrack.Stypeid);
                         db.AddInParam("BtypeID", pricetrack.BtypeID);
                         db.AddInParam("PtypeID", pricetrack.PtypeID);
                         db.AddInParam("UnitID", pricetrack.UnitID);
