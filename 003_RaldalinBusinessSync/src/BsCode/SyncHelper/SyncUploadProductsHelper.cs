@@ -38,7 +38,7 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
                 {
                     // The match ignores ProductNo, though the lookup below includes pusercode. Two
                     // rows that differ only in product code are treated as the same entry here.
-                    if (retxml.Where(c => c.BtypeID == e.BtypeID && c.PtypeID == e.PtypeID && c.Stypeid == e.Stypeid && c.UnitID == e.UnitID).Count() == 0)
+                    if (retxml.Where(c => c.BtypeID == e.BtypeID && c.PtypeID == e.PtypeID && (string.IsNullOrEmpty(c.Stypeid) ? "00001" : c.Stypeid) == (string.IsNullOrEmpty(e.Stypeid) ? "00001" : e.Stypeid) && c.UnitID == e.UnitID).Count() == 0)
                     {
                         li1.Add(e);
                     }
@@ -111,7 +111,7 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
                 foreach (var e in li1)
                 {
                     db.AddInParam("PtypeID", e.PtypeID);
-                    db.AddInParam("StypeID", e.Stypeid);
+                    db.AddInParam("StypeID", string.IsNullOrEmpty(e.Stypeid) ? "00001" : e.Stypeid);
                     db.AddInParam("BtypeID", e.BtypeID);
                     db.AddInParam("UnitID", e.UnitID);
                     db.ExecSQL(string.Format(@"delete from  EcShopPriceTrack where  PtypeID=@PtypeID and BtypeID=@BtypeID and Stypeid=@StypeID and UnitID=@UnitID"));
@@ -219,9 +219,9 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
                 {
                     foreach (PriceTrack item in li)
                     {
-                        // A null Stypeid is matched as an empty string. UnitRate is also part of
-                        // the match, so a row whose rate changed is not deleted.
-                        db.AddInParam("Stypeid", item.Stypeid ?? string.Empty);
+                        // A null or empty Stypeid is matched as "00001", the value it is stored with.
+                        // UnitRate is also part of the match, so a row whose rate changed is not deleted.
+                        db.AddInParam("Stypeid", string.IsNullOrEmpty(item.Stypeid) ? "00001" : item.Stypeid);
                         db.AddInParam("BtypeID", item.BtypeID);
                         db.AddInParam("PtypeID", item.PtypeID);
                         db.AddInParam("UnitID", item.UnitID);
