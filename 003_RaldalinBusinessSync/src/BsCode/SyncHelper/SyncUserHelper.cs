@@ -22,6 +22,25 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
     public class SyncUserHelper : BaseSyncHelper
     {
        
+        internal static bool ContainsId(string ids, string id)
+        {
+            if (string.IsNullOrEmpty(id))
+            {
+                return ids.Contains(id);
+            }
+            int i = ids.IndexOf(id, StringComparison.Ordinal);
+            while (i >= 0)
+            {
+                int end = i + id.Length;
+                if ((i == 0 || !char.IsLetterOrDigit(ids[i - 1])) && (end == ids.Length || !char.IsLetterOrDigit(ids[end])))
+                {
+                    return true;
+                }
+                i = ids.IndexOf(id, i + 1, StringComparison.Ordinal);
+            }
+            return false;
+        }
+
         /// 将成功写入商城后返回跟新ERP信息(ERP5/6)
         /// <param name="db"></param>
         /// <param name="li"></param>
@@ -37,7 +56,7 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
             {
                 foreach (var item in li)
                 {
-                    if (!notsucbtypeids.Contains(item.UserID))
+                    if (!ContainsId(notsucbtypeids, item.UserID))
                     {
                         resultList.Add(item);
                     }
@@ -148,7 +167,7 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
             {
                 foreach (var item in li)
                 {
-                    if (!notsucbtypeids.Contains(item.UserID))
+                    if (!ContainsId(notsucbtypeids, item.UserID))
                     {
                         resultList.Add(item);
                     }
