@@ -610,6 +610,7 @@ namespace Raldalin.Business.SyncDo.Software
                     }
                     catch (Exception exc)
                     {
+                        db.RollbackTransaction();
                         var log = LogHelper.GetLogger();
                         log.Content.AppendNewLine(exc.Message);
                         log.WriteLog(LogType.Error);
@@ -857,6 +858,7 @@ namespace Raldalin.Business.SyncDo.Software
                                 if (!db.ExecSQL("insert into Xw_ndxVsf(Vchcode,vchtype,Xw_Vsf1,Xw_Vsf2,Xw_Vsf3,Xw_Vsf4,Xw_Vsf5)" +
                                     "values(@Vchcode,@vchtype,@d1,@d2,@d3,@d4,@d5)"))
                                 {
+                                    isdownload = "5";
                                     errorHappenInsert = true;
                                 }
                             }
@@ -1337,6 +1339,7 @@ namespace Raldalin.Business.SyncDo.Software
                 }
                 catch (Exception exc)
                 {
+                    db.RollbackTransaction();
                     var log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(exc.Message);
                     log.WriteLog(LogType.Error);
