@@ -524,13 +524,13 @@ or typeId in(select c.ktypeid from EcShopStock c where c.KUserCode!=UserCode and
             {
                 var li = new List<UserInfo>();
                 string filterSQL = " typeid not in (select cardid from [EcShopSupply])";
-                string filter2SQL = " typeid in(select c.cardid from EcShopSupply c where (c.username!=fullname or c.usercode!=usercode  or c.pricetype!=case  when preprice='2' then '2' when preprice='3' then '3' when preprice='4' then '4' when preprice='5' then '5' when preprice='6' then '6' when preprice='7' then '0' else '-1' end) and c.cardid=typeid)";
+                string filter2SQL = " typeid in(select c.cardid from EcShopSupply c where (c.username!=btype.fullname or c.usercode!=btype.usercode  or c.pricetype!=case  when preprice='2' then '2' when preprice='3' then '3' when preprice='4' then '4' when preprice='5' then '5' when preprice='6' then '6' when preprice='7' then '0' else '-1' end) and c.cardid=typeid)";
                 // Suppliers are btype rows with isclient=0, and customers are rows with
                 // isclient=1. The first statement returns suppliers never synced, and the second
                 // returns synced suppliers whose name, code or price type changed. Each statement
                 // is capped at 50 rows.
                 var commData = "select distinct top 50 typeid,usercode as UserCode,fullname as UserName,'供货商' as UserType,APTotal as UserMoney,'' as UserCardType,arlimit as UserCreade,case  when preprice='2' then '2' when preprice='3' then '3' when preprice='4' then '4' when preprice='5' then '5' when preprice='6' then '6' when preprice='7' then '0' else '-1' end as pricetype  from btype where deleted=0 and soncount=0 and isclient=0 \r\n and " + filterSQL;
-                commData += "select distinct top 50 typeid,usercode as UserCode,fullname as UserName,'供货商' as UserType,'' as UserCardType,arlimit as UserCreade,case  when preprice='2' then '2' when preprice='3' then '3' when preprice='4' then '4' when preprice='5' then '5' when preprice='6' then '6' when preprice='7' then '0' else '-1' end as pricetype  from btype where deleted=0 and soncount=0 and isclient=0 \r\n and " + filter2SQL;
+                commData += "select distinct top 50 typeid,usercode as UserCode,fullname as UserName,'供货商' as UserType,APTotal as UserMoney,'' as UserCardType,arlimit as UserCreade,case  when preprice='2' then '2' when preprice='3' then '3' when preprice='4' then '4' when preprice='5' then '5' when preprice='6' then '6' when preprice='7' then '0' else '-1' end as pricetype  from btype where deleted=0 and soncount=0 and isclient=0 \r\n and " + filter2SQL;
 
                 var ds = db.GetDataSet(commData);
                 var utable = ds.Tables[0];
@@ -565,6 +565,7 @@ or typeId in(select c.ktypeid from EcShopStock c where c.KUserCode!=UserCode and
                         uinfo.UserCode = utable2.Rows[i]["UserCode"].ToString();
                         uinfo.UserName = utable2.Rows[i]["UserName"].ToString();
                         uinfo.UserType = utable2.Rows[i]["UserType"].ToString();
+                        uinfo.UserMoney = ConvertHelper.ToDecimal(utable2.Rows[i]["UserMoney"].ToString());
                         uinfo.UserCardType = utable2.Rows[i]["UserCardType"].ToString();
                         uinfo.UserCreade = ConvertHelper.ToDecimal(utable2.Rows[i]["UserCreade"].ToString());
                         uinfo.PriceType = utable2.Rows[i]["pricetype"].ToString();
@@ -757,6 +758,8 @@ WHERE   deleted = 0
             db.SortColumnNames = "b.typeId desc";
             db.AddFilter("parid<>'0'");
             db.ColumnNames = sb.ToString();
+            db.AddWhereByTextBox("b.usercode", no, QueryOperator.Like);
+            db.AddWhereByTextBox("b.fullname", name, QueryOperator.Like);
             db.AddFilter(filterSQL);
             DataTable dataTable = db.GetResultToTable(current_page, out rowCount, out pageCount);
             var li = new List<UserInfo>();
