@@ -79,8 +79,8 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                             }
                         }
                         // Everything below needs a resolved customer id. Top-ups from unknown
-                        // members skip the whole insert, but the transaction opened above is left
-                        // without a commit or rollback in that path.
+                        // members skip the whole insert, and the transaction opened above is
+                        // rolled back in that path.
                         if (isusercode)
                         {
 
@@ -271,12 +271,13 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                             db.CommitTransaction();
                         }
 
-                        // The UID is reported even when the transaction was rolled back, so a
-                        // failed top-up is still returned as handled.
-                        UIDS = UIDS + model.UID.ToString() + ",";
+                        // The UID is reported only when the transaction was committed, so a
+                        // failed top-up is left for a later run.
+                        if (!isrb) { UIDS = UIDS + model.UID.ToString() + ","; }
                         }
                         else
                         {
+                            db.RollbackTransaction();
                             UIDS = UIDS + model.UID.ToString() + ",";
                         }
                     }
@@ -714,9 +715,8 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
 
                         if (isrb) { db.RollbackTransaction(); } else { db.CommitTransaction(); }
 
-                        // The RID is reported as handled whether the return committed or rolled
-                        // back.
-                        RIDS = RIDS + model.RID + ",";
+                        // The RID is reported only when the return committed.
+                        if (!isrb) { RIDS = RIDS + model.RID + ","; }
                     }
                     else
                     {
@@ -725,9 +725,9 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                 }
                 catch(Exception ee)
                 {
-                    // Errors are only logged. No rollback is issued here, so a transaction opened
-                    // before the exception is left without commit or rollback, and the RID is not
-                    // added to the result.
+                    // Errors are logged. A transaction opened before the exception is rolled
+                    // back, and the RID is not added to the result.
+                    db.RollbackTransaction();
                     var log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(ee.Message);
                     log.WriteLog(LogType.Error);
@@ -1249,8 +1249,9 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                         var log = LogHelper.GetLogger();
                         log.Content.AppendNewLine(ee.Message);
                         log.WriteLog(LogType.Error);
-                        // Exceptions are logged and reported as status 5. No rollback is issued
-                        // here, so an open transaction is left unresolved.
+                        // Exceptions are logged and reported as status 5. An open transaction is
+                        // rolled back here.
+                        db.RollbackTransaction();
                         ss1 = "5";
                     }
                     // Every order gets exactly one XML entry, including skipped duplicates and
@@ -1775,7 +1776,8 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                     var log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(ee.Message);
                     log.WriteLog(LogType.Error);
-                    // Exceptions are logged and reported as status 5. No rollback is issued here.
+                    // Exceptions are logged and reported as status 5. An open transaction is rolled back here.
+                    db.RollbackTransaction();
                     ss1 = "5";
                 }
 
