@@ -82,6 +82,8 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130
             db.SortColumnNames = "b.typeId desc";
             db.AddFilter("parid<>'0'");
             db.ColumnNames = sb1.ToString();
+            db.AddWhereByTextBox("b.usercode", no, QueryOperator.Like);
+            db.AddWhereByTextBox("b.fullname", name, QueryOperator.Like);
             // The synchronized or unsynchronized filter is added last, after the shared
             // conditions.
             db.AddFilter(filterSQL);
