@@ -234,13 +234,13 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130
                                 db.CommitTransaction();
                             }
 
-                            // The UID is appended whether the transaction was committed or rolled
-                            // back, so the returned list shows records handled, not records saved.
-                            billAllID += item.UID.ToString() + ",";
+                            // The UID is appended only when the transaction was committed.
+                            if (!exctionerror) billAllID += item.UID.ToString() + ",";
                          
                         }
                         else
                         {
+                            db.RollbackTransaction();
                             billAllID += item.UID.ToString() + ",";
                         }
                         #endregion
@@ -648,9 +648,8 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130
                         {
                             db.CommitTransaction();
                         }
-                        // The RID is appended after either commit or rollback. Callers cannot tell
-                        // a failed return from a saved one by this list.
-                        orderids += or.RID + ",";
+                        // The RID is appended only after a commit.
+                        if (!exctionerror) orderids += or.RID + ",";
                     }
                     else
                     {
@@ -662,6 +661,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130
                     Raldalin.Infrastructure.Utilities.ILog log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(e.Message);
                     log.WriteLog(LogType.ERROR);
+                    db.RollbackTransaction();
                 }
             }
 
@@ -1171,6 +1171,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130
                         log.Content.AppendNewLine(e.Message);
                         log.WriteLog(LogType.ERROR);
                         status = "5";
+                        db.RollbackTransaction();
                     }
                     // Every order gets exactly one status entry, including orders that already
                     // existed or failed. Status "1" means the order was committed or was already
@@ -1676,6 +1677,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130
                     log.Content.AppendNewLine(e.Message);
                     log.WriteLog(LogType.ERROR);
                     status = "5";
+                    db.RollbackTransaction();
                 }
                 sb.AppendFormat(orderxml, or.OrderID, status);
             }
