@@ -252,7 +252,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET130
                                 db.CommitTransaction();
 
 
-                            FinishBillId += m.UID + ",";
+                            if (!isRollback) FinishBillId += m.UID + ",";
                         }
                         else
                         {
@@ -686,7 +686,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET130
                             db.CommitTransaction();
 
 
-                        FinishBillId += m.RID + ",";
+                        if (!isRollback) FinishBillId += m.RID + ",";
 
                         #endregion
                     }
@@ -697,6 +697,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET130
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     ILog log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message, new object[0]);
                     log.WriteLog(LogType.Error);
@@ -1201,9 +1202,10 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET130
                     }
                     catch (Exception ex)
                     {
-                        // An exception marks the order "5" and is logged. The loop continues, and
-                        // no rollback is issued here.
+                        // An exception marks the order "5" and is logged. The open transaction is
+                        // rolled back and the loop continues.
                         statu = "5";
+                        db.RollbackTransaction();
                         ILog log = LogHelper.GetLogger();
                         log.Content.AppendNewLine(ex.Message, new object[0]);
                         log.WriteLog(LogType.Error);
@@ -1700,6 +1702,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET130
                     // but it is not added to fhAllOrders. The loop then continues with the next
                     // order.
                     statu = "5";//订货单保存失败
+                    db.RollbackTransaction();
                     ILog log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message, new object[0]);
                     log.WriteLog(LogType.Error);
