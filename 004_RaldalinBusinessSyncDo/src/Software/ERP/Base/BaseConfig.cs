@@ -575,7 +575,7 @@ WHERE   1 = 1
             // whose code or stypeid differ from the shop copy.
             string sql = @"select top 20 typeId,UserCode,FullName,soncount,parid,stypeid from stock where deleted=0 and soncount=0  
 and (typeid not in (select ktypeid from [EcShopStock])  
-or typeId in(select c.ktypeid from EcShopStock c where (c.KUserCode!=UserCode or c.stypeid!=stypeid) and c.ktypeid=typeid))";
+or typeId in(select c.ktypeid from EcShopStock c where (c.KUserCode!=stock.UserCode or c.stypeid!=stock.stypeid) and c.ktypeid=stock.typeid))";
             DataTable dt = db.GetDataTable(sql);
             List<KtypeInfo> KtypeList = new List<KtypeInfo>();
             for (int i = 0; i < dt.Rows.Count; i++)
