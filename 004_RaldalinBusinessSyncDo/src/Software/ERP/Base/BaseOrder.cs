@@ -254,6 +254,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                         }
                         else
                         {
+                            db.RollbackTransaction();
                             logNos += re.UID.ToString() + ",";
                         }
                     }
@@ -264,6 +265,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     // An exception only logs its message and moves on. That UID is then missing
                     // from the returned list, so the caller can tell it was not handled.
                     var logger = LogHelper.GetLogger();
@@ -714,6 +716,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     var logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog();
@@ -780,6 +783,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                     }
                     else
                     {
+                        bool tranOpen = false;
                         try
                         {
                             int errNum = 0;
@@ -795,6 +799,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                             {
                                 bool appExc = false;//表示应用外部异常
                                 db.BeginTransaction();
+                                tranOpen = true;
                                 #region 判断是否启用分库以及获取新单号
 
                                 string period = Raldalin.Business.SyncDo.ECSyncFactory.GetConfig().GetPeriod(db);
@@ -1208,6 +1213,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                                 // Every order commits or rolls back on its own. One bad order
                                 // never undoes the orders already committed before it in the
                                 // batch.
+                                tranOpen = false;
                                 if (appExc) { db.RollbackTransaction(); }//没有剩余的数量处理
                                 else
                                     db.CommitTransaction();
@@ -1229,6 +1235,11 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                             logger.Content.AppendNewLine(ex.Message);
                             logger.WriteLog();
                             status = "5";//订单库存下载表头失败
+                            if (tranOpen)
+                            {
+                                tranOpen = false;
+                                db.RollbackTransaction();
+                            }
                         }
                         // Every non-gift order in the filtered list gets exactly one <Order>
                         // element, including failures and orders that were already present.
@@ -1290,7 +1301,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
             // order has no items.
             string status = "1";
             // Any exception is logged and turned into status 5 for this one order. The transaction
-            // is not touched in the catch block.
+            // is rolled back in the catch block.
             try
             {
                 int errNum = 0;
@@ -1622,6 +1633,7 @@ VALUES(0,0,@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit
             }
             catch (Exception ex)
             {
+                db.RollbackTransaction();
                 var logger = LogHelper.GetLogger();
                 logger.Content.AppendNewLine(ex.Message);
                 logger.WriteLog();
@@ -2064,6 +2076,7 @@ VALUES(0,0,@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit
                     }
                     catch (Exception ex)
                     {
+                        db.RollbackTransaction();
                         var logger = LogHelper.GetLogger();
                         logger.Content.AppendNewLine(ex.Message);
                         logger.WriteLog();
@@ -2594,7 +2607,7 @@ delete from [EcShopSyncOrder] where orderid='''+a1.billcode
         LEFT JOIN EcShopSyncUpLoad_PM_FinishData pm ON a.id = pm.salebillid
  WHERE  b.ifcheck = 't'
         AND b.billtype = 11
-        and COALESCE(c.Costom1,c.Costom2,c.Costom3,c.Costom4,c.Costom5)<>null
+        and COALESCE(c.Costom1,c.Costom2,c.Costom3,c.Costom4,c.Costom5) IS NOT NULL
         AND pm.salebillid IS NULL
  ORDER BY b.BillNumberId ASC;
             ");
