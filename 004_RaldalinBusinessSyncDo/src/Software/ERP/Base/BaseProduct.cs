@@ -153,7 +153,7 @@ FROM
                 log.Content.AppendNewLine(ex.Message);
                 log.WriteLog(LogType.Error);
             }
-            d = dt.Tables[0];
+            d = dt != null && dt.Tables.Count > 0 ? dt.Tables[0] : null;
             if (d != null && d.Rows.Count > 0)
             {
                 for (int r = 0; r < d.Rows.Count; r++)
@@ -752,7 +752,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
             // product and warehouse wherever that sum differs from
             // EcShopSyncProductStockCounts.Qty or no stored row exists. For example, stock rows of
             // 3 and 2 against a stored 4 give Qty 5. The second part sends 0 for stored non-zero
-            // counts where a zero-quantity stock row exists. The third part sends 0 for stored
+            // counts where stock rows exist but sum to zero. The third part sends 0 for stored
             // non-zero counts whose stock row has vanished. Only uploaded products are covered in
             // the first part.
             var sql = @"
@@ -778,6 +778,7 @@ SELECT TOP 20 EC.PtypeID AS Typeid,ec.ProductNo AS UserCode,EC.ProductName AS Fu
 EC.KtypeID,EC.KUserCode,EC.KFullName,0 AS Qty FROM  EcShopSyncProductStockCounts  EC
 LEFT JOIN dbo.GoodsStocks GD ON EC.PtypeID = GD.PtypeId AND EC.KtypeID = GD.KtypeId and GD.Qty=0
 WHERE GD.PtypeId IS not NULL AND EC.Qty<>0
+AND (select SUM(qty) from GoodsStocks TGD where TGD.PtypeId=EC.PtypeID and TGD.KtypeId=EC.KtypeID) = 0
 UNION ALL
 SELECT TOP 20 EC.PtypeID AS Typeid,ec.ProductNo AS UserCode,EC.ProductName AS FullName,
 EC.KtypeID,EC.KUserCode,EC.KFullName,0 AS Qty FROM  EcShopSyncProductStockCounts  EC
