@@ -52,6 +52,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V61
                     // Stays "1" when the order already exists, so a re-sent order is reported like
                     // a fresh success.
                     string status = "1";//订单同步状态
+                    bool inTransaction = false;
                     try
                     {
                         // Counts failed line items for this order only. Any value above zero rolls
@@ -71,6 +72,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V61
                             // success records and the total update. It ends in a commit or a
                             // rollback depending on issuc.
                             db.BeginTransaction();
+                            inTransaction = true;
 
                             string period = ECSyncFactory.GetConfig().GetPeriod(db);
                             string dtypeid = si.DtypeID;
@@ -451,6 +453,10 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V61
                     }
                     catch (Exception ex)
                     {
+                        if (inTransaction)
+                        {
+                            try { db.RollbackTransaction(); } catch { }
+                        }
                         ILog log = LogHelper.GetLogger();
                         log.Content.AppendNewLine(ex.Message);
                         log.WriteLog(LogType.Error);
@@ -493,6 +499,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V61
                 }
 
                 string status = "1";//订单同步状态
+                bool inTransaction = false;
                 try
                 {
                     int failTimes = 0;
@@ -507,6 +514,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V61
                         // The transaction covers header, items and sync records. On any flagged
                         // failure, everything is undone.
                         db.BeginTransaction();
+                        inTransaction = true;
 
                         string period = ECSyncFactory.GetConfig().GetPeriod(db);
                         string dtypeid = si.DtypeID;
@@ -853,6 +861,10 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V61
                 }
                 catch (Exception ex)
                 {
+                    if (inTransaction)
+                    {
+                        try { db.RollbackTransaction(); } catch { }
+                    }
                     ILog log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message);
                     log.WriteLog(LogType.Error);
