@@ -439,7 +439,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V37
             // comes back on every run.
             string strSql = @"select top 20 ktypeid as typeId,UserCode,FullName,soncount,parid from pub_ktype where  soncount=0  
 and (ktypeid not in (select ktypeid from [EcShopStock])  
-or ktypeid in(select c.ktypeid from EcShopStock c where (c.KUserCode!=UserCode OR c.KFullName!=fullname) and c.ktypeid=ktypeid))";
+or ktypeid in(select c.ktypeid from EcShopStock c where (c.KUserCode!=UserCode OR c.KFullName!=fullname) and c.ktypeid=pub_ktype.ktypeid))";
             DataTable dt = db.GetDataTable(strSql);
             List<KtypeInfo> kiList = new List<KtypeInfo>();
             for (int i=0;i<dt.Rows.Count;i++)
@@ -606,7 +606,7 @@ or ktypeid in(select c.ktypeid from EcShopStock c where (c.KUserCode!=UserCode O
 	                    from EcShopCustomer c 
 	                    where (
 		                    c.username!=b.fullname or c.usercode!=b.usercode 
-		                    or c.pricetype!=(CASE WHEN  len (REPLACE(pricetype,'preprice',''))=0 THEN REPLACE(pricetype,'preprice','') ELSE '-1' end  ))
+		                    or c.pricetype!=(CASE WHEN  len (REPLACE(b.pricetype,'preprice',''))=0 THEN REPLACE(b.pricetype,'preprice','') ELSE '-1' end  ))
 		                    and c.cardid=b.btypeid)";
 
             #region 
@@ -714,7 +714,7 @@ or ktypeid in(select c.ktypeid from EcShopStock c where (c.KUserCode!=UserCode O
 	                    from EcShopSupply c 
 	                    where (
 		                    c.username!=b.fullname or c.usercode!=b.usercode 
-		                    or c.pricetype!=(CASE WHEN  len (REPLACE(pricetype,'preprice',''))=0 THEN REPLACE(pricetype,'preprice','') ELSE '-1' end  ))
+		                    or c.pricetype!=(CASE WHEN  len (REPLACE(b.pricetype,'preprice',''))=0 THEN REPLACE(b.pricetype,'preprice','') ELSE '-1' end  ))
 		                    and c.cardid=b.btypeid)";
 
                 //供应商
@@ -725,7 +725,7 @@ or ktypeid in(select c.ktypeid from EcShopStock c where (c.KUserCode!=UserCode O
                     '' as UserCardType,
                     (CASE WHEN  len (REPLACE(pricetype,'preprice',''))=0 THEN REPLACE(pricetype,'preprice','') ELSE '-1' end  )as pricetype 
                     FROM Pub_Btype b 
-                    where  b.soncount=0 and  b.btypeid like '00002%' and b.parid!='00000' AND  {0} order by  b.typeId desc;";
+                    where  b.soncount=0 and  b.btypeid like '00002%' and b.parid!='00000' AND  {0} order by  b.btypeid desc;";
                 //供应商
                 DataSet ds = db.GetDataSet(string.Format(strSql, sqlSupplys) + ";" + string.Format(strSql, sqlSupplys1) + ";");
                 DataTable dt1 = ds.Tables[0];//取厂商
@@ -803,7 +803,7 @@ where parid!='root' and soncount='0'
     and etypeid in(
     select c.cardid 
     from EcShopEmployee c 
-    where c.UserCode!=UserCode and c.cardid=etypeid);";
+    where c.UserCode!=pub_etype.UserCode and c.cardid=pub_etype.etypeid);";
             DataTable dt = db.GetDataTable(strSql);
             for (int i = 0; i < dt.Rows.Count; i++)
             {
