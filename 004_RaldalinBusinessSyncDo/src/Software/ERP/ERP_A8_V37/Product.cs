@@ -295,11 +295,11 @@ string sql_2 = @"
                 ";
                 
                 // Only leaf products (soncount = 0) are taken, and the root '00000' is excluded.
-                // The unit2 and UnitRate1 subqueries are scalar, so a product with more than one
-                // row in pub_ptype_utype makes the whole statement fail. PreSalePrice7 to
+                // The unit2 and UnitRate1 subqueries each take the same single row from
+                // pub_ptype_utype. PreSalePrice7 to
                 // PreSalePrice9 are always 0.
                 string sql = @"
-                select  top 20 a.usercode,a.ptypeid AS typeid,a.fullname,isnull(d.RetailPrice,0) as RetailPrice,e.FullName as unit1,(SELECT pu.fullname FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id) AS unit2, (SELECT pp.rate FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id) AS UnitRate1,a.Standard,a.type,a.Area,
+                select  top 20 a.usercode,a.ptypeid AS typeid,a.fullname,isnull(d.RetailPrice,0) as RetailPrice,e.FullName as unit1,(SELECT TOP 1 pu.fullname FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id ORDER BY pp.rate,pp.uid) AS unit2, (SELECT TOP 1 pp.rate FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id ORDER BY pp.rate,pp.uid) AS UnitRate1,a.Standard,a.type,a.Area,
 				isnull(d.PrePrice1,0) as PreSalePrice1,isnull(d.PrePrice2,0) as PreSalePrice2,isnull(d.PrePrice3,0) as PreSalePrice3,isnull(d.PrePrice4,0) as PreSalePrice4,
 				isnull(d.PrePrice5,0) as PreSalePrice5,isnull(d.PrePrice6,0) as PreSalePrice6,0 as PreSalePrice7,0 as PreSalePrice8,
 				0 as PreSalePrice9,a.comment,'' as PyCode,a.BarCode as EntryCode ,'' as name " + sql_fields_add + @"
@@ -469,7 +469,7 @@ string sql_2 = @"
                 // still leaf products in the ERP, at most 20. PreSalePrice10 is fixed at 0 and
                 // MktPrice is not read.
                 string sql = @"
-            select  top 20 a.usercode,a.ptypeid AS typeid,a.fullname,isnull(d.RetailPrice,0) as RetailPrice,e.FullName as unit1,(SELECT pu.fullname FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id) AS unit2, (SELECT pp.rate FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id) AS UnitRate1,a.Standard,a.type,a.Area,
+            select  top 20 a.usercode,a.ptypeid AS typeid,a.fullname,isnull(d.RetailPrice,0) as RetailPrice,e.FullName as unit1,(SELECT TOP 1 pu.fullname FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id ORDER BY pp.rate,pp.uid) AS unit2, (SELECT TOP 1 pp.rate FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id ORDER BY pp.rate,pp.uid) AS UnitRate1,a.Standard,a.type,a.Area,
 			isnull(d.PrePrice1,0) as PreSalePrice1,isnull(d.PrePrice2,0) as PreSalePrice2,isnull(d.PrePrice3,0) as PreSalePrice3,isnull(d.PrePrice4,0) as PreSalePrice4,
 			isnull(d.PrePrice5,0) as PreSalePrice5,isnull(d.PrePrice6,0) as PreSalePrice6,0 as PreSalePrice7,0 as PreSalePrice8,
 			0 as PreSalePrice9,0 as PreSalePrice10,a.comment,'' as PyCode,a.BarCode as EntryCode ,'' as name 
@@ -565,10 +565,10 @@ string sql_2 = @"
 				a.ptypeId in(select c.ptypeid from EcShopSyncUpLoadProductsPrice c where (c.productno!=a.usercode " + UpdateStandardType + @" or c.Price!=d.RetailPrice or c.PrePrice1!=d.PrePrice1 or c.PrePrice2!=d.PrePrice2 or c.PrePrice3!=d.PrePrice3 or c.PrePrice4!=d.PrePrice4 or c.PrePrice5!=d.PrePrice5 or c.PrePrice6!=d.PrePrice6 ) and c.ptypeid=a.ptypeid)	
                 ";
                 // Only products already in EcShopSyncUpLoadProducts qualify. The class restriction
-                // on EcShopProductClass is written into the query unconditionally, so when
-                // sessionclassid is also set the condition appears twice.
+                // on EcShopProductClass comes only through sessionclassid, when the shop has
+                // productclassids set.
                 string sql = @"
-                select  top 20 a.usercode,a.ptypeid AS typeid,a.fullname,isnull(d.RetailPrice,0) as RetailPrice,e.FullName as unit1,(SELECT pu.fullname FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id) AS unit2, (SELECT pp.rate FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id) AS UnitRate1,a.Standard,a.type,a.Area,
+                select  top 20 a.usercode,a.ptypeid AS typeid,a.fullname,isnull(d.RetailPrice,0) as RetailPrice,e.FullName as unit1,(SELECT TOP 1 pu.fullname FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id ORDER BY pp.rate,pp.uid) AS unit2, (SELECT TOP 1 pp.rate FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id ORDER BY pp.rate,pp.uid) AS UnitRate1,a.Standard,a.type,a.Area,
 				isnull(d.PrePrice1,0) as PreSalePrice1,isnull(d.PrePrice2,0) as PreSalePrice2,isnull(d.PrePrice3,0) as PreSalePrice3,isnull(d.PrePrice4,0) as PreSalePrice4,
 				isnull(d.PrePrice5,0) as PreSalePrice5,isnull(d.PrePrice6,0) as PreSalePrice6,0 as PreSalePrice7,0 as PreSalePrice8,
 				0 as PreSalePrice9,a.comment,'' as PyCode,a.BarCode as EntryCode ,'' as name  " + sql_fields_add + @"
@@ -578,7 +578,6 @@ string sql_2 = @"
 				where a.soncount=0 and a.ptypeid!='00000' and -- a.deleted=0 and
 				a.ptypeid in (select PtypeID from [EcShopSyncUpLoadProducts]) and
                 {0} {1}
-                and a.parid in(select ProductClassid from EcShopProductClass)
                 order by a.usercode ;";
                 DataSet dt = new DataSet();
                 DataTable ResTable = new DataTable();
@@ -727,7 +726,7 @@ string sql_2 = @"
                 }
            
 				string sql =@"
-                select  top 20 a.usercode,a.ptypeid AS typeid,a.fullname,isnull(d.RetailPrice,0) as RetailPrice,e.FullName as unit1,(SELECT pu.fullname FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id) AS unit2, (SELECT pp.rate FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id) AS UnitRate1,a.Standard,a.type,a.Area,
+                select  top 20 a.usercode,a.ptypeid AS typeid,a.fullname,isnull(d.RetailPrice,0) as RetailPrice,e.FullName as unit1,(SELECT TOP 1 pu.fullname FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id ORDER BY pp.rate,pp.uid) AS unit2, (SELECT TOP 1 pp.rate FROM pub_ptype_utype pp LEFT JOIN Pub_UType pu ON pp.uid=pu._id WHERE pp.pid=a._id ORDER BY pp.rate,pp.uid) AS UnitRate1,a.Standard,a.type,a.Area,
                 isnull(d.PrePrice1,0) as PreSalePrice1,isnull(d.PrePrice2,0) as PreSalePrice2,isnull(d.PrePrice3,0) as PreSalePrice3,isnull(d.PrePrice4,0) as PreSalePrice4,
                 isnull(d.PrePrice5,0) as PreSalePrice5,isnull(d.PrePrice6,0) as PreSalePrice6,0 as PreSalePrice7,0 as PreSalePrice8,
                 0 as PreSalePrice9,a.comment,'' as PyCode,a.BarCode as EntryCode ,'' as name  " + sql_fields_add + @"
