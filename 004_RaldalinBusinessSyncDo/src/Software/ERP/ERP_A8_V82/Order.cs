@@ -52,6 +52,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V82
                     else
                     {
                         //防止处理过的订单再次处理
+                        bool inTran = false;
                         try
                         {
                             #region 订单逻辑
@@ -72,6 +73,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V82
                                 // each order ends in exactly one CommitTransaction or
                                 // RollbackTransaction, chosen by DBransaction.
                                 db.BeginTransaction();
+                                inTran = true;
                                 string period = ECSyncFactory.GetConfig().GetPeriod(db);
                                 string dtypeid = si.DtypeID;
                                 string stypeid = si.StypeID;
@@ -565,6 +567,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V82
                                 {
                                     db.CommitTransaction();
                                 }
+                                inTran = false;
                                 sucorderid += orderindex.OrderID + ",";
                             }
                             else
@@ -580,6 +583,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V82
                             ILog logger = LogHelper.GetLogger();
                             logger.Content.AppendNewLine(ex.Message);
                             logger.WriteLog();
+                            if (inTran) db.RollbackTransaction();
                             orderstatus = "5";
                         } 
                         // The status is appended after the try/catch, so every non-gift order gets
@@ -626,6 +630,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V82
             //6、该订单下没有可处理的商品
 
             //防止处理过的订单再次处理
+            bool inTran = false;
             try
             {
                 #region 订单逻辑
@@ -638,6 +643,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V82
                 {
                     bool DBransaction = false;
                     db.BeginTransaction();
+                    inTran = true;
                     // These checks read the table's columns at run time, so the same code runs on
                     // databases with or without the DealBTypeID, CargoID and KTypeId columns.
                     bool hasDealBTypeId = db.HasData("SELECT * FROM SYSCOLUMNS WHERE ID=OBJECT_ID('BillIndex') AND NAME='DealBTypeID'");
@@ -949,6 +955,7 @@ VALUES(@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit2,@I
                     {
                         db.CommitTransaction();
                     }
+                    inTran = false;
                     sucorderid += orderindex.OrderID + ",";
                 }
                 else
@@ -962,6 +969,7 @@ VALUES(@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit2,@I
                 ILog logger = LogHelper.GetLogger();
                 logger.Content.AppendNewLine(ex.Message);
                 logger.WriteLog();
+                if (inTran) db.RollbackTransaction();
                 orderstatus = "5";
             }
             // The fragment is built even on failure, so a "rede" order always gets a status in the
@@ -1008,6 +1016,7 @@ VALUES(@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit2,@I
                 else
                 {
                     //防止处理过的订单再次处理
+                    bool inTran = false;
                     try
                     {
                         #region 订单逻辑
@@ -1020,6 +1029,7 @@ VALUES(@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit2,@I
                         {
                             bool DBransaction = false;
                             db.BeginTransaction();
+                            inTran = true;
                             string period = ECSyncFactory.GetConfig().GetPeriod(db);
                             string dtypeid = si.DtypeID;
                             string stypeid = si.StypeID;
@@ -1268,7 +1278,7 @@ VALUES(@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit2,@I
                                             taxprice = item.Price + item.Price * decimal.Parse(thetax) / 100;
                                             taxtotal = item.Total + item.Total * decimal.Parse(thetax) / 100;
                                         }
-                                        db.AddInParam("Tax", string.IsNullOrEmpty(si.importordertax) ? "0" : si.importordertax);//税率
+                                        db.AddInParam("Tax", thetax);//税率
                                         db.AddInParam("TaxPrice", taxprice);//可以不填
                                         db.AddInParam("TaxTotal", taxtotal);//可以不填
                                         // The SaleBill line comment comes from
@@ -1389,6 +1399,7 @@ VALUES(@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit2,@I
                             {
                                 db.CommitTransaction();
                             }
+                            inTran = false;
                             sucorderid += orderindex.OrderID + ",";
                         }
                         else
@@ -1402,6 +1413,7 @@ VALUES(@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit2,@I
                         ILog logger = LogHelper.GetLogger();
                         logger.Content.AppendNewLine(ex.Message);
                         logger.WriteLog();
+                        if (inTran) db.RollbackTransaction();
                         orderstatus = "5";
                     }
                     content.AppendFormat(modelxml, orderindex.OrderID, orderstatus);
@@ -1436,6 +1448,7 @@ VALUES(@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit2,@I
             {
 
                 //防止处理过的订单再次处理
+                bool inTran = false;
                 try
                 {
                     #region 订单逻辑
@@ -1449,6 +1462,7 @@ VALUES(@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit2,@I
                     {
                         bool DBransaction = false;
                         db.BeginTransaction();
+                        inTran = true;
                         string period = ECSyncFactory.GetConfig().GetPeriod(db);
                         string dtypeid = si.DtypeID;
                         string stypeid = si.StypeID;
@@ -1843,6 +1857,7 @@ VALUES(@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit2,@I
                         {
                             db.CommitTransaction();
                         }
+                        inTran = false;
                         // A RID is added after either a commit or a rollback. It is skipped only
                         // when an exception was caught, so such returns are left out of the list.
                         sucrid += orderindex.RID + ",";
@@ -1860,6 +1875,7 @@ VALUES(@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit2,@I
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog();
+                    if (inTran) db.RollbackTransaction();
                     
                 }
                 #endregion
