@@ -34,6 +34,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90
             string billtype = "4";
             foreach (WebUserChargeLog o in li)
             {
+                bool tranbegun = false;
                 try
                 {
                     int i = 0;
@@ -56,6 +57,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90
                         // The transaction opens before the trading-unit lookup, so that lookup and
                         // the period read run on the same transaction as the inserts.
                         db.BeginTransaction();
+                        tranbegun = true;
                         string btypeid = "";  // o.MemberCode
                         bool findbtype = false;
                         // A top-up is only booked against a trading unit found by UserCode. There
@@ -296,6 +298,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90
                         }
                         else
                         {
+                            db.RollbackTransaction();
                             s = s + o.UID.ToString() + ",";
                         }
 
@@ -311,6 +314,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog();
+                    if (tranbegun) db.RollbackTransaction();
                 }
             }
             // Removes the separator left over from the record loop, so "3,5," becomes "3,5",
@@ -334,6 +338,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90
             string billtype = "45";
             foreach (OrderInfo o in li)
             {
+                bool tranbegun = false;
                 try
                 {
                     int i = 0;
@@ -352,6 +357,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90
                         #region 插入单
 
                         db.BeginTransaction();
+                        tranbegun = true;
                         // The period is read inside the transaction, before any insert.
                         string period = ECSyncFactory.GetConfig().GetPeriod(db);
                         string DtypeId = si.DtypeID;
@@ -925,6 +931,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog();
+                    if (tranbegun) db.RollbackTransaction();
                 }
             }
             s = StringHelper.LostStr(s, ",");
@@ -997,6 +1004,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         string _status = "1";  //1 插入订单成功   2商品编码不存在    3往来单位不存在 
                         //4搜索交易单出错  5插入销售订单出错  6插入详情出错
 
+                        bool tranbegun = false;
                         try
                         {
                             int i = 0;
@@ -1013,6 +1021,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                             {
                                 bool havetranerr = false;
                                 db.BeginTransaction();
+                                tranbegun = true;
                                 string period = ECSyncFactory.GetConfig().GetPeriod(db);
                                 string DtypeId = si.DtypeID;
                                 string stypeid = si.StypeID;
@@ -1566,6 +1575,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                             // A thrown exception always reports status 5, even if a transaction
                             // was already open when it was thrown.
                             _status = "5";
+                            if (tranbegun) db.RollbackTransaction();
                         }
                         // Each order adds one
                         // <Order><OrderId>9001</OrderId><Status>1</Status></Order> fragment, so
@@ -1724,6 +1734,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                     string _status = "1";  //1 插入订单成功   2商品编码不存在    3往来单位不存在 
                     //4搜索交易单出错  5插入销售订单出错  6插入详情出错
 
+                    bool tranbegun = false;
                     try
                     {
                         int i = 0;
@@ -1740,6 +1751,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         {
                             bool havetranerr = false;
                             db.BeginTransaction();
+                            tranbegun = true;
                             string period = ECSyncFactory.GetConfig().GetPeriod(db);
                             string DtypeId = si.DtypeID;
                             string stypeid = si.StypeID;
@@ -2263,6 +2275,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         logger.Content.AppendNewLine(ex.Message);
                         logger.WriteLog();
                         _status = "5";
+                        if (tranbegun) db.RollbackTransaction();
                     }
                     Orderxml.AppendFormat(xl1, o.OrderID, _status);
                 }
@@ -2345,7 +2358,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
         LEFT JOIN EcShopSyncUpLoad_PM_FinishData pm ON a.id = pm.salebillid
  WHERE  b.ifcheck = 't'
         AND b.billtype = 11
-        and COALESCE(c.Costom1,c.Costom2,c.Costom3,c.Costom4,c.Costom5)<>null
+        and COALESCE(c.Costom1,c.Costom2,c.Costom3,c.Costom4,c.Costom5) IS NOT NULL
         AND pm.salebillid IS NULL
  ORDER BY b.BillNumberId ASC;
             ");
