@@ -35,6 +35,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
 
             foreach (WebUserChargeLog m in li)
             {
+                bool intran = false;
                 try
                 {
                     int rowindex = 0;
@@ -56,13 +57,13 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
                         // The transaction is opened only after the duplicate check, so a skipped
                         // record never holds a transaction.
                         db.BeginTransaction();
+                        intran = true;
 
                         string btypeid = "";
                         bool isexsit = false;
                         // A top-up is booked only against an existing member unit resolved from
                         // UserCode. With an empty code or no match, nothing is written, the opened
-                        // transaction is neither committed nor rolled back, and the UID is still
-                        // reported.
+                        // transaction is rolled back, and the UID is still reported.
                         if (!ValidationHelper.IsNullOrEmpty(m.UserCode.ToString()))
                         {
                             BtypeInfo btypeinfo = ECSyncFactory.GetConfig().GetBtypeInfoByUserCode(db, m.UserCode.ToString());
@@ -318,6 +319,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
                         }
                         else
                         {
+                            db.RollbackTransaction();
                             successid += m.UID + ",";
                         }
                     }
@@ -328,13 +330,15 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
                 }
                 catch (Exception ex)
                 {
-                    // An exception is only logged, and the loop moves to the next record. The UID
-                    // is not added, and this handler does not roll back the open transaction.
+                    // An exception is logged, and the loop moves to the next record. The UID
+                    // is not added, and an open transaction is rolled back.
                     var log = LogHelper.GetLogger();
 
                     log.Content.AppendNewLine(ex.Message);
 
                     log.WriteLog();
+
+                    if (intran) db.RollbackTransaction();
                 }
             }
 
@@ -363,6 +367,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
 
             foreach (OrderInfo m in li)
             {
+                bool intran = false;
                 try
                 {
                     int rowindex = 0;
@@ -379,6 +384,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
 
                         bool isreturn = false;
                         db.BeginTransaction();
+                        intran = true;
 
                         string period = ECSyncFactory.GetConfig().GetPeriod(db);
                         string dtypeid = si.DtypeID;
@@ -927,13 +933,15 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 }
                 catch (Exception ex)
                 {
-                    // Exceptions are only logged. The RID is left out of the result, and the open
-                    // transaction is not touched here.
+                    // Exceptions are logged. The RID is left out of the result, and an open
+                    // transaction is rolled back here.
                     var log = LogHelper.GetLogger();
 
                     log.Content.AppendNewLine(ex.Message);
 
                     log.WriteLog();
+
+                    if (intran) db.RollbackTransaction();
                 }
             }
 
@@ -991,6 +999,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 foreach (OrderInfo m in li)
                 {
                     string sendflage = "1";
+                    bool intran = false;
 
                     //如果是赠品表的那么先处理赠品表的数据
                     if (m.OrderType.ToString() == "rede")
@@ -1015,6 +1024,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                             {
                                 bool isreturn = false;
                                 db.BeginTransaction();
+                                intran = true;
 
                                 string period = ECSyncFactory.GetConfig().GetPeriod(db);
                                 string dtypeid = si.DtypeID;
@@ -1565,13 +1575,15 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         }
                         catch (Exception ex)
                         {
-                            // An exception is logged and reported as status "5". The open
-                            // transaction is not handled in this catch.
+                            // An exception is logged and reported as status "5". An open
+                            // transaction is rolled back in this catch.
                             var log = LogHelper.GetLogger();
 
                             log.Content.AppendNewLine(ex.Message);
 
                             log.WriteLog();
+
+                            if (intran) db.RollbackTransaction();
 
                             sendflage = "5";
                         }
@@ -1658,6 +1670,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
             foreach (OrderInfo m in li)
             {
                 string sendflage = "1";
+                bool intran = false;
 
                 try
                 {
@@ -1691,6 +1704,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                     {
                         bool isreturn = false;
                         db.BeginTransaction();
+                        intran = true;
 
                         string period = ECSyncFactory.GetConfig().GetPeriod(db);
                         string dtypeid = si.DtypeID;
@@ -2262,8 +2276,9 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
 
                     log.WriteLog();
 
-                    // Exceptions give status "5" after logging. The open transaction is not
-                    // handled in this catch.
+                    // Exceptions give status "5" after logging. An open transaction is rolled
+                    // back in this catch.
+                    if (intran) db.RollbackTransaction();
                     sendflage = "5";
                 }
 
