@@ -267,9 +267,9 @@ a.deleted=0 and a.soncount=0  and a.typeid!='00000' and {0} {1} order by a.userc
                     pp.MktPrice = pTable.Rows[i]["Mktprice"].ToString().ToDecimal();
                     pp.Standard = pTable.Rows[i]["Standard"].ToString();
                     pp.Type = pTable.Rows[i]["type"].ToString();
-                    // Units are read per product in the order the database returns them. Row 0 is
+                    // Units are read per product in ascending rate order. Row 0 is
                     // used as the base unit, and rows 1 to 3 as the larger units with their rates.
-                    DataTable dt = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + pTable.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dt = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + pTable.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
 
                     // These defaults stay when a product has fewer than four units. For example,
                     // with two unit rows, BigUnit2 and BigUnit3 remain "" and their rates remain
@@ -345,7 +345,7 @@ a.deleted=0 and a.soncount=0  and a.typeid!='00000' and {0} {1} order by a.userc
                     pp.MktPrice = upTable.Rows[i]["Mktprice"].ToString().ToDecimal();
                     pp.Standard = upTable.Rows[i]["Standard"].ToString();
                     pp.Type = upTable.Rows[i]["type"].ToString();
-                    DataTable dt = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + upTable.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dt = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + upTable.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
 
                     pp.Unit = "";
                     pp.BigUnit = "";
@@ -436,7 +436,7 @@ a.deleted=0 and a.soncount=0  and a.typeid!='00000' and {0} {1} order by a.userc
                     pp.Price = pTable.Rows[i]["RetailPrice"].ToString().ToDecimal();
                     pp.Standard = pTable.Rows[i]["Standard"].ToString();
                     pp.Type = pTable.Rows[i]["type"].ToString();
-                    DataTable dt = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + pTable.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dt = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + pTable.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
 
                     pp.Unit = "";
                     pp.BigUnit = "";
@@ -570,6 +570,7 @@ a.typeid in (select PtypeID from [EcShopSyncUpLoadProducts]) and {0} {1} order b
                     pp.PrePrice10 = upTable.Rows[i]["PreSalePrice10"].ToString().ToDecimal();
                     pp.Price = upTable.Rows[i]["RetailPrice"].ToString().ToDecimal();
                     pp.CostPrice = upTable.Rows[i]["CostPrice"].ToString().ToDecimal();
+                    pp.MktPrice = upTable.Rows[i]["Mktprice"].ToString().ToDecimal();
                     if (!pList.Exists(x => x.ProductNo == pp.ProductNo))
                         pList.Add(pp);
                 }
@@ -624,7 +625,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pp.Type = pTable.Rows[i]["type"].ToString();
                 // Same unit layout as in Sync_Products: row 0 is the base unit and rows 1 to 3 are
                 // the larger units.
-                DataTable dt = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + pTable.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dt = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + pTable.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
 
                 pp.Unit = "";
                 pp.BigUnit = "";
