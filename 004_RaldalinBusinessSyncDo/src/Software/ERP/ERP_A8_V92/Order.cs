@@ -24,6 +24,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
             string ordervchtype = "4";
             foreach (WebUserChargeLog log in li)
             {
+                bool tranOpen = false;
                 try
                 {
 
@@ -43,6 +44,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
                             // The transaction is opened before the customer lookup, so that lookup
                             // runs inside it.
                             db.BeginTransaction();
+                            tranOpen = true;
                             #region 客户
                             string btypeid = "";
                             //获取客户信息
@@ -310,6 +312,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(LogType.Error);
+                    if (tranOpen) db.RollbackTransaction();
                 }
 
             }
@@ -331,6 +334,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
             string ordervchtype = "45"; //销货退货单
             foreach (OrderInfo docorder in li)
             {
+                bool tranOpen = false;
                 try
                 {
                     int erorcount = 0;
@@ -344,6 +348,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
                     {
                         bool iserro = false;
                         db.BeginTransaction();//开启事务
+                        tranOpen = true;
                         string period = ECSyncFactory.GetConfig().GetPeriod(db);
                         string dtypeid = si.DtypeID;
                         string stypeid = si.StypeID;
@@ -854,6 +859,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                     ILog log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message);
                     log.WriteLog(LogType.Error);
+                    if (tranOpen) db.RollbackTransaction();
                 }
 
             }
@@ -909,6 +915,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 else
                 {
                     string ststus = "1";
+                    bool tranOpen = false;
                     try
                     {
 
@@ -927,6 +934,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                             bool iserro = false;
                         //基础资料初始化
                         db.BeginTransaction();//开启事务
+                        tranOpen = true;
                         string period = ECSyncFactory.GetConfig().GetPeriod(db);
                         string dtypeid = si.DtypeID;
                         string stypeid = si.StypeID;
@@ -1463,8 +1471,9 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         log.Content.AppendNewLine(ex.Message);
                         log.WriteLog(LogType.Error);
                         // After an exception the status is "5". The transaction opened for the
-                        // order is not rolled back here.
+                        // order is rolled back here.
                         ststus = "5";
+                        if (tranOpen) db.RollbackTransaction();
                     }
                     iusert.AppendFormat(notrtall, o.OrderID, ststus);
                 
@@ -1558,6 +1567,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                     // The status starts as "1". It is also reported as "1" when the order already
                     // exists in the database.
                     string ststus = "1";
+                    bool tranOpen = false;
                     try
                     {
 
@@ -1589,6 +1599,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                             bool iserro = false;
                             //基础资料初始化
                             db.BeginTransaction();//开启事务
+                            tranOpen = true;
                             string period = ECSyncFactory.GetConfig().GetPeriod(db);
                             string dtypeid = si.DtypeID;
                             string stypeid = si.StypeID;
@@ -2255,6 +2266,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         log.Content.AppendNewLine(ex.Message);
                         log.WriteLog(LogType.Error);
                         ststus = "5";
+                        if (tranOpen) db.RollbackTransaction();
                     }
                     // Status codes set in this loop: "1" means imported or already present, "2"
                     // means a line failed, "5" means the header failed or an exception was thrown,
@@ -2575,7 +2587,7 @@ WHERE   b1.ordermoney != ( a1.NCOMPLETETOTAL + a1.totalinmoney )";
         LEFT JOIN EcShopSyncUpLoad_PM_FinishData pm ON a.id = pm.salebillid
  WHERE  b.ifcheck = 't'
         AND b.billtype = 11
-        and COALESCE(c.Costom1,c.Costom2,c.Costom3,c.Costom4,c.Costom5)<>null
+        and COALESCE(c.Costom1,c.Costom2,c.Costom3,c.Costom4,c.Costom5) IS NOT NULL
         AND pm.salebillid IS NULL
  ORDER BY b.BillNumberId ASC;
             ");
