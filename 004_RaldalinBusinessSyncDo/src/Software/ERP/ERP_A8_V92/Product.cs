@@ -262,9 +262,9 @@ a.deleted=0 and a.soncount=0  and a.typeid!='00000' and {0} {1} order by a.userc
                     pi.Standard = dt.Rows[i]["Standard"].ToString();
                     pi.Type = dt.Rows[i]["type"].ToString();
 
-                    // Reads every unit of the product, one extra query per row. There is no ORDER
-                    // BY, so the unit slots follow whatever order the database returns.
-                    DataTable ext = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                    // Reads every unit of the product, one extra query per row. Units are ordered
+                    // by rate, so the base unit comes first and larger units follow.
+                    DataTable ext = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate");
                     // Defaults mean "no such unit". Unit names are empty and rates are "0", so a
                     // product with one unit sends only Unit.
                     pi.Unit = "";
@@ -349,7 +349,7 @@ a.deleted=0 and a.soncount=0  and a.typeid!='00000' and {0} {1} order by a.userc
                     pi.Standard = dt.Rows[i]["Standard"].ToString();
                     pi.Type = dt.Rows[i]["type"].ToString();
 
-                    DataTable ext = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable ext = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate");
                     pi.Unit = "";
                     pi.BigUnit = "";
                     pi.BigUnit2 = "";
@@ -448,7 +448,7 @@ a.deleted=0 and a.soncount=0  and a.typeid!='00000' and {0} {1} order by a.userc
 
                     // Same unit-slot rules as in Sync_Products: row 0 is the base unit and rows 1
                     // to 3 are the larger units.
-                    ext = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                    ext = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate");
 
                     pi.Unit = "";
                     pi.BigUnit = "";
@@ -657,7 +657,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pi.Type = dt.Rows[i]["type"].ToString();
 
                 // Same unit-slot rules as in Sync_Products.
-                DataTable ext = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable ext = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate");
                 pi.Unit = "";
                 pi.BigUnit = "";
                 pi.BigUnit2 = "";
