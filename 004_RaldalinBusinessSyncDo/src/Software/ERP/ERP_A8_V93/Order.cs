@@ -20,6 +20,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V93
             string type = "4";
             foreach (var log in li)
             {
+                bool inTransaction = false;
                 try
                 {
                     int retint = 0;
@@ -33,6 +34,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V93
                     {
                         bool isRollback = false;
                         db.BeginTransaction();
+                        inTransaction = true;
                         string buyId = "";
                         bool ifok = false;
                         // Unlike sales orders, a top-up has no fallback customer. If the user code
@@ -246,6 +248,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V93
                         }
                         else
                         {
+                            db.RollbackTransaction();
                             re += log.UID.ToString() + ",";
                         }
                     }
@@ -259,6 +262,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V93
                 {
                     // An exception is logged and the record is skipped, so one bad top-up does not
                     // stop the rest of the batch.
+                    if (inTransaction) db.RollbackTransaction();
                     var logw = LogHelper.GetLogger();
                     logw.Content.AppendNewLine(ex.Message);
                     logw.WriteLog(LogType.Error);
@@ -276,6 +280,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V93
             string type = "45";
             foreach (var order in pq)
             {
+                bool inTransaction = false;
                 try
                 {
                     int retint = 0;
@@ -289,6 +294,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V93
                     {
                         bool isRollback = false;
                         db.BeginTransaction();
+                        inTransaction = true;
                         string _period = ECSyncFactory.GetConfig().GetPeriod(db);
 
                         string dytypeid = si.DtypeID;
@@ -727,6 +733,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 }
                 catch (Exception ex)
                 {
+                    if (inTransaction) db.RollbackTransaction();
                     var logw = LogHelper.GetLogger();
                     logw.Content.AppendNewLine(ex.Message);
                     logw.WriteLog(LogType.Error);
@@ -786,6 +793,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         // for no items, and "2" for any item failure. An order found by the
                         // duplicate check also reports "1".
                         string xmlStatus = "1";
+                        bool inTransaction = false;
                         try
                         {
                             int retint = 0;
@@ -799,6 +807,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                             {
                                 bool isRollback = false;
                                 db.BeginTransaction();
+                                inTransaction = true;
                                 string _period = ECSyncFactory.GetConfig().GetPeriod(db);
 
                                 string dytypeid = si.DtypeID;
@@ -1294,6 +1303,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         }
                         catch (Exception ex)
                         {
+                            if (inTransaction) db.RollbackTransaction();
                             var logw = LogHelper.GetLogger();
                             logw.Content.AppendNewLine(ex.Message);
                             logw.WriteLog(LogType.Error);
@@ -1371,6 +1381,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 else
                 {
                     string xmlStatus = "1";
+                    bool inTransaction = false;
                     try
                     {
 
@@ -1382,6 +1393,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         {
                             bool isRollback = false;
                             db.BeginTransaction();
+                            inTransaction = true;
                             string _period = ECSyncFactory.GetConfig().GetPeriod(db);
                             // Each type id is resolved through its base-class helper rather than
                             // inline, as the order import does.
@@ -1726,6 +1738,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
 
                     catch (Exception ex)
                     {
+                        if (inTransaction) db.RollbackTransaction();
                         var logw = LogHelper.GetLogger();
                         logw.Content.AppendNewLine(ex.Message);
                         logw.WriteLog(LogType.Error);
@@ -2047,7 +2060,7 @@ WHERE   b1.ordermoney != ( a1.NCOMPLETETOTAL + a1.totalinmoney )";
         LEFT JOIN EcShopSyncUpLoad_PM_FinishData pm ON a.id = pm.salebillid
  WHERE  b.ifcheck = 't'
         AND b.billtype = 11
-        and COALESCE(c.Costom1,c.Costom2,c.Costom3,c.Costom4,c.Costom5)<>null
+        and COALESCE(c.Costom1,c.Costom2,c.Costom3,c.Costom4,c.Costom5) IS NOT NULL
         AND pm.salebillid IS NULL
  ORDER BY b.BillNumberId ASC;
             ");
