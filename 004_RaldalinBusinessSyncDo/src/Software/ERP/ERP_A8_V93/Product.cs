@@ -90,7 +90,7 @@ FROM    PriceTrack_Sale pp
                 left join btype b ON pp.BtypeID=b.typeId
                 WHERE NOT Exists (SELECT top 1 1 
                     FROM PriceTrack_Sale a  
-					left join PType_Units_Ext pu ON pp.ptypeid=pu.ptypeid AND pu.IsDefaultUnit=1
+					left join PType_Units_Ext pu ON a.ptypeid=pu.ptypeid AND a.UID=pu.UnitsId
                     WHERE a.btypeid = pp.BtypeID 
                     AND a.ptypeid = pp.PtypeID
 					AND a.Stypeid = pp.Stypeid
@@ -253,7 +253,7 @@ a.deleted=0 and a.soncount=0  and a.typeid!='00000' and {0} {1} order by a.userc
                     // One extra query per product row, so a 20-row batch costs up to 21 round
                     // trips. The id is quoted with doubled single quotes so an apostrophe in it
                     // cannot end the literal.
-                    DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                     h.Unit = "";
                     h.BigUnit = "";
                     h.BigUnit2 = "";
@@ -264,7 +264,7 @@ a.deleted=0 and a.soncount=0  and a.typeid!='00000' and {0} {1} order by a.userc
                     
                     if (dt2 != null && dt2.Rows.Count > 0)
                     {
-                        // Unit rows are taken by position in the order the database returns them:
+                        // Unit rows are taken by position in ascending rate order:
                         // row 0 is the base unit (name only), rows 1 to 3 fill BigUnit, BigUnit2
                         // and BigUnit3 with their rates. A fifth or later unit is ignored; a
                         // missing one keeps the "" or "0" set above.
@@ -334,7 +334,7 @@ a.deleted=0 and a.soncount=0  and a.typeid!='00000' and {0} {1} order by a.userc
                     h.Standard = dt3.Rows[i]["Standard"].ToString();
                     h.Type = dt3.Rows[i]["type"].ToString();
 
-                    DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt3.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt3.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                     h.Unit = "";
                     h.BigUnit = "";
                     h.BigUnit2 = "";
@@ -427,7 +427,7 @@ a.deleted=0 and a.soncount=0  and a.typeid!='00000' and {0} {1} order by a.userc
                     h.Standard = dt.Rows[i]["Standard"].ToString();
                     h.Type = dt.Rows[i]["type"].ToString();
 
-                    DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                     h.Unit = "";
                     h.BigUnit = "";
                     h.BigUnit2 = "";
@@ -636,7 +636,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 h.Standard = dt.Rows[i]["Standard"].ToString();
                 h.Type = dt.Rows[i]["type"].ToString();
 
-                DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 h.Unit = "";
                 h.BigUnit = "";
                 h.BigUnit2 = "";
