@@ -282,7 +282,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V95
                     select distinct top 30 '00001' as stypeid, b.typeid,b.usercode as UserCode,b.fullname as UserName,'供货商' as UserType,
                     isnull((select sum(APTotal) from BType_ArApTotal where btypeid=b.typeid),0) as UserMoney,
                     isnull(b.arlimit,0) as UserCreade,
-                    '' as UserCardType, case  when b.price='1' then '2' when b.price='2' then '3' when b.price='3' then '4' when b.price='4' then '5' when b.price='5' then '6' when                         b.price='7' then '8' when b.price='8' then '9'  when b.price='9' then '10' when b.price='10' then '11' when b.price='11' then '0' else '-1' end as pricetype 
+                    '' as UserCardType, case  when b.price='1' then '2' when b.price='2' then '3' when b.price='3' then '4' when b.price='4' then '5' when b.price='5' then '6' when b.price='6' then '7' when                         b.price='7' then '8' when b.price='8' then '9'  when b.price='9' then '10' when b.price='10' then '11' when b.price='11' then '0' else '-1' end as pricetype 
                     from btype b left join BType_ArApTotal a on b.typeid=a.btypeid where b.deleted=0 and b.soncount=0 and  b.typeid like '00002%' and b.parid!='00000'
                     and  {0} order by  b.typeId desc;";
                 DataSet dt = db.GetDataSet(string.Format(q, w) + ";" + string.Format(q, w2) + ";");
