@@ -41,6 +41,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V95
             #region 循环插入
             foreach (WebUserChargeLog item in li)
             {
+                bool intran = false;
                 try
                 {
                     int issql = 0;
@@ -115,6 +116,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V95
                                 // header and detail rows are then committed or rolled back
                                 // together, so a half-written bill never remains.
                                 db.BeginTransaction();
+                                intran = true;
 
                                 string period = ECSyncFactory.GetConfig().GetPeriod(db);
                                 string dtypeid = si.DtypeID;
@@ -358,12 +360,14 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V95
                                 // for a rolled-back record.
                                 if (isfl)
                                 {
+                                    intran = false;
                                     db.RollbackTransaction();
                                     isfl = true;
                                     failurereasons = "插入预存款出错!请联系系统管理员!";
                                 }
                                 else
                                 {
+                                    intran = false;
                                     db.CommitTransaction();
                                     isfl = false;
                                     failurereasons = "";
@@ -454,6 +458,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V95
                 }
                 catch (Exception e)
                 {
+                    if (intran) db.RollbackTransaction();
                     var log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(e.Message);
                     log.WriteLog(LogType.Error);
