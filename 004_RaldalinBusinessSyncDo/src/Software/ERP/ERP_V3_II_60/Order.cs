@@ -31,6 +31,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
             string billTypeNum = "45";
             foreach (OrderInfo order in li)
             {
+                bool tranOpen = false;
                 try
                 {
                     int updateIndexStep = 0;
@@ -56,6 +57,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
                     // bolRollBack.
                     bool bolRollBack = false;
                     db.BeginTransaction();
+                    tranOpen = true;
 
                     string period = ECSyncFactory.GetConfig().GetPeriod(db);
                     string dtypeid = si.DtypeID;
@@ -451,6 +453,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
                 }
                 catch (Exception ex)
                 {
+                    if (tranOpen) db.RollbackTransaction();
                     // Only the exception message is logged.
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
@@ -501,6 +504,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
                         continue;
                     }
                     string orderStatus = "1";
+                    bool tranOpen = false;
                     try
                     {
                         int updateIndexStep = 0;
@@ -521,6 +525,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
 
                         bool bolRollBack = false;
                         db.BeginTransaction();
+                        tranOpen = true;
 
                         string period = ECSyncFactory.GetConfig().GetPeriod(db);
                         string dtypeid = si.DtypeID;
@@ -926,6 +931,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
                         ILog logger = LogHelper.GetLogger();
                         logger.Content.AppendNewLine(ex.Message);
                         logger.WriteLog(LogType.SyncLog);
+                        if (tranOpen) db.RollbackTransaction();
                         orderStatus = "5";
                     }
                     // Exactly one <Order> entry is appended per non-"rede" order, including
@@ -959,6 +965,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
             foreach (OrderInfo order in li)
             {
                 string orderStatus = "1";
+                bool tranOpen = false;
                 try
                 {
                     int updateIndexStep = 0;
@@ -977,6 +984,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
 
                     bool bolRollBack = false;
                     db.BeginTransaction();
+                    tranOpen = true;
 
                     string period = ECSyncFactory.GetConfig().GetPeriod(db);
                     string dtypeid = si.DtypeID;
@@ -1337,6 +1345,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(LogType.SyncLog);
+                    if (tranOpen) db.RollbackTransaction();
                     // An exception marks the order "5". Its XML entry is still appended, and
                     // processing continues with the next order.
                     orderStatus = "5";
