@@ -34,6 +34,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
             // below and the loop moves on to the next.
             foreach (var item in li)
             {
+                var inTran = false;
                 try
                 {
                     // bi counts failed steps while the receipt detail is written. Any nonzero
@@ -59,6 +60,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                         // The transaction starts before the customer lookup, so that query already
                         // runs inside it.
                         db.BeginTransaction();
+                        inTran = true;
 
                         //往来单位
                         var strBtypeid = "";
@@ -299,6 +301,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                                 db.RollbackTransaction();
                             else
                                 db.CommitTransaction();
+                            inTran = false;
 
                             // The UID is listed whether the bill was committed or rolled back, so
                             // callers cannot tell those two outcomes apart from the result.
@@ -306,6 +309,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                         }
                         else
                         {
+                            db.RollbackTransaction();
+                            inTran = false;
                             _Str += item.UID + ",";
                         }
                     }
@@ -321,6 +326,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                     var logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog();
+                    if (inTran)
+                        db.RollbackTransaction();
                 }
             }
             _Str = StringHelper.LostStr(_Str, ",");
