@@ -34,6 +34,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
             // continues with the next return.
             foreach (var o in nli)
             {
+                var inTran = false;
                 try
                 {
                     // bi counts failed goods lines. A single failure makes the whole return roll
@@ -54,6 +55,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                         // Lookups for the period, customer, employee, warehouse, account and cargo
                         // slot all run inside this transaction.
                         db.BeginTransaction();
+                        inTran = true;
 
                         //1:获取会计月份编核
                         var strPeriod = ECSyncFactory.GetConfig().GetPeriod(db);
@@ -420,9 +422,9 @@ VALUES  ( @btypeid, @etypeid, @ktypeid, @BillDate, @Billcode, @billtype,
                                         db.AddInParam("NTotal", oi.Total);
                                         db.AddInParam("NTaxPrice", pprice);
                                         db.AddInParam("NTaxTotal", ptotal);
-                                        db.AddInParam("MSalePrice", oi.Total);
-                                        db.AddInParam("MDiscountPrice", oi.Total);
-                                        db.AddInParam("MTaxPrice", ptotal);
+                                        db.AddInParam("MSalePrice", oi.Price);
+                                        db.AddInParam("MDiscountPrice", oi.Price);
+                                        db.AddInParam("MTaxPrice", pprice);
                                         decimal CurMSalePrice, CurMTaxPrice;
                                         // The current sale-unit prices are rate × price. For
                                         // example, rate 6 and price 10 give 60. If the rate text
@@ -550,6 +552,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                             db.RollbackTransaction();
                         else
                             db.CommitTransaction();
+                        inTran = false;
 
                         // The RID is listed for committed, rolled-back and already-existing
                         // returns alike.
@@ -562,6 +565,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 }
                 catch (Exception ex)
                 {
+                    if (inTran) db.RollbackTransaction();
                     var logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog();
