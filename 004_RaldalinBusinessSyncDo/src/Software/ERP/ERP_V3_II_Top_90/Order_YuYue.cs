@@ -57,6 +57,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                         // Status codes: "1" for written or already present, "5" for a header
                         // failure or an exception, "6" for no goods lines, "2" for a failed line.
                         var strstatus = "1";
+                        var inTran = false;
                         try
                         {
                             var bi = 0;
@@ -75,6 +76,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                                 // All lookups and inserts for this order run inside this
                                 // transaction.
                                 db.BeginTransaction();
+                                inTran = true;
 
                                 //1:获取会计月份编号
                                 var strPeriod = ECSyncFactory.GetConfig().GetPeriod(db);
@@ -487,10 +489,10 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                                             db.AddInParam("NTaxTotal", ptotal);
                                             db.AddInParam("MSalePrice", oi.Price);
                                             db.AddInParam("MDiscountPrice", oi.Price);
-                                            // MTaxPrice receives the tax-inclusive line total,
+                                            // MTaxPrice receives the tax-inclusive unit price,
                                             // while MSalePrice and MDiscountPrice receive the unit
                                             // price.
-                                            db.AddInParam("MTaxPrice", ptotal);
+                                            db.AddInParam("MTaxPrice", pprice);
                                             decimal CurMSalePrice, CurMTaxPrice;
                                             // The current sale-unit prices are rate × price. For
                                             // example, rate 4 and price 50 give 200. A rate that
@@ -625,6 +627,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                                     db.RollbackTransaction();
                                 else
                                     db.CommitTransaction();
+                                inTran = false;
 
                                 // The order id is collected for committed, rolled-back and
                                 // existing orders alike; only the XML statuses distinguish them.
@@ -640,8 +643,9 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                             var logger = LogHelper.GetLogger();
                             logger.Content.AppendNewLine(ex.Message);
                             logger.WriteLog();
-                            // An exception leaves the status at "5". The order's transaction is
-                            // not ended in this catch.
+                            // An exception leaves the status at "5" and rolls back the order's
+                            // open transaction.
+                            if (inTran) db.RollbackTransaction();
                             strstatus = "5";
                         }
                         // Every non-gift order gets exactly one status entry, duplicates included.
@@ -755,6 +759,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                     // Status codes: "1" for written or already present, "5" for a header failure
                     // or an exception, "6" for no lines, "2" for a failed line.
                     var strstatus = "1";
+                    var inTran = false;
                     try
                     {
                         var bi = 0; //返回的单据信息失败标志
@@ -772,6 +777,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
 
                             // All lookups and inserts for this order run inside this transaction.
                             db.BeginTransaction();
+                            inTran = true;
 
                             //1:获取会计月份编核
                             var strPeriod = ECSyncFactory.GetConfig().GetPeriod(db);
@@ -1173,7 +1179,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                                         db.AddInParam("NTaxTotal", ptotal);
                                         db.AddInParam("MSalePrice", oi.Price);
                                         db.AddInParam("MDiscountPrice", oi.Price);
-                                        db.AddInParam("MTaxPrice", ptotal);
+                                        db.AddInParam("MTaxPrice", pprice);
                                         decimal CurMSalePrice, CurMTaxPrice;
                                         // The current sale-unit prices are rate × price. A rate
                                         // that cannot be parsed gives 0 instead of failing the
@@ -1294,6 +1300,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                                 db.RollbackTransaction();
                             else
                                 db.CommitTransaction();
+                            inTran = false;
 
                             _Str += o.OrderID + ",";
                         }
@@ -1307,8 +1314,9 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                         var logger = LogHelper.GetLogger();
                         logger.Content.AppendNewLine(ex.Message);
                         logger.WriteLog();
-                        // An exception leaves the status at "5". The order's transaction is not
-                        // ended in this catch.
+                        // An exception leaves the status at "5" and rolls back the order's open
+                        // transaction.
+                        if (inTran) db.RollbackTransaction();
                         strstatus = "5";
                     }
                     // Every non-gift order gets exactly one status entry, duplicates included.
