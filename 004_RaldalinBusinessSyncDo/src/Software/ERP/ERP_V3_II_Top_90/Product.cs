@@ -89,7 +89,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                 // This runs one extra query per product, so a batch of 20 costs 20 more round
                 // trips. The typeid has its quotes doubled because it is pasted into the SQL
                 // literal.
-                DataTable dtPType_Units = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + area.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtPType_Units = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + area.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate, x.UnitsId ");
 
                 // Defaults for when the item has no unit rows: empty names and a rate of "0".
                 // Rates stay strings taken from the database value as it reads.
@@ -104,8 +104,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                 {
                     // The unit slots are filled by row position in the unit query. Row 0 is the
                     // base unit, and rows 1 to 3 are the larger units with their rates. The query
-                    // has no ORDER BY, so which unit lands in which slot depends on the order the
-                    // database returns.
+                    // orders by rate, so the base unit comes first and the larger units follow.
                     if (dtPType_Units.Rows.Count >= 4)
                     {
                         pi.BigUnit3 = dtPType_Units.Rows[3]["fullname"].ToString();
@@ -169,7 +168,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                 pi.Standard = area2.Rows[i]["Standard"].ToString();
                 pi.Type = area2.Rows[i]["type"].ToString();
 
-                DataTable dtPType_Units = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + area2.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtPType_Units = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + area2.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate, x.UnitsId ");
 
                 pi.Unit = "";
                 pi.BigUnit = "";
@@ -265,7 +264,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                 pi.Standard = area.Rows[i]["Standard"].ToString();
                 pi.Type = area.Rows[i]["type"].ToString();
 
-                DataTable dtPType_Units = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + area.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtPType_Units = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + area.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate, x.UnitsId ");
 
                 pi.Unit = "";
                 pi.BigUnit = "";
@@ -452,7 +451,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pi.Price = ConvertHelper.ToDecimal(area.Rows[i]["RetailPrice"].ToString());
                 pi.Standard = area.Rows[i]["Standard"].ToString();
                 pi.Type = area.Rows[i]["type"].ToString();
-                DataTable dtPType_Units = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + area.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtPType_Units = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + area.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate, x.UnitsId ");
 
                 pi.Unit = "";
                 pi.BigUnit = "";
