@@ -229,10 +229,10 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pi.Standard = dt.Rows[i]["Standard"].ToString();
                 pi.Type = dt.Rows[i]["type"].ToString();
 
-                // Units come back in whatever order the database returns them. Row 0 is taken as
+                // Units are ordered by rate, so row 0 is taken as
                 // the base unit and rows 1 to 3 as bigger units with their rates. With more than
                 // four units, the rest are dropped. The typeid is quoted with doubled apostrophes.
-                DataTable dtb = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtb = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 pi.Unit = "";
                 pi.BigUnit = "";
                 pi.BigUnit2 = "";
@@ -304,7 +304,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pi.Standard = dta.Rows[i]["Standard"].ToString();
                 pi.Type = dta.Rows[i]["type"].ToString();
 
-                DataTable dtb = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dta.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtb = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dta.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 pi.Unit = "";
                 pi.BigUnit = "";
                 pi.BigUnit2 = "";
@@ -391,7 +391,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pi.Standard = dt.Rows[i]["Standard"].ToString();
                 pi.Type = dt.Rows[i]["type"].ToString();
 
-                DataTable dtb = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtb = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 pi.Unit = "";
                 pi.BigUnit = "";
                 pi.BigUnit2 = "";
@@ -567,7 +567,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pi.Standard = dt.Rows[i]["Standard"].ToString();
                 pi.Type = dt.Rows[i]["type"].ToString();
 
-                DataTable dtb = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtb = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 pi.Unit = "";
                 pi.BigUnit = "";
                 pi.BigUnit2 = "";
