@@ -33,6 +33,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91_SP1
             // entry, and the loop goes on to the next one.
             foreach (Raldalin.Models.Model.WebUserChargeLog log in li)
             {
+                bool inTran = false;
                 try
                 {
                     int tran_isSucceed = 0;
@@ -49,6 +50,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91_SP1
                         bool hadTran = false;
 
                         db.BeginTransaction();//begin transaction 
+                        inTran = true;
 
                         string btypeid = "";
                         bool b = false;
@@ -283,6 +285,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91_SP1
                         }
                         else
                         {
+                            db.RollbackTransaction();
                             sucids += log.UID.ToString() + ",";
                         }
 
@@ -298,6 +301,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91_SP1
                 }
                 catch (Exception exp)
                 {
+                    if (inTran) { try { db.RollbackTransaction(); } catch { } }
                     // Only the exception message is logged. This UID is not added to the returned
                     // list.
                     ILog logger = LogHelper.GetLogger();
@@ -332,6 +336,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91_SP1
 
             foreach (Raldalin.Models.Model.OrderInfo o in li)
             {
+                bool inTran = false;
                 try
                 {
                     int tran_isSucceed = 0;
@@ -349,6 +354,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91_SP1
                         bool hadTran = false;
 
                         db.BeginTransaction();//begin transaction 
+                        inTran = true;
 
                         // The period is read inside the transaction, so it uses the same
                         // connection as the inserts.
@@ -675,11 +681,9 @@ VALUES  ( @btypeid, @etypeid, @ktypeid, @BillDate, @Billcode, @billtype,
                                         db.AddInParam("NTotal", i.Total);
                                         db.AddInParam("NTaxPrice", pricetaxs);
                                         db.AddInParam("NTaxTotal", totaltax);
-                                        // In this return table, MSalePrice and MDiscountPrice take
-                                        // the line total and MTaxPrice takes the tax total.
-                                        db.AddInParam("MSalePrice", i.Total);
-                                        db.AddInParam("MDiscountPrice", i.Total);
-                                        db.AddInParam("MTaxPrice", totaltax);
+                                        db.AddInParam("MSalePrice", i.Price);
+                                        db.AddInParam("MDiscountPrice", i.Price);
+                                        db.AddInParam("MTaxPrice", pricetaxs);
 
                                         decimal mqtys = 0.00M;
                                         decimal mtaxprices = 0.00M;
@@ -827,6 +831,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 }
                 catch (Exception exp)
                 {
+                    if (inTran) { try { db.RollbackTransaction(); } catch { } }
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(exp.Message);
                     logger.WriteLog(LogType.Error);
@@ -881,6 +886,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         // The status starts at "1". It becomes "5" on a header failure or an
                         // exception, "6" when there are no items, and "2" when an item fails.
                         string tempstr = "1";
+                        bool inTran = false;
                         #region 插入订货单
                         try
                         {
@@ -896,6 +902,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                                 bool hadTran = false;
 
                                 db.BeginTransaction();//begin transaction 
+                                inTran = true;
 
                                 string period = ECSyncFactory.GetConfig().GetPeriod(db);
 
@@ -1276,7 +1283,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                                                 db.AddInParam("NTaxTotal", totaltax);
                                                 db.AddInParam("MSalePrice", i.Price);
                                                 db.AddInParam("MDiscountPrice", i.Price);
-                                                db.AddInParam("MTaxPrice", totaltax);
+                                                db.AddInParam("MTaxPrice", pricetaxs);
 
                                                 decimal mqtys = 0.00M;
                                                 decimal mtaxprices = 0.00M;
@@ -1439,6 +1446,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         }
                         catch (Exception exp)
                         {
+                            if (inTran) { try { db.RollbackTransaction(); } catch { } }
                             ILog logger = LogHelper.GetLogger();
                             logger.Content.AppendNewLine(exp.Message);
                             logger.WriteLog(LogType.Error);
@@ -1584,6 +1592,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 else //其他的都导出为出库单
                 {
                     string tempstr = "1";
+                    bool inTran = false;
                     #region 插入出库单
                     try
                     {
@@ -1598,6 +1607,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                             bool hadTran = false;
 
                             db.BeginTransaction();//begin transaction 
+                            inTran = true;
 
                             string period = ECSyncFactory.GetConfig().GetPeriod(db);
 
@@ -1953,7 +1963,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                                             db.AddInParam("NTaxTotal", totaltax);
                                             db.AddInParam("MSalePrice", i.Price);
                                             db.AddInParam("MDiscountPrice", i.Price);
-                                            db.AddInParam("MTaxPrice", totaltax);
+                                            db.AddInParam("MTaxPrice", pricetaxs);
 
                                             decimal mqtys = 0.00M;
                                             decimal mtaxprices = 0.00M;
@@ -2109,6 +2119,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                     }
                     catch (Exception exp)
                     {
+                        if (inTran) { try { db.RollbackTransaction(); } catch { } }
                         ILog logger = LogHelper.GetLogger();
                         logger.Content.AppendNewLine(exp.Message);
                         logger.WriteLog(LogType.Error);
