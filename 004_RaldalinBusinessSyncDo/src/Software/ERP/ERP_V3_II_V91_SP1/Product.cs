@@ -228,7 +228,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 // Loads every unit of the item with its conversion rate. This costs one extra
                 // query per item row. The id has its quotes doubled before it goes into the SQL
                 // literal.
-                DataTable dtUnit = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dtdetails.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtUnit = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dtdetails.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 // Defaults apply when the item has fewer than four units. An unused unit keeps an
                 // empty name and a rate of "0".
                 pm.Unit = "";
@@ -304,7 +304,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pm.MktPrice = ConvertHelper.ToDecimal(dtdetailsmodify.Rows[i]["Mktprice"].ToString());
                 pm.Standard = dtdetailsmodify.Rows[i]["Standard"].ToString();
                 pm.Type = dtdetailsmodify.Rows[i]["type"].ToString();
-                DataTable dtUnit = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dtdetailsmodify.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtUnit = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dtdetailsmodify.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 pm.Unit = "";
                 pm.BigUnit = "";
                 pm.BigUnit2 = "";
@@ -393,7 +393,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pm.Price = ConvertHelper.ToDecimal(dt.Rows[i]["RetailPrice"].ToString());
                 pm.Standard = dt.Rows[i]["Standard"].ToString();
                 pm.Type = dt.Rows[i]["type"].ToString();
-                DataTable dtUnit = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtUnit = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 pm.Unit = "";
                 pm.BigUnit = "";
                 pm.BigUnit2 = "";
@@ -582,7 +582,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pm.MktPrice = ConvertHelper.ToDecimal(dt.Rows[i]["Mktprice"].ToString());
                 pm.Standard = dt.Rows[i]["Standard"].ToString();
                 pm.Type = dt.Rows[i]["type"].ToString();
-                DataTable dtUnit = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtUnit = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 pm.Unit = "";
                 pm.BigUnit = "";
                 pm.BigUnit2 = "";
@@ -626,9 +626,9 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
         }
 
         /// <summary>
-        /// Turns a comma-separated id list into an SQL IN list. Purely numeric ids pass through
-        /// unquoted. Every other id is quoted, with its single quotes doubled. For example, "12,
-        /// 'A''B', x" becomes 12,'A''B','x'.
+        /// Turns a comma-separated id list into an SQL IN list. Purely numeric ids are quoted as
+        /// they are. Every other id is quoted, with its single quotes doubled. For example, "12,
+        /// 'A''B', x" becomes '12','A''B','x'.
         /// </summary>
         private static string BuildTypeIdList(string ids)
         {
@@ -645,7 +645,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 }
                 if (numeric)
                 {
-                    items.Add(id);
+                    items.Add("'" + id + "'");
                     continue;
                 }
                 // An id already wrapped in quotes is unwrapped and unescaped first. Without this
