@@ -43,7 +43,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V92
 	            cfullname       VARCHAR(200)
             )
             INSERT INTO #temp 
-            EXEC Gp_Wldz323 @OperatorID = '00001', @nTYpe = 1, @BtypeID = '0000100001'
+            EXEC Gp_Wldz323 @OperatorID = '00001', @nTYpe = 1, @BtypeID = @btypeid
             ,@StartDate='2010-01-01',@EndDate='2015-01-13',
             @showRedWord=0,@stypeid='00001',@etypeid='',@IncludePre=0,@CID=0
 
