@@ -249,6 +249,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V92
                         }
                         else
                         {
+                            db.RollbackTransaction();
                             result += log.UID.ToString() + ",";
                         }
                     }
@@ -259,6 +260,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V92
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     var logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(LogType.ERROR);
@@ -599,12 +601,9 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V92
                                         db.AddInParam("NTotal", item.Total);
                                         db.AddInParam("NTaxPrice", taxprice);
                                         db.AddInParam("NTaxTotal", taxtotal);
-                                        // On return lines MSalePrice and MDiscountPrice take the
-                                        // line total, whereas the sale and order lines use the
-                                        // unit price.
-                                        db.AddInParam("MSalePrice", item.Total);  //Mtotal 赋值为 Ntotal
-                                        db.AddInParam("MDiscountPrice", item.Total);
-                                        db.AddInParam("MTaxPrice", taxtotal);
+                                        db.AddInParam("MSalePrice", item.Price);
+                                        db.AddInParam("MDiscountPrice", item.Price);
+                                        db.AddInParam("MTaxPrice", taxprice);
 
                                         //多单位系统数量赋值
                                         var CurMSaleprice = 0M;
@@ -746,6 +745,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     var logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(LogType.ERROR);
@@ -1203,7 +1203,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                                                 db.AddInParam("NTaxTotal", taxtotal);
                                                 db.AddInParam("MSalePrice", item.Price);
                                                 db.AddInParam("MDiscountPrice", item.Price);
-                                                db.AddInParam("MTaxPrice", taxtotal);
+                                                db.AddInParam("MTaxPrice", taxprice);
 
                                                 //多单位系统数量赋值
                                                 var CurMSaleprice = 0M;
@@ -1381,6 +1381,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                             logger.Content.AppendNewLine(ex.Message);
                             logger.WriteLog(LogType.ERROR);
                             result = "5";
+                            db.RollbackTransaction();
                         }
                         // Every non-"rede" order gets exactly one status element, including those
                         // whose processing threw.
@@ -1494,6 +1495,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 else
                 {
                     result = "1";
+                    var intran = false;
                     try
                     {
                         int allerrorcount = 0;
@@ -1507,6 +1509,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         {
                             var isallright = false;
                             db.BeginTransaction();
+                            intran = true;
                             var period = ECSyncFactory.GetConfig().GetPeriod(db);
                             var _dtypeid = si.DtypeID;
                             var _Stypeid = si.StypeID;
@@ -1844,7 +1847,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                                             db.AddInParam("NTaxTotal", taxtotal);
                                             db.AddInParam("MSalePrice", item.Price);
                                             db.AddInParam("MDiscountPrice", item.Price);
-                                            db.AddInParam("MTaxPrice", taxtotal);
+                                            db.AddInParam("MTaxPrice", taxprice);
 
                                             //多单位系统数量赋值
                                             var CurMSaleprice = 0M;
@@ -1998,6 +2001,8 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         logger.Content.AppendNewLine(ex.Message);
                         logger.WriteLog(LogType.ERROR);
                         result = "5";
+                        if (intran)
+                            db.RollbackTransaction();
                     }
 
                     strxml.AppendFormat(tradebackxml, order.OrderID, result);
