@@ -248,7 +248,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 };
                 // Unit rows for this product; the quote is doubled because typeid is spliced into
                 // the SQL text.
-                var dts = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                var dts = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 // Defaults apply when a product has fewer than four units: empty names and rate
                 // "0".
                 pi.Unit = "";
@@ -323,7 +323,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                     Standard = dt.Rows[i]["Standard"].ToString(),  //规格
                     Type = dt.Rows[i]["type"].ToString()  //型号
                 };
-                var dts = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                var dts = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 pi.Unit = "";
                 pi.BigUnit = "";
                 pi.BigUnit2 = "";
@@ -413,7 +413,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                     Standard = dt.Rows[i]["Standard"].ToString(),  //规格
                     Type = dt.Rows[i]["type"].ToString(),  //型号
                 };
-                var dts = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                var dts = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 pi.Unit = "";
                 pi.BigUnit = "";
                 pi.BigUnit2 = "";
@@ -605,7 +605,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                     Standard = dt.Rows[i]["Standard"].ToString(),  //规格
                     Type = dt.Rows[i]["type"].ToString()  //型号
                 };
-                var dts = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                var dts = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 pi.Unit = "";
                 pi.BigUnit = "";
                 pi.BigUnit2 = "";
