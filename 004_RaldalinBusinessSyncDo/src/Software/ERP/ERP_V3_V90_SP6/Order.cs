@@ -24,6 +24,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_V90_SP6
 
             foreach (var itemOrder in li)
             {
+                bool inTransaction = false;
                 try
                 {
                     int integralexchangecount = 0;
@@ -42,6 +43,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_V90_SP6
 
                         //插入单头表
                         db.BeginTransaction();
+                        inTransaction = true;
 
                         #region 获取相关资料【①单头表数据】
                         string btypeid = "";
@@ -301,8 +303,12 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_V90_SP6
                 }
                 catch (Exception e)
                 {
-                    // On an exception only the message is logged. The UID is not added to record,
-                    // so the caller can retry that record.
+                    // On an exception the message is logged and any open transaction rolled
+                    // back. The UID is not added to record, so the caller can retry that record.
+                    if (inTransaction)
+                    {
+                        try { db.RollbackTransaction(); } catch { }
+                    }
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(e.Message);
                     logger.WriteLog(LogType.Error);
@@ -329,6 +335,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_V90_SP6
 
             foreach (var itemOrder in orderList)
             {
+                bool inTransaction = false;
                 try
                 {
                     int integralexchangecount = 0;
@@ -348,6 +355,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_V90_SP6
 
                         //插入单头表
                         db.BeginTransaction();
+                        inTransaction = true;
 
                         #region 获取相关资料【①单头表数据】
                         //期间
@@ -646,7 +654,7 @@ VALUES  ( @btypeid, @etypeid, @ktypeid, @BillDate, @Billcode, @billtype,
                                             // The return quantity is converted from the base unit
                                             // into the sale unit, rounded to two decimals. For
                                             // example, 12 at rate 6 gives "2.00". A zero rate
-                                            // throws, and the outer catch only logs the error.
+                                            // throws, and the outer catch logs the error and rolls back.
                                             mqty = (itemproductinfo.Qty / decimal.Parse(ptypemunitidtable.Rows[0]["rate"].ToString())).ToString("0.00");
                                             munitrate = ptypemunitidtable.Rows[0]["rate"].ToString();
                                         }
@@ -717,12 +725,9 @@ VALUES  ( @btypeid, @etypeid, @ktypeid, @BillDate, @Billcode, @billtype,
 
                                         db.AddInParam("NTaxPrice", pretax);
                                         db.AddInParam("NTaxTotal", pretotal);
-                                        // MSalePrice and MDiscountPrice take the line Total here,
-                                        // while ImportOrder passes the unit Price for the same
-                                        // fields.
-                                        db.AddInParam("MSalePrice", itemproductinfo.Total);
-                                        db.AddInParam("MDiscountPrice", itemproductinfo.Total);
-                                        db.AddInParam("MTaxPrice", pretotal);
+                                        db.AddInParam("MSalePrice", itemproductinfo.Price);
+                                        db.AddInParam("MDiscountPrice", itemproductinfo.Price);
+                                        db.AddInParam("MTaxPrice", pretax);
 
 
                                         decimal curmsaleprice = 0;
@@ -885,6 +890,10 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 catch (Exception e)
                 {
                     // The exception message is logged and the RID is omitted from record.
+                    if (inTransaction)
+                    {
+                        try { db.RollbackTransaction(); } catch { }
+                    }
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(e.Message);
                     logger.WriteLog(LogType.Error);
@@ -931,6 +940,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         // for a line failure, "5" for a header failure or exception, and "6" for
                         // no line items.
                         string returnstatus = "1";
+                        bool inTransaction = false;
                         try
                         {
                             int integralexchangecount = 0;
@@ -952,6 +962,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
 
                                 //插入单头表
                                 db.BeginTransaction();
+                                inTransaction = true;
 
                                 #region 获取相关资料【①单头表数据】
                                 //期间
@@ -1387,12 +1398,9 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
 
                                                 db.AddInParam("NTaxPrice", pretax);
                                                 db.AddInParam("NTaxTotal", pretotal);
-                                                // For orders, MSalePrice and MDiscountPrice take the
-                                                // unit price, while MTaxPrice takes the
-                                                // tax-inclusive line total.
                                                 db.AddInParam("MSalePrice", itemproductinfo.Price);
                                                 db.AddInParam("MDiscountPrice", itemproductinfo.Price);
-                                                db.AddInParam("MTaxPrice", pretotal);
+                                                db.AddInParam("MTaxPrice", pretax);
 
 
                                                 decimal curmsaleprice = 0;
@@ -1565,8 +1573,11 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                             logger.Content.AppendNewLine(e.Message);
                             logger.WriteLog(LogType.Error);
                             // An exception anywhere in the order reports status 5. The transaction
-                            // opened for this order is neither committed nor rolled back in this
-                            // block.
+                            // opened for this order is rolled back in this block.
+                            if (inTransaction)
+                            {
+                                try { db.RollbackTransaction(); } catch { }
+                            }
                             returnstatus = "5";//"5表示异常未知原因，需要附近异常日志进行分类统计"
                         }
                         // Every non-gift order gets exactly one XML entry, including duplicates
@@ -1690,6 +1701,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 // imported, 2 for a line failure, 5 for a header failure or exception, and 6 for
                 // no items.
                 string returnstatus = "1";
+                bool inTransaction = false;
                 try
                 {
                     int failcount = 0;
@@ -1711,6 +1723,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                     {
                         bool rollback = false;
                         db.BeginTransaction();
+                        inTransaction = true;
 
                         #region 单头相关资料
                         string period = ECSyncFactory.GetConfig().GetPeriod(db);
@@ -2021,7 +2034,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                                     db.AddInParam("NTaxTotal", pretotal);
                                     db.AddInParam("MSalePrice", orderItem.Price);
                                     db.AddInParam("MDiscountPrice", orderItem.Price);
-                                    db.AddInParam("MTaxPrice", pretotal);
+                                    db.AddInParam("MTaxPrice", pretax);
 
                                     decimal curmsaleprice;
                                     decimal curmtaxprice;
@@ -2167,8 +2180,12 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(e.Message);
                     logger.WriteLog(LogType.Error);
-                    // Any exception reports status 5. Only the message is logged, and the open
-                    // transaction is not ended here.
+                    // Any exception reports status 5. The message is logged, and the open
+                    // transaction is rolled back here.
+                    if (inTransaction)
+                    {
+                        try { db.RollbackTransaction(); } catch { }
+                    }
                     returnstatus = "5";
                 }
                 // One Order element is written per processed order, built from the web order id
