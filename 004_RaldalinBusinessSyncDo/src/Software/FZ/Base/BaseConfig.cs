@@ -703,7 +703,7 @@ sql=@"
             // YSSJ3 gives '4'.
             string sqla = @"
                 select distinct top " + userCount + @" b.typeid,b.usercode as UserCode,b.fullname as UserName,'客户' as UserType,
-                isnull(bb.ARTotal,0) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
+                (select isnull(sum(isnull( bb.ARTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
                 CASE WHEN d.PriceTypeid='YSSJ1' THEN '2'
                  WHEN d.PriceTypeid='YSSJ2' THEN '3'
                  WHEN d.PriceTypeid='YSSJ3' THEN '4'
@@ -714,15 +714,14 @@ sql=@"
                 ELSE '-1'
                 END AS pricetype
                 from btype b
-                LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.[stop]=0 and b.soncount=0 and b.usertype=2   
                  and  " + sql1 ;
 
             string sql2 = @"
                 select distinct top 30 b.typeid,b.usercode as UserCode,b.fullname as UserName,'客户' as UserType,
-                isnull(bb.ARTotal,0) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
+                (select isnull(sum(isnull( bb.ARTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
                 CASE WHEN d.PriceTypeid='YSSJ1' THEN '2'
                  WHEN d.PriceTypeid='YSSJ2' THEN '3'
                  WHEN d.PriceTypeid='YSSJ3' THEN '4'
@@ -733,9 +732,8 @@ sql=@"
                 ELSE '-1'
                 END AS pricetype
                 from btype b
-                LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.[stop]=0 and b.soncount=0 and b.usertype=2   
                  and  " + sqlModify;
 
@@ -825,7 +823,7 @@ sql=@"
                 // APTotal.
                 string sqlu = @"
                     select distinct top 30  b.typeid,b.usercode as UserCode,b.fullname as UserName,'供货商' as UserType,
-                    isnull(bb.APTotal,0) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
+                    (select isnull(sum(isnull( bb.APTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
                     CASE WHEN d.PriceTypeid='YSSJ1' THEN '2'
                      WHEN d.PriceTypeid='YSSJ2' THEN '3'
                      WHEN d.PriceTypeid='YSSJ3' THEN '4'
@@ -836,9 +834,8 @@ sql=@"
                     ELSE '-1'
                     END AS pricetype
                     from btype b
-                    LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
                     LEFT JOIN BtypeDistribute d
-                    ON b.typeid=d.BtypeId
+                    ON b.typeid=d.BtypeId and d.type=1
                      where b.deleted=0 and b.[stop]=0 and b.soncount=0 and b.usertype=1   
                      and ";
 
@@ -1079,10 +1076,10 @@ where deleted=0 and parid!='0'
                     ON b.typeid=d.BtypeId and d.type=1");
             StringHelper columnNames = new StringHelper();
             // The balance is summed across all branches in a subquery, so there is one row per
-            // supplier however many branches it has. This sums ARTotal, while Sync_Supplys reads
-            // APTotal.
+            // supplier however many branches it has. This sums APTotal, the same balance
+            // Sync_Supplys reads.
             columnNames.Append(@"  b.typeid,b.usercode as UserCode,b.fullname as UserName,'供货商' as UserType,
-                    (select isnull(sum(isnull( bb.ARTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
+                    (select isnull(sum(isnull( bb.APTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
                     CASE WHEN d.PriceTypeid='YSSJ1' THEN '2'
                      WHEN d.PriceTypeid='YSSJ2' THEN '3'
                      WHEN d.PriceTypeid='YSSJ3' THEN '4'
