@@ -49,7 +49,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                         string btypeid = "";
                         bool hasbtypeid = false;
                         // A top-up is saved only when UserCode resolves to a Btype. Otherwise
-                        // nothing is written, but the UID is still returned as handled.
+                        // nothing is written and the UID is not returned, so it is sent again.
                         if (ValidationHelper.IsNullOrEmpty(l.UserCode.ToString()))
                         {
                             hasbtypeid = false;
@@ -242,14 +242,14 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                             {
                                 //提交
                                 db.CommitTransaction();
+                                //成功的订单记录
+                                rid_s += l.UID.ToString() + ",";
                             }
                             #endregion
-                            //成功的订单记录
-                            rid_s += l.UID.ToString() + ",";
                         }
                         else
                         {
-                            rid_s += l.UID.ToString() + ",";
+                            db.RollbackTransaction();
                         }
                         #endregion
                     }
@@ -284,6 +284,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
             {
                 foreach (OrderInfo o in pe)
                 {
+                    bool tranOpen = false;
                     try
                     {
                         int ip = 0;
@@ -299,6 +300,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                             #region 保存订单
                             bool hasError = false;
                             db.BeginTransaction();
+                            tranOpen = true;
                             #region 参数准备
                             //帐期
                             string Period = ECSyncFactory.GetConfig().GetPeriod(db);
@@ -529,7 +531,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                                         {
                                             ip = ip + 1;
                                             // A missing product is logged and counted. The order
-                                            // is then rolled back, but the RID is still returned.
+                                            // is then rolled back and the RID is not returned.
                                             new RaldalinTableLogic().InsertIntoNotSucOrders(o.OrderID, i.Goods.GoodsID.ToString(), i.Goods.ProductID.ToString(), si.AppKey, "商品编码为：" + i.Goods.ProductNo + "的商品在管家婆软件里不存在", o.CreateTime.ToString("yyyy-MM-dd"));
                                         }
                                         else
@@ -694,15 +696,13 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                                                 db.AddInParam("vchtype", billtype);
                                                 // The newest dlyorder for this vchcode and vchtype
                                                 // is taken as the bakdly row just inserted.
-                                                DataTable vtf = db.GetDataTable("select top 1 dlyorder from bakdly where vchcode=@vchcode and vchtype=@vchtype order by vchcode desc");
+                                                DataTable vtf = db.GetDataTable("select top 1 dlyorder from bakdly where vchcode=@vchcode and vchtype=@vchtype order by dlyorder desc");
                                                 if (vtf == null || vtf.Rows.Count == 0)
                                                 {
                                                     hasError = true;
-                                                    // This rollback happens mid-loop, while later
-                                                    // statements and the final commit or rollback still
-                                                    // run on the same db. Any change to this path needs
-                                                    // to account for the transaction state.
-                                                    db.RollbackTransaction();
+                                                    // The failure is counted here, and the whole return
+                                                    // is rolled back once after the item loop.
+                                                    ip = ip + 1;
                                                 }
                                                 else
                                                 {
@@ -746,7 +746,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                                                 if (!iscugcid)
                                                 {
                                                     ip = ip + 1;
-                                                    db.RollbackTransaction();
+                                                    hasError = true;
                                                 }
                                                 else
                                                 {
@@ -801,10 +801,11 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                             {
                                 //提交
                                 db.CommitTransaction();
+                                //成功的订单记录
+                                oid_s += o.RID + ",";
                             }
                             #endregion
-                            //成功的订单记录
-                            oid_s += o.RID + ",";
+                            tranOpen = false;
                         }
                         else
                         {
@@ -817,7 +818,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                         ILog log = LogHelper.GetLogger();
                         log.Content.AppendNewLine(ex.Message);
                         log.WriteLog(LogType.Error);
-
+                        if (tranOpen)
+                            db.RollbackTransaction();
                     }
                 }
             }
@@ -850,15 +852,15 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                 {
                     //保存订单
                     reply = "1";
+                    bool tranOpen = false;
                     try
                     {
                         // Gift orders of type "rede" go to the stockbill import, which appends its
-                        // own status line. The common AppendFormat below still runs, so the order
-                        // gets a second line carrying the reply of "1" set at the start of the
-                        // iteration.
+                        // own status line. The common AppendFormat below is skipped for them.
                         if (o.OrderType.ToString() == "rede")
                         {
                             sb.Append(this.InsertOrderZengSongDan_FZ(db, o, si, source));
+                            continue;
                         }
                         else
                         {
@@ -875,6 +877,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                                 #region 保存订单
                                 bool hasError = false;
                                 db.BeginTransaction();
+                                tranOpen = true;
 
                                 #region 参数准备
                                 //帐期
@@ -1193,10 +1196,10 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                                                     tax_total = i.Total + i.Total * decimal.Parse(ifstax) / 100;
                                                 }
                                                 db.AddInParam("TaxPrice", tax_price);
-                                                // TaxTotal receives the tax-inclusive unit price and
-                                                // Tax_total receives the tax-inclusive line total.
-                                                // The detail row below follows the same pairing.
-                                                db.AddInParam("TaxTotal", tax_price);
+                                                // TaxTotal and Tax_total both receive the
+                                                // tax-inclusive line total. The detail row below
+                                                // follows the same pairing.
+                                                db.AddInParam("TaxTotal", tax_total);
                                                 db.AddInParam("Tax_total", tax_total);
                                                 // The item memo is cut to 100 characters, and a null
                                                 // memo becomes an empty string.
@@ -1319,7 +1322,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                                                     db.AddInParam("bargaintotal", i.Total);
                                                     db.AddInParam("discounttotal", i.Total);
                                                     db.AddInParam("tax_total", tax_total);
-                                                    db.AddInParam("taxtotal", tax_price);
+                                                    db.AddInParam("taxtotal", tax_total);
                                                     db.AddInParam("total", i.Total);
                                                     #endregion
                                                     //插入订单详情表
@@ -1373,6 +1376,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                                     db.CommitTransaction();
                                 }
                                 #endregion
+                                tranOpen = false;
                                 //成功的订单记录
                                 oid_s += o.OrderID + ",";
                             }
@@ -1389,7 +1393,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                         log.Content.AppendNewLine(ex.Message);
                         log.WriteLog(LogType.Error);
                         // An exception reports "5" for this order and processing moves on to the
-                        // next one. The transaction opened for it is not ended here.
+                        // next one. The transaction opened for it is rolled back here.
+                        if (tranOpen)
+                            db.RollbackTransaction();
                         reply = "5";
                     }
                     sb.AppendFormat(m, o.OrderID, reply);
@@ -1764,7 +1770,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                                                 tax_total = i.Total + i.Total * decimal.Parse(ifstax) / 100;
                                             }
                                             db.AddInParam("TaxPrice", tax_price);
-                                            db.AddInParam("TaxTotal", tax_price);
+                                            db.AddInParam("TaxTotal", tax_total);
                                             db.AddInParam("Tax_total", tax_total);
                                             db.AddInParam("Comment", i.ItemMemo == null ? "" : (i.ItemMemo.Length > 100 ? i.ItemMemo.Substring(0, 100) : (i.ItemMemo== null)?"": i.ItemMemo));
                                             db.AddInParam("date", o.CreateTime.ToString("yyyy-MM-dd"));
@@ -1882,7 +1888,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.Base
                                                 db.AddInParam("bargaintotal", i.Total);
                                                 db.AddInParam("discounttotal", i.Total);
                                                 db.AddInParam("tax_total", tax_total);
-                                                db.AddInParam("taxtotal", tax_price);
+                                                db.AddInParam("taxtotal", tax_total);
                                                 db.AddInParam("total", i.Total);
                                                 db.AddInParam("SaleMoney", i.Total);
                                                 db.AddInParam("JoinCostTotal", 0);
@@ -1970,7 +1976,7 @@ values(
                         ILog log = LogHelper.GetLogger();
                         log.Content.AppendNewLine(ex.Message);
                         log.WriteLog(LogType.Error);
-
+                        db.RollbackTransaction();
                         reply = "5";
                     }
                     sb.AppendFormat(m, o.OrderID, reply);
@@ -2299,6 +2305,7 @@ VALUES( @DlyOrder, @Draft, @SizeID, @ColorID, @Qty, @Usedtype, @PHRows, @Vchcode
                 ILog log = LogHelper.GetLogger();
                 log.Content.AppendNewLine(ex.Message);
                 log.WriteLog(LogType.Error);
+                db.RollbackTransaction();
                 reply = "5";
             }
             #endregion
@@ -2523,7 +2530,7 @@ WHERE   LEN(b.ptypeid) > 0
         AND a.Number IN (SELECT DISTINCT
                                 orderid
                          FROM   [EcShopSyncOrder])
-        AND a.number + REPLACE(a.number, 'ZS_', '') NOT IN (
+        AND a.number + 'ZSD' NOT IN (
         SELECT  orderid + 'ZSD' AS num
         FROM    EcShopSyncOrderTemp)
         AND (a.number LIKE '%366ec_%'
