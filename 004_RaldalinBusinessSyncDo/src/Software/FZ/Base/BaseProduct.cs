@@ -219,24 +219,18 @@ FROM
             {
                 for (int i = 0; i < dt1.Rows.Count; i++)
                 {
-                    ColorSize li = Common.GetColorSizeByPId(db, dt1.Rows[i]["ptypeid"].ToString());
-                    for (int ci = 0; ci < li.Colors.Count; ci++)
-                    {
-                        for (int cj = 0; cj < li.Sizes.Count; cj++)
-                        {
-                            Models.Model.PriceTrack m = new Models.Model.PriceTrack();
-                            m.PtypeID = dt1.Rows[i]["ptypeid"].ToString();
-                            m.ProductNo = dt1.Rows[i]["usercode"].ToString();
-                            m.BUserCode = dt1.Rows[i]["busercode"].ToString();
-                            m.BtypeID = dt1.Rows[i]["btypeid"].ToString();
-                            m.SalePrice = dt1.Rows[i]["SalePrice"].ToString();
-                            m.UnitID = "0";
-                            m.UnitRate = "1";
-                            m.UnitName = "个";
-                            lp.Add(m);
-
-                        }
-                    }
+                    // usercode is the stored PUserCode, which already carries the colour~size
+                    // suffix, so each changed row is sent once as it is.
+                    Models.Model.PriceTrack m = new Models.Model.PriceTrack();
+                    m.PtypeID = dt1.Rows[i]["ptypeid"].ToString();
+                    m.ProductNo = dt1.Rows[i]["usercode"].ToString();
+                    m.BUserCode = dt1.Rows[i]["busercode"].ToString();
+                    m.BtypeID = dt1.Rows[i]["btypeid"].ToString();
+                    m.SalePrice = dt1.Rows[i]["SalePrice"].ToString();
+                    m.UnitID = "0";
+                    m.UnitRate = "1";
+                    m.UnitName = "个";
+                    lp.Add(m);
                 }
             }
             return lp;
