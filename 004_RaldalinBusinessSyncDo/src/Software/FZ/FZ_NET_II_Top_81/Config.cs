@@ -48,8 +48,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_81
                          ELSE '-1'
                     END AS pricetype
             FROM    btype b
-                    LEFT JOIN BranchBtype bb ON b.typeid = bb.btypeid
-                    LEFT JOIN BtypeDistribute d ON b.typeid = d.BtypeId
+                    LEFT JOIN (select btypeid, sum(isnull(ARTotal,0)) as ARTotal from BranchBtype group by btypeid) bb ON b.typeid = bb.btypeid
+                    LEFT JOIN BtypeDistribute d ON b.typeid = d.BtypeId and d.type=2
             WHERE   b.deleted = 0
                     AND b.[stop] = 0
                     AND b.soncount = 0
@@ -72,8 +72,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_81
                          ELSE '-1'
                     END AS pricetype
             FROM    btype b
-                    LEFT JOIN BranchBtype bb ON b.typeid = bb.btypeid
-                    LEFT JOIN BtypeDistribute d ON b.typeid = d.BtypeId
+                    LEFT JOIN (select btypeid, sum(isnull(ARTotal,0)) as ARTotal from BranchBtype group by btypeid) bb ON b.typeid = bb.btypeid
+                    LEFT JOIN BtypeDistribute d ON b.typeid = d.BtypeId and d.type=2
             WHERE   b.deleted = 0
                     AND b.[stop] = 0
                     AND b.soncount = 0
@@ -94,8 +94,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_81
                                                 END
                             )
                             AND c.cardid = typeid ); ";
-            // si is dereferenced here without a null check, so callers must pass a ShopInfo even
-            // though the parameter defaults to null.
+            // When no ShopInfo is passed, it is loaded from the database as in Sync_Stock.
+            if (si == null)
+                si = new RaldalinTableLogic().GetShopInfo(db, null);
             if (si.CustomerName == CustomizedEnum.芳华岩) {
                 sqlUsers = String.Format(sqlUsers, " AND ( b.usertype = 2 OR b.usertype = 6) ");
             }
