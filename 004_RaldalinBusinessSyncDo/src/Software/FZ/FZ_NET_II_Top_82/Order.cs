@@ -38,6 +38,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82
             // node and no log row, while later entries still run.
             foreach (WebUserChargeLog model in li)
             {
+                bool inTransaction = false;
                 try
                 {
                     //用来验证预存款主表和子表插入结果
@@ -117,6 +118,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82
                             {
                                 //开启预存款子表和主表的事务操作
                                 db.BeginTransaction();
+                                inTransaction = true;
                                 // Period, branch, department and employee come from the shop
                                 // settings and are shared by the header and the detail row.
                                 string period = ECSyncFactory.GetConfig().GetPeriod(db);
@@ -133,8 +135,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82
                                 db.AddInParam("Date", model.Createtime.ToString("yyyy-MM-dd"));//单据日期
                                 db.AddInParam("Number", "366ec_YSK_" + model.UID.ToString());//单据号码
                                 // The header Vchcode is taken from UID, so UID must parse as an
-                                // int or the exception skips this entry. An open transaction is
-                                // not rolled back in that case.
+                                // int or the exception skips this entry; the open transaction is
+                                // rolled back in that case.
                                 db.AddInParam("Vchcode", int.Parse(model.UID));
                                 db.AddInParam("BtypeId", _btypeId);//往来单位编号
                                 db.AddInParam("BranchId", branchId);//门店
@@ -245,12 +247,14 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82
                                     // Any failure in either insert rolls back both, so a header is
                                     // never left without its detail.
                                     db.RollbackTransaction();
+                                    inTransaction = false;
                                     isSuccess = true;
                                     failureReasons = "插入预存款出错!请联系系统管理员!";
                                 }
                                 else
                                 {
                                     db.CommitTransaction();
+                                    inTransaction = false;
                                     isSuccess = false;
                                     failureReasons = "";
                                 }
@@ -335,6 +339,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82
                     var logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(exp.Message);
                     logger.WriteLog(LogType.Error);
+                    if (inTransaction)
+                        db.RollbackTransaction();
                 }
             }
             return string.Format(mainResult, sb.ToString());
