@@ -150,9 +150,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_45
             {
                 var userInfos = new List<UserInfo>();
                 // Suppliers combine both conditions in one OR filter: never sent, or sent with a
-                // price code that has since changed. This still checks EcShopCustomer, not
-                // EcShopSupply, and the query is capped at 50 rows.
-                string filterSQL = @" (typeid not in (select cardid from [EcShopCustomer]) or  typeid in(select c.cardid from EcShopCustomer c
+                // price code that has since changed. This checks EcShopSupply, and the query is
+                // capped at 50 rows.
+                string filterSQL = @" (typeid not in (select cardid from [EcShopSupply]) or  typeid in(select c.cardid from EcShopSupply c
   where ( c.pricetype!=CASE WHEN d.PriceTypeid='YSSJ1' THEN '2'
  WHEN d.PriceTypeid='YSSJ2' THEN '3'
  WHEN d.PriceTypeid='YSSJ3' THEN '4'
