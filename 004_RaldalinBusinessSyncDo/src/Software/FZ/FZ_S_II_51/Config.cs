@@ -52,9 +52,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
                 ELSE '-1'
                 END AS pricetype
                 from btype b
-                LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                LEFT JOIN (select btypeid, sum(isnull(ARTotal,0)) as ARTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.soncount=0 and b.usertype=2   
                  and  ";
             string custLatelySql = @"
@@ -70,9 +70,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
                 ELSE '-1'
                 END AS pricetype
                 from btype b
-                LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                LEFT JOIN (select btypeid, sum(isnull(ARTotal,0)) as ARTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.soncount=0 and b.usertype=2   
                  and  ";
             // Both statements run in one batch, so the order of the two SELECTs decides the table
@@ -170,9 +170,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
                     ELSE '-1'
                     END AS pricetype
                     from btype b
-                    LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                    LEFT JOIN (select btypeid, sum(isnull(APTotal,0)) as APTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                     LEFT JOIN BtypeDistribute d
-                    ON b.typeid=d.BtypeId
+                    ON b.typeid=d.BtypeId and d.type=1
                      where b.deleted=0 and b.soncount=0 and b.usertype=1   
                      and ";
                 // The same aSql is used for both statements: first with the "not yet synchronised"
@@ -402,7 +402,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
                     ON b.typeid=d.BtypeId and d.type=1");
             var selectSql = new StringHelper();
             selectSql.Append(@"  b.typeid,b.usercode as UserCode,b.fullname as UserName,'供货商' as UserType,
-                    (select isnull(sum(isnull( bb.ARTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
+                    (select isnull(sum(isnull( bb.APTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
                     CASE WHEN d.PriceTypeid='YSSJ1' THEN '2'
                      WHEN d.PriceTypeid='YSSJ2' THEN '3'
                      WHEN d.PriceTypeid='YSSJ3' THEN '4'
