@@ -74,9 +74,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
                         #endregion
 
 
-                        // When no customer is found, nothing is written, yet the UID is still
-                        // added to the returned list further down, so the caller treats the record
-                        // as handled.
+                        // When no customer is found, nothing is written, the transaction is rolled
+                        // back and the UID is not returned, so the record is sent again.
                         if (ifbtype)
                         {
                             string period = ECSyncFactory.GetConfig().GetPeriod(db);
@@ -265,15 +264,15 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
                             {
 
                                 db.CommitTransaction();
+                                strLog += so.UID.ToString() + ",";
                             }
-                            // The UID is added whether the record committed or rolled back, so a
-                            // failed write is also reported back as handled.
-                            strLog += so.UID.ToString() + ",";
+                            // The UID is added only when the record committed, so a failed
+                            // write is left for the next run.
                         }
                         else
                         {
                             //此用户不存在
-                            strLog += so.UID.ToString() + ",";
+                            db.RollbackTransaction();
                         }
                         #endregion
 
@@ -309,6 +308,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
             string strVchtype = "45";
             foreach (OrderInfo so in lo)
             {
+                bool inTran = false;
                 try
                 {
                     int errorCount = 0;
@@ -322,6 +322,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
                     {
                         bool flag = false;
                         db.BeginTransaction();
+                        inTran = true;
 
                         #region 定义变量
 
@@ -612,10 +613,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
                                     {
                                         string Props = lis.Goods.Props;
 
-                                        // Split is called before the empty check, so a null Props
-                                        // throws and the exception handler logs it and moves on to
-                                        // the next order.
-                                        string[] PropsDetails = Props.Split(';');
+                                        // A null Props is split as an empty string and takes the
+                                        // default colour and size below.
+                                        string[] PropsDetails = (Props ?? "").Split(';');
                                         if (Raldalin.Infrastructure.Utilities.ValidationHelper.IsNullOrEmpty(Props) || productDetail.Length < 3)
                                         {
                                             colorid = "1";
@@ -789,11 +789,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
                                             db.AddInParam("vchcode", vchcode);
                                             db.AddInParam("vchtype", strVchtype);
                                             // Reads back the dlyorder of the line just inserted so
-                                            // the detail row can reference it. Ordering by vchcode
-                                            // inside a single vchcode does not pick the newest
-                                            // row, so with several items this can return an
-                                            // earlier line's dlyorder.
-                                            DataTable dt2 = db.GetDataTable("select top 1 dlyorder from bakdly where vchcode=@vchcode and vchtype=@vchtype order by vchcode desc");
+                                            // the detail row can reference it. Ordering by dlyorder
+                                            // picks the line inserted last.
+                                            DataTable dt2 = db.GetDataTable("select top 1 dlyorder from bakdly where vchcode=@vchcode and vchtype=@vchtype order by dlyorder desc");
                                             if (dt2 == null || dt2.Rows.Count == 0)
                                             {
 
@@ -910,13 +908,10 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
                         {
 
                             db.CommitTransaction();
-
+                            // The RID is added only after a commit, so rolled-back orders are
+                            // sent again.
+                            strLog += so.RID + ",";
                         }
-
-
-                        // The RID is added after commit or rollback alike, so rolled-back orders
-                        // are also reported as handled.
-                        strLog += so.RID + ",";
                         #endregion
 
                     }
@@ -930,6 +925,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
                 }
                 catch (Exception ex)
                 {
+                    if (inTran) db.RollbackTransaction();
                     ILog log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message);
                     log.WriteLog(LogType.Error);
