@@ -66,9 +66,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
                 ELSE '-1'
                 END AS pricetype
                 from btype b
-                LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                LEFT JOIN (select btypeid, sum(isnull(ARTotal,0)) as ARTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.soncount=0 and b.usertype=2   
                  and  ";
 
@@ -86,9 +86,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
                 ELSE '-1'
                 END AS pricetype
                 from btype b
-                LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                LEFT JOIN (select btypeid, sum(isnull(ARTotal,0)) as ARTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.soncount=0 and b.usertype=2   
                  and  ";
 
@@ -116,9 +116,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
                     ui.UserCreade = ConvertHelper.ToDecimal(dt.Rows[i]["UserCreade"].ToString());
                     ui.PriceType = dt.Rows[i]["pricetype"].ToString();
                     // Contains only removes a duplicate when UserInfo defines its own equality;
-                    // otherwise each new instance counts as distinct. DISTINCT in the SQL does not
-                    // collapse rows either when BranchBtype or BtypeDistribute give several join
-                    // matches with different values.
+                    // otherwise each new instance counts as distinct. BranchBtype is summed per
+                    // customer and only one BtypeDistribute type is joined, so each typeid comes
+                    // back once.
                     if (!list.Contains(ui))
                     {
                         list.Add(ui);
@@ -192,9 +192,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
                     ELSE '-1'
                     END AS pricetype
                     from btype b
-                    LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                    LEFT JOIN (select btypeid, sum(isnull(APTotal,0)) as APTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                     LEFT JOIN BtypeDistribute d
-                    ON b.typeid=d.BtypeId
+                    ON b.typeid=d.BtypeId and d.type=1
                      where b.deleted=0 and b.soncount=0 and b.usertype=1   
                      and ";
 
@@ -411,7 +411,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
 
             StringHelper strCloms = new StringHelper();
             strCloms.Append(@"  b.typeid,b.usercode as UserCode,b.fullname as UserName,'供货商' as UserType,
-                    (select isnull(sum(isnull( bb.ARTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
+                    (select isnull(sum(isnull( bb.APTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
                     CASE WHEN d.PriceTypeid='YSSJ1' THEN '2'
                      WHEN d.PriceTypeid='YSSJ2' THEN '3'
                      WHEN d.PriceTypeid='YSSJ3' THEN '4'
