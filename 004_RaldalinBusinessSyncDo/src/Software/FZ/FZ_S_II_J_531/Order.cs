@@ -40,6 +40,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
                 {
 
                     string statu = "1";
+                    bool intransaction = false;
                     try
                     {
 
@@ -55,6 +56,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
                         {
                             bool isrollback = false;
                             db.BeginTransaction();
+                            intransaction = true;
 
                             // The period is read inside the transaction. The header insert writes
                             // the literal 1 into period, and only the lines use this value.
@@ -556,7 +558,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
                                         db.AddInParam("convert", 0);
                                         db.AddInParam("bargaintotal", oii.Total);
                                         db.AddInParam("tax_total", TaxTotal);
-                                        db.AddInParam("taxtotal", TaxPrice);
+                                        db.AddInParam("taxtotal", TaxTotal);
                                         db.AddInParam("total", oii.Total);
 
 
@@ -611,7 +613,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
 
                             // The transaction is either committed or rolled back, depending on
                             // every failure flagged above. An exception thrown before this point
-                            // skips both calls, and the catch does not roll back.
+                            // skips both calls, and the catch rolls back instead.
                             if (isrollback)
                             {
                                 db.RollbackTransaction();
@@ -620,6 +622,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
                             {
                                 db.CommitTransaction();
                             }
+                            intransaction = false;
                             // The order ID is added here whether the transaction was committed or
                             // rolled back. insertsuccess is not part of the XML that is returned.
                             insertsuccess = insertsuccess + oi.OrderID + ",";
@@ -639,6 +642,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
                         log.WriteLog(LogType.Error);
 
                         statu = "5";
+                        if (intransaction)
+                            db.RollbackTransaction();
                     }
                     // Every input order gets exactly one entry. Status "1" means inserted or
                     // already present, "2" a line failure, "5" a header failure or exception, and
@@ -691,6 +696,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
             {
 
                 string statu = "1";
+                bool intransaction = false;
                 try
                 {
 
@@ -704,6 +710,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
                     {
                         bool isrollback = false;
                         db.BeginTransaction();
+                        intransaction = true;
 
                         string period = ECSyncFactory.GetConfig().GetPeriod(db);
 
@@ -1060,7 +1067,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
                                         TaxTotal = oii.Total + (oii.Total) * decimal.Parse(tax) / 100;
                                     }
                                     db.AddInParam("TaxPrice", TaxPrice);
-                                    db.AddInParam("TaxTotal", TaxPrice);
+                                    db.AddInParam("TaxTotal", TaxTotal);
                                     db.AddInParam("Tax_total", TaxTotal);
 
                                     db.AddInParam("Comment", "");
@@ -1192,7 +1199,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_531
                                     db.AddInParam("convert", 0);
                                     db.AddInParam("bargaintotal", oii.Total);
                                     db.AddInParam("tax_total", TaxTotal);
-                                    db.AddInParam("taxtotal", TaxPrice);
+                                    db.AddInParam("taxtotal", TaxTotal);
                                     db.AddInParam("total", oii.Total);
                                     db.AddInParam("SaleMoney", oii.Total);
                                     db.AddInParam("JoinCostTotal", 0);
@@ -1259,7 +1266,7 @@ values(
                         }
 
                         // Commit happens only if nothing flagged a rollback. An exception jumps to
-                        // the catch, which does not roll back the open transaction.
+                        // the catch, which rolls back the open transaction.
                         if (isrollback)
                         {
                             db.RollbackTransaction();
@@ -1268,6 +1275,7 @@ values(
                         {
                             db.CommitTransaction();
                         }
+                        intransaction = false;
                         insertsuccess = insertsuccess + oi.OrderID + ",";
 
                     }
@@ -1285,6 +1293,8 @@ values(
                     log.WriteLog(LogType.Error);
 
                     statu = "5";
+                    if (intransaction)
+                        db.RollbackTransaction();
                 }
                 // Each order produces one entry with its final status: "1", "2", "5" or "6", as
                 // set above.
