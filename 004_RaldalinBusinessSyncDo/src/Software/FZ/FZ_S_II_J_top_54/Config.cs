@@ -45,7 +45,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                 END AS pricetype
                 from btype b
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.soncount=0 and b.usertype=2   
                  and  " + " typeid not in (select cardid from [EcShopCustomer]) ";
             // Second result set, the changed customers: rows already in EcShopCustomer whose name,
@@ -65,7 +65,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                 END AS pricetype
                 from btype b
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.soncount=0 and b.usertype=2   
                  and  " + @"
                      typeid in(select c.cardid from EcShopCustomer c
@@ -148,8 +148,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
             {
                 List<UserInfo> UserInfos = new List<UserInfo>();
                 // Unlike the customer query, the balance here comes from a LEFT JOIN on
-                // BranchBtype. A supplier with several BranchBtype rows can therefore appear once
-                // per row, and DISTINCT only merges those rows whose APTotal values are the same.
+                // BranchBtype totals grouped per supplier, so each supplier appears once with
+                // its summed APTotal.
                 string sqlSupplyN1 = @"
                     select distinct top 30  b.typeid,b.usercode as UserCode,b.fullname as UserName,'供货商' as UserType,
                     isnull(bb.APTotal,0) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
@@ -163,9 +163,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                     ELSE '-1'
                     END AS pricetype
                     from btype b
-                    LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                    LEFT JOIN (select btypeid, sum(APTotal) as APTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                     LEFT JOIN BtypeDistribute d
-                    ON b.typeid=d.BtypeId
+                    ON b.typeid=d.BtypeId and d.type=1
                      where b.deleted=0 and b.soncount=0 and b.usertype=1   
                      and " + " typeid not in (select cardid from [EcShopSupply])";
 
@@ -183,9 +183,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                     ELSE '-1'
                     END AS pricetype
                     from btype b
-                    LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                    LEFT JOIN (select btypeid, sum(APTotal) as APTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                     LEFT JOIN BtypeDistribute d
-                    ON b.typeid=d.BtypeId
+                    ON b.typeid=d.BtypeId and d.type=1
                      where b.deleted=0 and b.soncount=0 and b.usertype=1   
                      and " + @"
                     typeid in(select c.cardid from EcShopSupply c
@@ -382,7 +382,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
 
             StringHelper columnName = new StringHelper();
             columnName.Append(@"  b.typeid,b.usercode as UserCode,b.fullname as UserName,'供货商' as UserType,
-                    (select isnull(sum(isnull( bb.ARTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
+                    (select isnull(sum(isnull( bb.APTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
                     CASE WHEN d.PriceTypeid='YSSJ1' THEN '2'
                      WHEN d.PriceTypeid='YSSJ2' THEN '3'
                      WHEN d.PriceTypeid='YSSJ3' THEN '4'
