@@ -69,10 +69,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                                 btypeid = bi.BtypeID;
                             }
                         }
-                        // When no customer is found, nothing is written and no transaction is
-                        // committed. The UID is still added to the returned list, so the caller
-                        // sees it as handled and it will not be retried unless the caller re-sends
-                        // it.
+                        // When no customer is found, nothing is written and the transaction is
+                        // rolled back. The UID is not added to the returned list, so it is sent
+                        // again.
                         if (btypehaschange)
                         {
                             var preiod = ECSyncFactory.GetConfig().GetPeriod(db);
@@ -255,14 +254,16 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                             {
                                 db.CommitTransaction();
                             }
-                            // The UID is reported whether the transaction was committed or rolled
-                            // back. The returned list marks processed entries, not successful
-                            // postings.
-                            SucessIDs = SucessIDs + c.UID.ToString() + ",";
+                            // The UID is reported only when the transaction was committed, so a
+                            // rolled-back top-up is sent again.
+                            if (!rollback)
+                            {
+                                SucessIDs = SucessIDs + c.UID.ToString() + ",";
+                            }
                         }
                         else
                         {
-                            SucessIDs = SucessIDs + c.UID.ToString() + ",";
+                            db.RollbackTransaction();
                         }
                     }
                     else {
@@ -273,8 +274,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                 }
                 catch (Exception ex)
                 {
-                    // Unlike the return and order imports, an exception here rolls back the open
-                    // transaction and is rethrown. The rest of the batch is abandoned and no ID
+                    // An exception here rolls back the open transaction and, unlike the return and
+                    // order imports, is rethrown. The rest of the batch is abandoned and no ID
                     // list is returned. An exception from the duplicate check, before
                     // BeginTransaction, also reaches this rollback.
                     db.RollbackTransaction();
@@ -295,6 +296,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
         {
             if (db == null) db = DatabaseContext.GetSoftDB();
             int trueCount = 0;
+            bool inTran = false;
             string SucessIDs = "";
             // Returns are stored as voucher type "45". The duplicate check, the header, the
             // read-back and the detail rows all use this value.
@@ -316,6 +318,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                         bool rollback = false;
                         db.BeginTransaction();
 
+                        inTran = true;
                         var preiod = ECSyncFactory.GetConfig().GetPeriod(db);
                         var dtypeId = si.DtypeID;//业务员
                         var stypeId = si.StypeID;
@@ -834,10 +837,13 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                         {
                             db.CommitTransaction();
                         }
-                        // The RID is reported whether the return was committed or rolled back.
-                        // Failed returns therefore do not reappear in the returned list as
-                        // pending.
-                        SucessIDs = SucessIDs + x.RID + ",";
+                        inTran = false;
+                        // The RID is reported only when the return was committed, so failed
+                        // returns are sent again.
+                        if (!rollback)
+                        {
+                            SucessIDs = SucessIDs + x.RID + ",";
+                        }
                     }
                     else
                     {
@@ -849,6 +855,11 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                     var logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(LogType.Error);
+                    if (inTran)
+                    {
+                        inTran = false;
+                        db.RollbackTransaction();
+                    }
                 }
 
             }
@@ -871,6 +882,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
             if (si.softordertype == "1")//进销存版要生成订单
             {
                 int trueCount = 0;
+                bool inTran = false;
                 string SucessIDs = "";
                 string strArray = @"<?xml version=""1.0"" encoding=""UTF-8""?><Orders>{0}</Orders>";
                 string strOrder = @"<Order><OrderId>{0}</OrderId><Status>{1}</Status></Order>";
@@ -905,6 +917,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                             bool rollback = false;
                             db.BeginTransaction();
 
+                            inTran = true;
                             var preiod = ECSyncFactory.GetConfig().GetPeriod(db);
                             // Despite its name, dtypeId holds the resolved customer id. It is
                             // written to btypeid on both header and lines. It falls back to the
@@ -1364,7 +1377,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                                                 db.AddInParam("bargaintotal", z.Total);
 
                                                 db.AddInParam("tax_total", TaxTotal);
-                                                db.AddInParam("taxtotal", TaxPrice);
+                                                db.AddInParam("taxtotal", TaxTotal);
                                                 db.AddInParam("total", z.Total);
                                                 var strinsert3 = @"insert into BakDlyOrderDetail(dlyorder,sizeid,colorid,qty,toqty,costtotal,discounttotal,[convert],bargaintotal,tax_total,taxtotal,total)values(@dlyorder,@sizeid,@colorid,@qty,@toqty,@costtotal,@discounttotal,@convert,@bargaintotal,@tax_total,@taxtotal,@total)";
                                                 var yy = db.ExecSQL(strinsert3);
@@ -1414,6 +1427,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                             {
                                 db.CommitTransaction();
                             }
+                            inTran = false;
                             // The OrderID is added to SucessIDs for every handled order, but this
                             // branch returns the XML status document, not that list.
                             SucessIDs = SucessIDs + x.OrderID + ",";
@@ -1426,11 +1440,16 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                     catch (Exception ex)
                     {
                         // An exception is logged and the order gets status "5". Processing
-                        // continues with the next order, and no rollback is issued in this block.
+                        // continues with the next order, and any open transaction is rolled back.
                         var logger = LogHelper.GetLogger();
                         logger.Content.AppendNewLine(ex.Message);
                         logger.WriteLog(LogType.Error);
                         TempSta = "5";
+                        if (inTran)
+                        {
+                            inTran = false;
+                            db.RollbackTransaction();
+                        }
                     }
                     // Exactly one status element is appended per input order, whether it was
                     // imported, skipped as already present, rolled back or failed with an
@@ -1459,6 +1478,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
         {
             if (db == null) db = DatabaseContext.GetSoftDB();
             int trueCount = 0;
+            bool inTran = false;
             string SucessIDs = "";
             string strArray = @"<?xml version=""1.0"" encoding=""UTF-8""?><Orders>{0}</Orders>";
             string strOrder = @"<Order><OrderId>{0}</OrderId><Status>{1}</Status></Order>";
@@ -1486,6 +1506,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                         bool rollback = false;
                         db.BeginTransaction();
 
+                        inTran = true;
                         var preiod = ECSyncFactory.GetConfig().GetPeriod(db);
                         string dtypeId = "";
                         // The customer id falls back to the shop default when the member code is
@@ -1814,7 +1835,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                                         }
 
                                         db.AddInParam("TaxPrice", TaxPrice);
-                                        db.AddInParam("TaxTotal", TaxPrice);
+                                        db.AddInParam("TaxTotal", TaxTotal);
                                         db.AddInParam("Tax_total", TaxTotal);
                                         db.AddInParam("Comment", "");
                                         db.AddInParam("date", x.CreateTime.ToString("yyyy-MM-dd"));
@@ -1935,7 +1956,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                                             db.AddInParam("bargaintotal", z.Total);
 
                                             db.AddInParam("tax_total", TaxTotal);
-                                            db.AddInParam("taxtotal", TaxPrice);
+                                            db.AddInParam("taxtotal", TaxTotal);
                                             db.AddInParam("total", z.Total);
                                             // The sale money of the detail row equals the untaxed
                                             // line total, while the tax columns carry the taxed
@@ -2010,6 +2031,7 @@ values(
                         {
                             db.CommitTransaction();
                         }
+                        inTran = false;
                         // The OrderID is collected for every handled order, but the method returns
                         // only the XML status document.
                         SucessIDs = SucessIDs + x.OrderID + ",";
@@ -2027,6 +2049,11 @@ values(
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(LogType.Error);
                     TempSta = "5";
+                    if (inTran)
+                    {
+                        inTran = false;
+                        db.RollbackTransaction();
+                    }
                 }
                 // Exactly one status element is appended per input order, whether it was imported,
                 // skipped as already present, rolled back or failed with an exception. The caller
