@@ -72,14 +72,14 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                         EC.PtypeID AS typeid, EC.[ProductNo] AS usercode, EC.ProductName AS fullname, 0 AS [Qty], EC.[KtypeID],
                         EC.[KUserCode], EC.[KFullName], '' AS ColorText, '' AS SizeText
                 FROM    EcShopSyncProductStockCounts EC
-                        LEFT JOIN ( SELECT  C.Name AS ColorText, S.Name AS SizeText,
+                        LEFT JOIN ( SELECT  C.Name AS ColorText, S.Name AS SizeText, GS.KtypeId,
                                             P.UserCode + '~' + C.Name + '~' + S.Name AS ProductNo,sum(gd.qty) as qty
                                     FROM    Goodsstockdetail GD
                                             JOIN GoodsStocks GS ON GD.OrderId = GS.OrderId
                                             JOIN dbo.Ptype P ON P.TypeID = GS.PtypeId
                                             JOIN dbo.Color C ON C.ColorID = GD.ColorId
                                             JOIN dbo.Size S ON S.SizeId = GD.SizeId
-                                    GROUP BY P.FullName, P.UserCode, C.Name, S.Name ) A ON EC.ProductNo = A.ProductNo and a.qty=0
+                                    GROUP BY P.FullName, P.UserCode, C.Name, S.Name, GS.KtypeId ) A ON EC.ProductNo = A.ProductNo AND EC.KtypeID = A.KtypeId and a.qty=0
                 WHERE   A.ProductNo IS not NULL AND EC.Qty <> 0 
                 UNION ALL
                 --库存为0的记录（ERP出库库存为0后会删除库存记录)
@@ -88,7 +88,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_54
                         EC.PtypeID AS typeid, EC.[ProductNo] AS usercode, EC.ProductName AS fullname, 0 AS [Qty], EC.[KtypeID],
                         EC.[KUserCode], EC.[KFullName], '' AS ColorText, '' AS SizeText
                 FROM    EcShopSyncProductStockCounts EC
-                        LEFT JOIN #TempB A ON EC.ProductNo = A.ProductNo
+                        LEFT JOIN #TempA A ON EC.ProductNo = A.ProductNo AND EC.KtypeID = A.KtypeId
                 WHERE   A.ProductNo IS NULL AND EC.Qty <> 0;
                 DROP TABLE #TempA 
                 DROP TABLE #TempB ";
@@ -215,26 +215,18 @@ FROM
             {
                 for (int i = 0; i < dtChanged.Rows.Count; i++)
                 {
-                    Raldalin.Models.Model.Products.ColorSize colorSize = Raldalin.Business.SyncDo.BsCode.Common.GetColorSizeByPId(db, dtChanged.Rows[i]["ptypeid"].ToString());
-                    for (int j = 0; j < colorSize.Colors.Count; j++)
-                    {
-                        for (int k = 0; k < colorSize.Sizes.Count; k++)
-                        {
-                            PriceTrack priceTrack = new PriceTrack();
-                            priceTrack.PtypeID = dtChanged.Rows[i]["ptypeid"].ToString();
-                            // Changed prices reuse the stored usercode without appending colour
-                            // and size, so every colour-size pair of that product yields an
-                            // identical ProductNo.
-                            priceTrack.ProductNo = dtChanged.Rows[i]["usercode"].ToString();
-                            priceTrack.BUserCode = dtChanged.Rows[i]["busercode"].ToString();
-                            priceTrack.BtypeID = dtChanged.Rows[i]["btypeid"].ToString();
-                            priceTrack.SalePrice = dtChanged.Rows[i]["SalePrice"].ToString();
-                            priceTrack.UnitID = "0";
-                            priceTrack.UnitRate = "1";
-                            priceTrack.UnitName = "个";
-                            list.Add(priceTrack);
-                        }
-                    }
+                    PriceTrack priceTrack = new PriceTrack();
+                    priceTrack.PtypeID = dtChanged.Rows[i]["ptypeid"].ToString();
+                    // Changed prices reuse the stored usercode, which already carries the
+                    // colour-size suffix, so each changed row is sent once as it is.
+                    priceTrack.ProductNo = dtChanged.Rows[i]["usercode"].ToString();
+                    priceTrack.BUserCode = dtChanged.Rows[i]["busercode"].ToString();
+                    priceTrack.BtypeID = dtChanged.Rows[i]["btypeid"].ToString();
+                    priceTrack.SalePrice = dtChanged.Rows[i]["SalePrice"].ToString();
+                    priceTrack.UnitID = "0";
+                    priceTrack.UnitRate = "1";
+                    priceTrack.UnitName = "个";
+                    list.Add(priceTrack);
                 }
             }
 
