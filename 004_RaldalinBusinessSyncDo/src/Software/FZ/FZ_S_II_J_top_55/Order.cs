@@ -51,6 +51,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_55
                         continue;
                     }
                     string tag = "1";
+                    bool intrans = false;
                     try
                     {
                         int ii = 0;
@@ -69,6 +70,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_55
                             // The transaction starts only after the duplicate check, so orders
                             // already imported open no transaction.
                             db.BeginTransaction();
+                            intrans = true;
                             string period = ECSyncFactory.GetConfig().GetPeriod(db);
 
                             string btypeid = "";
@@ -553,9 +555,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_55
                                             db.AddInParam("convert", 0);
                                             db.AddInParam("bargaintotal", objOrderItemInfo.Total);
                                             db.AddInParam("tax_total", jstotal1);
-                                            // The detail row's taxtotal receives the taxed unit
-                                            // price, and tax_total receives the taxed line total.
-                                            db.AddInParam("taxtotal", jstotal);
+                                            // The detail row's taxtotal and tax_total both receive
+                                            // the taxed line total.
+                                            db.AddInParam("taxtotal", jstotal1);
                                             db.AddInParam("total", objOrderItemInfo.Total);
 
                                             sql = @"insert into BakDlyOrderDetail(dlyorder,sizeid,colorid,qty,toqty,costtotal,discounttotal,[convert],bargaintotal,tax_total,taxtotal,total)values(@dlyorder,@sizeid,@colorid,@qty,@toqty,@costtotal,@discounttotal,@convert,@bargaintotal,@tax_total,@taxtotal,@total)";
@@ -599,6 +601,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_55
                             }
                             // Commit happens only when no step flagged the order. Every flagged
                             // path ends here in a rollback.
+                            intrans = false;
                             if (isok)
                                 db.RollbackTransaction();
                             else
@@ -612,6 +615,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_55
                     {
                         // An exception is logged and gives status "5". The loop continues with the
                         // next order.
+                        if (intrans)
+                            db.RollbackTransaction();
                         ILog log = LogHelper.GetLogger();
                         log.Content.AppendNewLine(ex.Message);
                         log.WriteLog(LogType.System);
@@ -659,6 +664,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_55
                     continue;
                 }
                 string tag = "1";
+                bool intrans = false;
                 try
                 {
                     int ii = 0;
@@ -674,6 +680,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_55
                         // reaches commit or rollback except an exception, which goes to the catch
                         // block.
                         db.BeginTransaction();
+                        intrans = true;
                         string period = ECSyncFactory.GetConfig().GetPeriod(db);
                         string btypeid = "";
                         // The customer, employee and warehouse fallbacks work the same way as in
@@ -1009,11 +1016,11 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_55
                                             jstotal1 = objOrderItemInfo.Total + (objOrderItemInfo.Total * Decimal.Parse(strTax)) / 100;
                                         }
 
-                                        // Both TaxPrice and TaxTotal on the voucher line receive
-                                        // the taxed unit price. The taxed line total goes only to
-                                        // Tax_total.
+                                        // TaxPrice on the voucher line receives the taxed unit
+                                        // price. TaxTotal and Tax_total receive the taxed line
+                                        // total.
                                         db.AddInParam("TaxPrice", jstotal);
-                                        db.AddInParam("TaxTotal", jstotal);
+                                        db.AddInParam("TaxTotal", jstotal1);
 
                                         db.AddInParam("Tax_total", jstotal1);
                                         db.AddInParam("Comment", "");
@@ -1130,7 +1137,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_J_top_55
                                         db.AddInParam("convert", 0);
                                         db.AddInParam("bargaintotal", objOrderItemInfo.Total);
                                         db.AddInParam("tax_total", jstotal1);
-                                        db.AddInParam("taxtotal", jstotal);
+                                        db.AddInParam("taxtotal", jstotal1);
                                         db.AddInParam("total", objOrderItemInfo.Total);
                                         // SaleMoney repeats the untaxed line total.
                                         db.AddInParam("SaleMoney", objOrderItemInfo.Total);
@@ -1193,6 +1200,7 @@ values(
                         }
                         // Commit happens only when no step set isok. A flagged order rolls back
                         // entirely.
+                        intrans = false;
                         if (isok)
                             db.RollbackTransaction();
                         else
@@ -1206,6 +1214,8 @@ values(
                 {
                     // The exception is logged with status "5", and the remaining orders are still
                     // processed.
+                    if (intrans)
+                        db.RollbackTransaction();
                     ILog log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message);
                     log.WriteLog(LogType.System);
@@ -1236,6 +1246,7 @@ values(
             string responsexml = @"<Order><OrderId>{0}</OrderId><Status>{1}</Status></Order>";
 
             int jj = 0; ////失败几条
+            bool intrans = false;
             try
             {
                 db.AddInParam("Number", (source + orderindex.OrderID));
@@ -1252,6 +1263,7 @@ values(
                     bool isok = false;
                     // The transaction opens only for gift orders not yet present.
                     db.BeginTransaction();
+                    intrans = true;
 
                     string pdtypeid = si.DtypeID;
                     string pstypeid = si.StypeID;
@@ -1328,6 +1340,7 @@ VALUES(@BillType,@VchType,@Draft,@Date,@Number,@BtypeId,@BranchId,@EtypeId,@Ktyp
                     int orders = db.GetInt32("SELECT @@IDENTITY;");//取最新插入的ID
                     if (orders == 0)
                     {
+                        intrans = false;
                         db.RollbackTransaction();
                         throw new Exception("插入赠送单主表DlyNdx出错");
                     }
@@ -1492,6 +1505,7 @@ VALUES( @DlyOrder, @SizeID, @ColorID, @Qty, @Usedtype, @PHRows, @Vchcode )
                         isok = true;
                     }
                     // Commit only happens when every gift line succeeded.
+                    intrans = false;
                     if (isok)
                         db.RollbackTransaction();
                     else
@@ -1504,6 +1518,8 @@ VALUES( @DlyOrder, @SizeID, @ColorID, @Qty, @Usedtype, @PHRows, @Vchcode )
             {
                 // An exception, including the one thrown when the identity is 0, gives this gift
                 // order status "5".
+                if (intrans)
+                    db.RollbackTransaction();
                 ILog log = LogHelper.GetLogger();
                 log.Content.AppendNewLine(ex.Message);
                 log.WriteLog(LogType.System);
