@@ -55,9 +55,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_52 {
                 ELSE '-1'
                 END AS pricetype
                 from btype b
-                LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                LEFT JOIN (select btypeid, sum(isnull(ARTotal,0)) as ARTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.soncount=0 and b.usertype=2   
                  and  ";
 
@@ -75,9 +75,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_52 {
                 ELSE '-1'
                 END AS pricetype
                 from btype b
-                LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                LEFT JOIN (select btypeid, sum(isnull(ARTotal,0)) as ARTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.soncount=0 and b.usertype=2   
                  and  ";
             
@@ -99,8 +99,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_52 {
                     u.UserCardType = dt_insertUser.Rows[i]["UserCardType"].ToString();
                     u.UserCreade = ConvertHelper.ToDecimal(dt_insertUser.Rows[i]["UserCreade"].ToString());
                     u.PriceType = dt_insertUser.Rows[i]["pricetype"].ToString();
-                    // Contains only removes duplicates if UserInfo defines equality; joins to
-                    // several BranchBtype or BtypeDistribute rows can yield repeated typeids.
+                    // Contains only removes duplicates if UserInfo defines equality; BranchBtype
+                    // is summed per customer and one BtypeDistribute type is joined.
                     if (!userArray.Contains(u)) {
                         userArray.Add(u);
                     }
@@ -169,9 +169,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_52 {
                     ELSE '-1'
                     END AS pricetype
                     from btype b
-                    LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                    LEFT JOIN (select btypeid, sum(isnull(APTotal,0)) as APTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                     LEFT JOIN BtypeDistribute d
-                    ON b.typeid=d.BtypeId
+                    ON b.typeid=d.BtypeId and d.type=1
                      where b.deleted=0 and b.soncount=0 and b.usertype=1   
                      and ";
 
@@ -383,7 +383,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_52 {
             //Select
             StringHelper MSql = new StringHelper();
             MSql.Append(@"  b.typeid,b.usercode as UserCode,b.fullname as UserName,'供货商' as UserType,
-                    (select isnull(sum(isnull( bb.ARTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
+                    (select isnull(sum(isnull( bb.APTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
                     CASE WHEN d.PriceTypeid='YSSJ1' THEN '2'
                      WHEN d.PriceTypeid='YSSJ2' THEN '3'
                      WHEN d.PriceTypeid='YSSJ3' THEN '4'
