@@ -68,8 +68,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_53
                         }
 
                         // When the user code is empty or has no matching business unit, no voucher
-                        // is written and the transaction is left open with no commit or rollback
-                        // in this branch.
+                        // is written and the transaction is rolled back.
                         if (flag1)
                         {
                             string period = ECSyncFactory.GetConfig().GetPeriod(db);
@@ -220,12 +219,12 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_53
                             else db.CommitTransaction();
                             #endregion
                         }
+                        else db.RollbackTransaction();
 
                         #region -返回-
-                        // The id is added even when no business unit matched the user code and
-                        // nothing was written, so such top-ups are reported as handled and will
-                        // not be retried on a later run.
-                        ids += o.UID.ToString() + ",";
+                        // The id is added only when a business unit matched the user code and
+                        // the top-up committed, so other top-ups are retried on a later run.
+                        if (flag1 && !isRoolback) ids += o.UID.ToString() + ",";
                         #endregion
                         #endregion
                     }
@@ -528,7 +527,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_53
                                     {
                                         #region --
                                         string props = info.Goods.Props;
-                                        string[] proProps = props.Split(';');
+                                        string[] proProps = (props ?? "").Split(';');
 
                                         // Colour and size fall back to "1" when the item has no
                                         // props or its product number has fewer than three '~'
@@ -693,7 +692,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_53
                                             // read back to link the colour and size row in
                                             // bakdlydetail. This depends on the row just inserted
                                             // being the one returned first.
-                                            var _dt2 = db.GetDataTable("select top 1 dlyorder from bakdly where vchcode=@vchcode and vchtype=@vchtype order by vchcode desc");
+                                            var _dt2 = db.GetDataTable("select top 1 dlyorder from bakdly where vchcode=@vchcode and vchtype=@vchtype order by dlyorder desc");
                                             if (_dt2 == null || _dt2.Rows.Count == 0)
                                             {
                                                 isRoolback = true;
@@ -795,11 +794,10 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_53
                         #endregion
                         #endregion
  
-                        // The return id is added whether the transaction was committed or rolled
-                        // back, so a return that failed on a missing product is still reported as
-                        // handled; its missing items are recorded through InsertIntoNotSucOrders
-                        // instead.
-                        ids += o.RID + ",";
+                        // The return id is added only when the transaction was committed, so a
+                        // return that failed on a missing product is sent again; its missing
+                        // items are recorded through InsertIntoNotSucOrders.
+                        if (!isRoolback) ids += o.RID + ",";
                     }
                     else
                     {
@@ -810,6 +808,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_Top_53
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     ILog log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message);
                     log.WriteLog(LogType.Error);
