@@ -138,10 +138,10 @@ replace(replace(replace(a.usercode+'~'+co.name+'~'+si.name,char(127),''),char(10
                 pi.KTypeID = dt.Rows[i]["ktypeid"].ToString();
                 pi.KUserCode = dt.Rows[i]["kusercode"].ToString();
                 pi.KFullName = dt.Rows[i]["kfullname"].ToString();
-                // Keeps only the first row per ProductNo and warehouse; a combination that appears
-                // in both the unsent and changed sets, or on several stock rows, is returned once
-                // with the quantity of the earlier row.
-                if (!lgi.Exists(x => x.ProductNo == pi.ProductNo&&x.KTypeID==pi.KTypeID)) { lgi.Add(pi); }
+                // Rows sharing a ProductNo and warehouse are returned once, carrying the sum of
+                // their quantities.
+                GoodsInfo existing = lgi.Find(x => x.ProductNo == pi.ProductNo&&x.KTypeID==pi.KTypeID);
+                if (existing == null) { lgi.Add(pi); } else { existing.Qty += pi.Qty; }
             }
             return lgi;
         }
