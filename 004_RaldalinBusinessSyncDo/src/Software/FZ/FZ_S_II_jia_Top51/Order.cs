@@ -235,14 +235,12 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
                             else
                             {
                                 db.CommitTransaction();
+                                sucWucLID += wucl.UID.ToString() + ",";
                             }
-
-                            sucWucLID += wucl.UID.ToString() + ",";
                         }
                         else
                         {
-                            //已导入
-                            sucWucLID += wucl.UID.ToString() + ",";
+                            db.RollbackTransaction();
                             continue;
                         }
                     }
@@ -544,7 +542,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
 
                                         string Clrs = orderdetail.Goods.Props;
 
-                                        string[] Clrsz = Clrs.Split(';');
+                                        string[] Clrsz = (Clrs ?? "").Split(';');
 
                                         
 
@@ -698,7 +696,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
                                             string dlysort = "";
                                             db.AddInParam("vchcode", sortNdxID);
                                             db.AddInParam("vchtype", btypename);
-                                            DataTable _sortid = db.GetDataTable("select top 1 dlyorder from bakdly where vchcode=@vchcode and vchtype=@vchtype order by vchcode desc");
+                                            DataTable _sortid = db.GetDataTable("select top 1 dlyorder from bakdly where vchcode=@vchcode and vchtype=@vchtype order by dlyorder desc");
                                             if (_sortid == null || _sortid.Rows.Count == 0)
                                             {
                                                 isroll = true;
@@ -790,9 +788,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
                         else
                         {
                             db.CommitTransaction();
+                            sucOrderID += orderinfo.RID + ",";
                         }
-
-                        sucOrderID += orderinfo.RID + ",";
 
                     }
                     else
@@ -807,6 +804,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
                     Raldalin.Infrastructure.Utilities.ILog log = Raldalin.Infrastructure.Utilities.LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message);
                     log.WriteLog(Raldalin.Infrastructure.Utilities.LogType.Error);
+                    db.RollbackTransaction();
                 }
             }
             sucOrderID = StringHelper.LostStr(sucOrderID, ",");
