@@ -332,7 +332,7 @@ namespace Raldalin.Business.SyncDo.Software.GRASP.Base
             // A synced customer counts as changed when the stored username, usercode or pricetype
             // differs from btype. The CASE here must match the one in the SELECT below, or every
             // row will look changed on each run.
-            string customerfilter2 = " typeid in(select c.cardid from EcShopCustomer c where (c.username!=fullname or c.usercode!=usercode or c.pricetype!=case  when preprice='0' then '2' " +
+            string customerfilter2 = " typeid in(select c.cardid from EcShopCustomer c where (c.username!=fullname or c.usercode!=btype.usercode or c.pricetype!=case  when preprice='0' then '2' " +
                 "when preprice='1' then '3' when preprice='2' then '4' " +
                 "when preprice='3' then '5' when preprice='4' then '6' " +
                 "when preprice='5' then '0' else '-1' end) and c.cardid=typeid)";
@@ -416,7 +416,7 @@ namespace Raldalin.Business.SyncDo.Software.GRASP.Base
                 List<UserInfo> infolist = new List<UserInfo>();
 
                 string supplyfilter = " typeid not in (select cardid from [EcShopSupply])";
-                string supplyfilter2 = " typeid in(select c.cardid from EcShopSupply c where (c.username!=fullname or c.usercode!=usercode) and c.cardid=typeid)";
+                string supplyfilter2 = " typeid in(select c.cardid from EcShopSupply c where (c.username!=fullname or c.usercode!=btype.usercode) and c.cardid=typeid)";
 
                 // Same two-statement batch as for customers, with isclient=0 and at most 50 rows
                 // per table. Here only a changed name or code counts as a change, because preprice
