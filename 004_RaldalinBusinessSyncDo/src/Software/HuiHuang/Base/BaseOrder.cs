@@ -19,6 +19,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.Base
             string VchType = "4";
             foreach (WebUserChargeLog c in li)
             {
+                bool tranOpen = false;
                 //查询是否已经同步过
                 try
                 {
@@ -32,7 +33,6 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.Base
                     if (ds == null || ds.Rows.Count == 0)
                     {
                         bool startused = false;
-                        db.BeginTransaction();
                         #region 主表
                         //查询客户
                         string btypeid = "";
@@ -62,6 +62,8 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.Base
                         // matched.
                         if (bool_btypeid)
                         {
+                            db.BeginTransaction();
+                            tranOpen = true;
                             string period = ECSyncFactory.GetConfig().GetPeriod(db);
                             string dtypeid = si.DtypeID;
                             string stypeid = si.StypeID;
@@ -231,11 +233,10 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.Base
                             else
                             {
                                 db.CommitTransaction();
+                                strrowno += c.UID.ToString() + ",";
                             }
-
-                            // The UID is reported after commit and after rollback alike, so failed
-                            // top-ups are also returned as processed.
-                            strrowno += c.UID.ToString() + ",";
+                            // The UID is reported only after commit, so rolled-back top-ups are
+                            // sent again.
                         }
                         else
                         {
@@ -253,6 +254,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.Base
                     Raldalin.Infrastructure.Utilities.ILog log = Raldalin.Infrastructure.Utilities.LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message);
                     log.WriteLog(LogType.Error);
+                    if (tranOpen) db.RollbackTransaction();
                 }                
             }
             // LostStr is applied to drop the trailing comma from the "uid1,uid2," list.
@@ -278,6 +280,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.Base
             string VchType = "45";//退货单
             foreach (OrderInfo o in pq)
             {
+                bool tranOpen = false;
                 //查询是否已经同步过
                 try
                 {
@@ -291,6 +294,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.Base
                     {
                         bool startused = false;
                         db.BeginTransaction();
+                        tranOpen = true;
                         //准备主表信息
                         string period = ECSyncFactory.GetConfig().GetPeriod(db);//期初
                         // Department, salesman, customer, employee and warehouse are each resolved
@@ -506,6 +510,7 @@ VALUES  ( @date, @billNumberID, '0000100001', @btypeid, @ptypeid, @KTypeID, @qty
                     Raldalin.Infrastructure.Utilities.ILog log = Raldalin.Infrastructure.Utilities.LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message);
                     log.WriteLog(LogType.Error);
+                    if (tranOpen) db.RollbackTransaction();
                 }
             }
 
@@ -559,6 +564,7 @@ VALUES  ( @date, @billNumberID, '0000100001', @btypeid, @ptypeid, @KTypeID, @qty
                 {
                     // Starts as 1, so an order skipped as a duplicate reports 1.
                     string _status = "1";
+                    bool tranOpen = false;
                     //查询是否已经同步过
                     try
                     {
@@ -573,6 +579,7 @@ VALUES  ( @date, @billNumberID, '0000100001', @btypeid, @ptypeid, @KTypeID, @qty
                         {
                             bool startused = false;
                             db.BeginTransaction();
+                            tranOpen = true;
                             #region 主表
                             string period = ECSyncFactory.GetConfig().GetPeriod(db);//期初
 
@@ -1068,7 +1075,8 @@ VALUES  ( @date, @billNumberID, '0000100001', @btypeid, @ptypeid, @KTypeID, @qty
                         log.Content.AppendNewLine(ex.Message);
                         log.WriteLog(LogType.Error);
                         // An exception reports status 5. The transaction opened for this order is
-                        // not rolled back here.
+                        // rolled back here.
+                        if (tranOpen) db.RollbackTransaction();
                         _status = "5";
                     }
                     Results.AppendFormat(StatusNode, o.OrderID, _status);
@@ -1095,6 +1103,7 @@ VALUES  ( @date, @billNumberID, '0000100001', @btypeid, @ptypeid, @KTypeID, @qty
             foreach (OrderInfo o in pq)
             {
                 string _status = "1";
+                bool tranOpen = false;
                 //查询是否已经同步过
                 try
                 {
@@ -1108,6 +1117,7 @@ VALUES  ( @date, @billNumberID, '0000100001', @btypeid, @ptypeid, @KTypeID, @qty
                     {
                         bool startused = false;
                         db.BeginTransaction();
+                        tranOpen = true;
                         #region 主表
                         string period = ECSyncFactory.GetConfig().GetPeriod(db);//期初
 
@@ -1819,6 +1829,7 @@ VALUES  ( @date, @billNumberID, '0000100001', @btypeid, @ptypeid, @KTypeID, @qty
                     Raldalin.Infrastructure.Utilities.ILog log = Raldalin.Infrastructure.Utilities.LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message);
                     log.WriteLog(LogType.Error);
+                    if (tranOpen) db.RollbackTransaction();
                     _status = "5";
                 }
                 Results.AppendFormat(StatusNode, o.OrderID, _status);
