@@ -41,6 +41,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH131
                 foreach (OrderInfo order in pq)
                 {
                     string Status = "1";
+                    bool tranOpen = false;
                     try
                     {
                         int dCount = 0;
@@ -63,6 +64,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH131
                             // warehouse lookups, so those lookups run on the same transaction as
                             // the inserts.
                             db.BeginTransaction();
+                            tranOpen = true;
 
 
 
@@ -632,6 +634,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH131
                                 // does not affect the returned XML.
                                 xml = xml + order.OrderID + ",";
                             }
+                            tranOpen = false;
                         }
                         else
                         {
@@ -641,11 +644,12 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH131
                     catch (Exception ex)
                     {
                         // Any exception, including tax parsing failures, is logged with its
-                        // message, and the order is reported as "5". The open transaction is not
-                        // ended in this handler.
+                        // message, and the order is reported as "5". An open transaction is
+                        // rolled back in this handler.
                         Raldalin.Infrastructure.Utilities.ILog logger = Raldalin.Infrastructure.Utilities.LogHelper.GetLogger();
                         logger.Content.AppendNewLine(ex.Message);
                         logger.WriteLog(Raldalin.Infrastructure.Utilities.LogType.Error);
+                        if (tranOpen) db.RollbackTransaction();
                         Status = "5";
                     }
                     // Every order in pq is written to the status list, whatever its outcome, in
@@ -685,6 +689,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH131
             foreach (OrderInfo order in pq)
             {
                 string Status = "1";
+                bool tranOpen = false;
                 try
                 {
                     int dCount = 0;
@@ -699,6 +704,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH131
                         #region 必填字段
 
                         db.BeginTransaction();
+                        tranOpen = true;
 
 
 
@@ -1440,6 +1446,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH131
                         {
                             db.CommitTransaction();
                         }
+                        tranOpen = false;
                         // In this method the order id is added to xml whether the transaction
                         // committed or rolled back. It does not affect the returned XML.
                         xml = xml + order.OrderID + ",";
@@ -1454,6 +1461,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH131
                     Raldalin.Infrastructure.Utilities.ILog logger = Raldalin.Infrastructure.Utilities.LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(Raldalin.Infrastructure.Utilities.LogType.Error);
+                    if (tranOpen) db.RollbackTransaction();
                     Status = "5";
                 }
                 orderStatus.AppendFormat(itemStr, order.OrderID, Status);
