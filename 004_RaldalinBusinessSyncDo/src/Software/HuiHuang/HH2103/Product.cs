@@ -200,7 +200,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
 
                     // One extra query per product, so a batch of 40 products costs 40 more round
                     // trips. Quotes in the id are doubled before it is placed inside the literal.
-                    DataTable ptypeunit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable ptypeunit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     model.Unit = "";
                     model.BigUnit = "";
                     model.BigUnit2 = "";
@@ -209,8 +209,8 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                     model.UnitRate2 = "0";
                     model.UnitRate3 = "0";
                     // Row 0 is taken as the base unit and rows 1 to 3 as successively larger
-                    // units. The query has no ORDER BY, so which unit lands in which slot follows
-                    // whatever order the database returns. Rows past the fourth are ignored. With
+                    // units. The query orders the rows by rate, so the base unit comes first. Rows
+                    // past the fourth are ignored. With
                     // no rows, the names stay empty and the rates stay "0".
                     if (ptypeunit != null && ptypeunit.Rows.Count > 0)
                     {
@@ -269,7 +269,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                     model.Standard = dt1.Rows[i]["Standard"].ToString();
                     model.Type = dt1.Rows[i]["type"].ToString();
 
-                    DataTable ptypeunit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt1.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable ptypeunit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt1.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     model.Unit = "";
                     model.BigUnit = "";
                     model.BigUnit2 = "";
@@ -356,7 +356,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                 model.Standard = dt.Rows[i]["Standard"].ToString();
                 model.Type = dt.Rows[i]["type"].ToString();
 
-                DataTable ptypeunit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                DataTable ptypeunit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                 model.Unit = "";
                 model.BigUnit = "";
                 model.BigUnit2 = "";
@@ -540,7 +540,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000'
                 model.Standard = dt.Rows[i]["Standard"].ToString();
                 model.Type = dt.Rows[i]["type"].ToString();
 
-                DataTable ptypeunit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                DataTable ptypeunit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                 model.Unit = "";
                 model.BigUnit = "";
                 model.BigUnit2 = "";
