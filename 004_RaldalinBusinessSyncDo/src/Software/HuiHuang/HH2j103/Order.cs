@@ -29,6 +29,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j103
 
             foreach (WebUserChargeLog rv in li)
             {
+                bool tranOpen = false;
                 try
                 {
                     int errorCount = 0;  
@@ -49,6 +50,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j103
 
                         string btypeid = "";
                         bool isbc = false;
+                        tranOpen = true;
 
 
 
@@ -261,13 +263,12 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j103
                             else
                             {
                                 db.CommitTransaction();
+                                returnValue += rv.UID.ToString() + ",";
                             }
-                            // The UID is reported whether the transaction was committed or rolled
-                            // back. Callers cannot tell the two apart from this list.
-                            returnValue += rv.UID.ToString() + ",";
+                            // The UID is reported only when the transaction was committed.
                         }
                         else
-                        { returnValue += rv.UID.ToString() + ","; }
+                        { db.RollbackTransaction(); returnValue += rv.UID.ToString() + ","; }
                     }
                     else
                     {
@@ -286,6 +287,8 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j103
                 {
                     // A failing record is logged and skipped, and its UID is left out of the
                     // returned list. The loop goes on with the next record.
+                    if (tranOpen)
+                        db.RollbackTransaction();
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(LogType.Error);
@@ -325,6 +328,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j103
             {
                 // Stays "1" unless a later step fails. An order found as a duplicate keeps "1".
                 string status = "1";
+                bool tranOpen = false;
                 try
                 {
 
@@ -347,6 +351,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j103
                         db.BeginTransaction();
 
 
+                        tranOpen = true;
                         // The period is read inside the transaction and used on the header and
                         // every line of this order.
                         string XDperiod = ECSyncFactory.GetConfig().GetPeriod(db);
@@ -878,6 +883,8 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j103
                 {
                     // The exception is logged and the order reported as "5". The XML line after
                     // the catch is still written for this order.
+                    if (tranOpen)
+                        db.RollbackTransaction();
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(LogType.Error);
@@ -917,6 +924,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j103
             foreach (OrderInfo oi in li)
             {
                 string status = "1";
+                bool tranOpen = false;
                 try
                 {
 
@@ -935,6 +943,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j103
                         db.BeginTransaction();
 
 
+                        tranOpen = true;
                         string XDperiod = ECSyncFactory.GetConfig().GetPeriod(db);
                         #region model
                         string btypeid = "";
@@ -1681,6 +1690,8 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j103
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(LogType.Error);
+                    if (tranOpen)
+                        db.RollbackTransaction();
                     // On an exception the order is logged and reported as "5". Its XML element is
                     // still written below.
                     status = "5";
