@@ -87,8 +87,11 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                     pi.BigUnit = tter.Rows[0]["UName"].ToString();
                     pi.UnitRate = tter.Rows[0]["URate"].ToString();
 
-                    pi.BigUnit2 = tter.Rows[1]["UName"].ToString();
-                    pi.UnitRate2 = tter.Rows[1]["URate"].ToString();
+                    if (tter.Rows.Count > 1)
+                    {
+                        pi.BigUnit2 = tter.Rows[1]["UName"].ToString();
+                        pi.UnitRate2 = tter.Rows[1]["URate"].ToString();
+                    }
                 }
 
                 pi.BarCode = dt.Rows[i]["BarCode"].ToString();
@@ -134,8 +137,11 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                     pi.BigUnit = tter.Rows[0]["UName"].ToString();
                     pi.UnitRate = tter.Rows[0]["URate"].ToString();
 
-                    pi.BigUnit2 = tter.Rows[1]["UName"].ToString();
-                    pi.UnitRate2 = tter.Rows[1]["URate"].ToString();
+                    if (tter.Rows.Count > 1)
+                    {
+                        pi.BigUnit2 = tter.Rows[1]["UName"].ToString();
+                        pi.UnitRate2 = tter.Rows[1]["URate"].ToString();
+                    }
                 }
 
                 pi.BarCode = dt2.Rows[i]["BarCode"].ToString();
