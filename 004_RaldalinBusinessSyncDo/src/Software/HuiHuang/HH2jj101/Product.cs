@@ -178,12 +178,12 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                     product.Price = ConvertHelper.ToDecimal(dt.Rows[i]["Price"].ToString());
                     product.Standard = dt.Rows[i]["Standard"].ToString();
                     product.Type = dt.Rows[i]["type"].ToString();
-                    // There is one query per product row. The unit rows come back in whatever
-                    // order the database returns them, since there is no ORDER BY. Row 0 is taken
+                    // There is one query per product row. The unit rows are ordered by rate, so
+                    // the smallest unit comes first. Row 0 is taken
                     // as the base unit, and rows 1 to 3 as the larger units with their rates. Any
                     // rows past the fourth are ignored.
                     DataTable dtunit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x " +
-                        "  WHERE x.PtypeID='" + dt.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                        "  WHERE x.PtypeID='" + dt.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     product.Unit = "";
                     product.BigUnit = "";
                     product.BigUnit2 = "";
@@ -250,7 +250,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                     product.Standard = dt2.Rows[i]["Standard"].ToString();
                     product.Type = dt2.Rows[i]["type"].ToString();
                     DataTable dtunit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x " +
-                        "  WHERE x.PtypeID='" + dt2.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                        "  WHERE x.PtypeID='" + dt2.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     product.Unit = "";
                     product.BigUnit = "";
                     product.BigUnit2 = "";
@@ -331,7 +331,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                 product.Standard = dt.Rows[i]["Standard"].ToString();
                 product.Type = dt.Rows[i]["type"].ToString();
                 DataTable dtunit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x " +
-                    "  WHERE x.PtypeID='" + dt.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                    "  WHERE x.PtypeID='" + dt.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                 product.Unit = "";
                 product.BigUnit = "";
                 product.BigUnit2 = "";
@@ -502,7 +502,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000'
                     product.Standard = dt.Rows[i]["Standard"].ToString();
                     product.Type = dt.Rows[i]["type"].ToString();
                     DataTable dtunit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x " +
-                        "  WHERE x.PtypeID='" + dt.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                        "  WHERE x.PtypeID='" + dt.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     product.Unit = "";
                     product.BigUnit = "";
                     product.BigUnit2 = "";
