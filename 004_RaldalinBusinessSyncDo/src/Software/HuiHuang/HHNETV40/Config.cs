@@ -407,7 +407,7 @@ where deleted=0 and parid!='root' and soncount='0'
         or typeid in(
         select c.cardid 
         from EcShopEmployee c 
-        where c.UserCode!=UserCode and c.cardid=typeid))";
+        where c.UserCode!=employee.UserCode and c.cardid=typeid))";
             DataTable dt = db.GetDataTable(sql);
             for (int i = 0; i < dt.Rows.Count; i++)
             {
@@ -493,10 +493,9 @@ where deleted=0 and parid!='root' and soncount='0'
                 // is concatenated into the SQL, so it must stay an int; the cap above keeps this
                 // to at most 30 rows.
                 string sql = "select distinct top " + userCount + " typeid btypeid,UserCode,FullName UserName,'客户' as UserType,ARTotal as UserMoney,'' as UserCardType,0 as UserCreade,'-1' as pricetype  from btype b where deleted=0 and soncount=0 and parid like '00001%'\r\n and " + filterSql_In;
-                // The string is appended directly to the first query with no separator, so the two
-                // SELECTs go in one batch; only the first result set is read into the table, so
-                // how many rows come back depends on GetDataTable.
-                sql += "select distinct top 50 typeid btypeid,UserCode,FullName UserName,'客户' as UserType,ARTotal as UserMoney,'' as UserCardType,0 as UserCreade,'-1' as pricetype  from btype b where deleted=0 and soncount=0 and parid like '00001%'\r\n and " + filterSql_not_in;
+                // The second query is joined to the first with UNION, so never-synced and changed
+                // customers come back together in one result set.
+                sql += "\r\n union select distinct top 50 typeid btypeid,UserCode,FullName UserName,'客户' as UserType,ARTotal as UserMoney,'' as UserCardType,0 as UserCreade,'-1' as pricetype  from btype b where deleted=0 and soncount=0 and parid like '00001%'\r\n and " + filterSql_not_in;
                 DataTable dt = db.GetDataTable(sql);
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
@@ -535,9 +534,9 @@ where deleted=0 and parid!='root' and soncount='0'
             try
             {
                 List<UserInfo> items = new List<UserInfo>();
-                // Suppliers are matched against EcShopCustomer here, while the paged supplier
-                // lists and the deleted-supplier check use EcShopSupply.
-                string filterSql = "  (typeid not in (select cardid from [EcShopCustomer]) or typeid in(select c.cardid from EcShopCustomer c where (c.username!=fullname or c.usercode!=usercode or c.pricetype!='-1') and c.cardid=typeid))";
+                // Suppliers are matched against EcShopSupply here, as in the paged supplier
+                // lists and the deleted-supplier check.
+                string filterSql = "  (typeid not in (select cardid from [EcShopSupply]) or typeid in(select c.cardid from EcShopSupply c where (c.username!=fullname or c.usercode!=btype.usercode or c.pricetype!='-1') and c.cardid=typeid))";
                 // parid like '00002%' takes every leaf under the supplier branch; customers use
                 // '00001%'. Limited to 50 rows per call.
                 string sql = "select distinct top 50 typeid btypeid,UserCode,FullName UserName,'供货商' as UserType,ARTotal as UserMoney,'' as UserCardType,0 as UserCreade,'-1' as pricetype  from btype where deleted=0 and soncount=0 and parid like '00002%'\r\n and " + filterSql;
