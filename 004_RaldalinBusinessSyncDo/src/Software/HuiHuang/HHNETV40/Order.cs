@@ -34,6 +34,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HHNETV40
                 foreach (OrderInfo subchild in orders)
                 {
                     string status = "1";
+                    bool inTrans = false;
                     try
                     {
                         // Orders of type "rede" become gift bills. The gift method returns its own
@@ -61,6 +62,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HHNETV40
                             // rollback or commit at the bottom of this block. tradesucc set to
                             // true means roll back, not success.
                             db.BeginTransaction();
+                            inTrans = true;
                             // The accounting period is read inside the transaction on the same
                             // connection that writes the header.
                             string csqperiod = ECSyncFactory.GetConfig().GetPeriod(db);
@@ -461,6 +463,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HHNETV40
                             // in the same transaction.
                             if (tradesucc) { db.RollbackTransaction(); }
                             else { db.CommitTransaction(); }
+                            inTrans = false;
                             OrderIDs = OrderIDs + subchild.OrderID + ",";
                         }
                         else
@@ -470,6 +473,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HHNETV40
                     }
                     catch (Exception exception)
                     {
+                        if (inTrans) { db.RollbackTransaction(); }
                         ILog logger = LogHelper.GetLogger();
                         logger.Content.AppendNewLine(exception.Message);
                         logger.WriteLog(LogType.Error);
@@ -503,6 +507,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HHNETV40
             foreach (OrderInfo subchild in orders)
             {
                 string status = "1";
+                bool inTrans = false;
                 try
                 {
                     if (subchild.OrderType.ToString() == "rede")
@@ -522,6 +527,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HHNETV40
                     {
                         bool tradesucc = false;
                         db.BeginTransaction();
+                        inTrans = true;
                         string csqperiod = ECSyncFactory.GetConfig().GetPeriod(db);
 
                         #region ---基础数据赋值----
@@ -860,10 +866,12 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HHNETV40
                         // Every rollback in this method reports status "2", so a failed header
                         // insert or an empty order shows as "2" rather than "5" or "6".
                         if (tradesucc) { status = "2"; db.RollbackTransaction(); } else { db.CommitTransaction(); }
+                        inTrans = false;
                     }
                 }
                 catch (Exception exception)
                 {
+                    if (inTrans) { db.RollbackTransaction(); }
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(exception.Message);
                     logger.WriteLog(LogType.Error);
@@ -889,6 +897,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HHNETV40
             // Type 139 must match the billtype that GetFinishOrders reads for gift bills.
             string vchtype = "139";
             string status = "1";
+            bool inTrans = false;
             try
             {
                 int isErr = 0;//标记出现的错误个数
@@ -903,6 +912,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HHNETV40
                 {
                     bool tradesucc = false;
                     db.BeginTransaction();
+                    inTrans = true;
                     string csqperiod = ECSyncFactory.GetConfig().GetPeriod(db);
 
                     #region ---基础数据赋值----
@@ -1187,10 +1197,12 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HHNETV40
                     // An empty gift order rolls back and keeps status "6". A failed header insert
                     // keeps "5".
                     if (tradesucc) { db.RollbackTransaction(); } else { db.CommitTransaction(); }
+                    inTrans = false;
                 }
             }
             catch (Exception exception)
             {
+                if (inTrans) { db.RollbackTransaction(); }
                 ILog logger = LogHelper.GetLogger();
                 logger.Content.AppendNewLine(exception.Message);
                 logger.WriteLog(LogType.Error);
