@@ -401,7 +401,7 @@ FROM    ptype a
 WHERE   a.deleted = 0
         AND a.soncount = 0
         AND a.typeid != '00000'
-and {0} {1} order by a.pusercode ";
+and {0} {1} order by a.usercode ";
 
             List<ProductInfo> list = new List<ProductInfo>();
             // Two copies of the same SELECT are sent in one batch, so Tables[0] holds products
@@ -517,7 +517,7 @@ FROM    ptype a
 WHERE   a.deleted = 0
         AND a.soncount = 0
         AND a.typeid != '00000' and  a.typeid in ( select PtypeID from EcShopSyncUpLoadProducts_SyncDelete)
-ORDER BY a.pusercode 
+ORDER BY a.usercode 
 ";
             List<ProductInfo> list = new List<ProductInfo>();
             DataTable dt = db.GetDataTable(sql);
@@ -796,7 +796,7 @@ WHERE   a.deleted = 0
                                 sql_select);
             // A second, shorter column list is appended after the full one. The code uses the
             // StringHelper result as given.
-            stringHelper.Append("a.usercode pusercode,a.typeid ptypeid,a.fullname pfullname");
+            stringHelper.Append(",a.usercode,a.typeid,a.fullname");
 
             db.AddSelect(s.ToString(), "a.typeid");
             db.ColumnNames = stringHelper.ToString();
