@@ -312,7 +312,7 @@ or typeId in(select c.ktypeid from EcShopStock c where c.KUserCode!=UserCode and
             // Selects already-synced customers whose name, code or price type no longer matches
             // the shop copy. The price-type CASE here has to stay identical to the one in the
             // SELECT list, or every customer would look changed on every pass.
-            string sql2 = " typeid in (select c.cardid from EcShopCustomer c where (c.username!=fullname or c.usercode!=usercode  or c.pricetype!=case  when PriceMode='1' then '2' when PriceMode='2' then '3' when PriceMode='3' then '4' when PriceMode='4' then '5'  else '-1' end) and c.cardid=typeid)";
+            string sql2 = " typeid in (select c.cardid from EcShopCustomer c where (c.username!=fullname or c.usercode!=btype.usercode  or c.pricetype!=case  when PriceMode='1' then '2' when PriceMode='2' then '3' when PriceMode='3' then '4' when PriceMode='4' then '5'  else '-1' end) and c.cardid=typeid)";
             // The two statements are sent as one batch, so Tables[0] holds the new customers and
             // Tables[1] the changed ones. The first is capped at userCount (at most 30); the
             // second is always capped at 50.
@@ -383,7 +383,7 @@ or typeId in(select c.ktypeid from EcShopStock c where c.KUserCode!=UserCode and
                 // Supplier price mapping: PriceMode 2..6 keeps the same number, 7 becomes '0', and
                 // anything else becomes '-1'. PriceMode is compared as a number here, while the
                 // customer mapping compares it as a string.
-                string sql2 = " typeid in(select c.cardid from EcShopSupply c where (c.username!=fullname or c.usercode!=usercode or c.pricetype!=case  when PriceMode=2 then '2' when PriceMode=3 then '3' when PriceMode=4 then '4' when PriceMode=5 then '5' when PriceMode=6 then '6' when PriceMode=7 then '0' else '-1' end) and c.cardid=typeid)";
+                string sql2 = " typeid in(select c.cardid from EcShopSupply c where (c.username!=fullname or c.usercode!=btype.usercode or c.pricetype!=case  when PriceMode=2 then '2' when PriceMode=3 then '3' when PriceMode=4 then '4' when PriceMode=5 then '5' when PriceMode=6 then '6' when PriceMode=7 then '0' else '-1' end) and c.cardid=typeid)";
 
                 string querySql = @"select distinct top 50 typeid,usercode as UserCode,fullname as UserName,'供货商' as UserType,APTotal as UserMoney,'' as UserCardType,CreditCount as UserCreade,case  when PriceMode=2 then '2' when PriceMode=3 then '3' when PriceMode=4 then '4' when PriceMode=5 then '5' when PriceMode=6 then '6' when PriceMode=7 then '0' else '-1' end as pricetype  from btype where deleted=0 and soncount=0 and isclient=0
  and " + sql1 + "";
