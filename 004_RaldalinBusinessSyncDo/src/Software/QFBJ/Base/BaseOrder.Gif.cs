@@ -343,6 +343,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                 logger.Content.AppendNewLine(ex.Message);
                 logger.WriteLog(Raldalin.Infrastructure.Utilities.LogType.DB);
                 status = "5";
+                db.RollbackTransaction();
             }
             xmlStr.AppendFormat(format, orderindex.OrderID, status);
             // Only the single Order fragment is returned. The caller wraps the fragments into a
