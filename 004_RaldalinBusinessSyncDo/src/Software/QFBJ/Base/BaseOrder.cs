@@ -198,9 +198,8 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                         // is appended, so the marker survives the cut. The stored value can
                         // therefore reach 250 plus the marker's length.
                         OrderComment = SubOrderCommentLength(OrderComment, 250);
-                        // BuyerMemo is used without a null check, so a null memo throws and the
-                        // order gets status 5.
-                        if (item.BuyerMemo.Contains("积分换购"))
+                        // A null BuyerMemo adds no marker.
+                        if (item.BuyerMemo != null && item.BuyerMemo.Contains("积分换购"))
                         {
                             OrderComment += "【积分换购】";
                         }
@@ -479,6 +478,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(Raldalin.Infrastructure.Utilities.LogType.DB);
                     status = "5";
+                    db.RollbackTransaction();
                 }
                 xmlStr.AppendFormat(format, item.OrderID, status);
             }
@@ -634,7 +634,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                             OrderComment = "网店销售订货单:给【" + item.AddName + "】,【电话：" + item.AddMobile + " " + item.AddTel + "】,配送方式：" + item.DlyName + ",物流配送费：" + item.DlyFee;
                         }
                         OrderComment = SubOrderCommentLength(OrderComment, 250);
-                        if (item.BuyerMemo.Contains("积分换购"))
+                        if (item.BuyerMemo != null && item.BuyerMemo.Contains("积分换购"))
                         {
                             OrderComment += "【积分换购】";
                         }
@@ -951,6 +951,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(Raldalin.Infrastructure.Utilities.LogType.DB);
                     status = "5";
+                    db.RollbackTransaction();
                 }
                 xmlStr.AppendFormat(format, item.OrderID, status);
             }
@@ -1024,7 +1025,7 @@ WHERE   a1.ifcheck = 't'
         AND d1.billcode IN ( SELECT DISTINCT
                                     orderid
                              FROM   [EcShopSyncOrder] )
-        AND d1.billcode + a1.BillCode NOT IN (
+        AND d1.billcode + a1.billnumberid NOT IN (
         SELECT  orderid + billnumid AS num
         FROM    EcShopSyncOrderTemp )
         AND ( d1.billcode LIKE '%366ec_%'
