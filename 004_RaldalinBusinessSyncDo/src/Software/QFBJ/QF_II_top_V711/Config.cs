@@ -412,7 +412,7 @@ or typeId in(select c.ktypeid from EcShopStock c where c.KUserCode!=UserCode and
             // The CASE here must match the pricetype CASE in the SELECTs, or every customer will
             // look changed on each run. For example, PriceMode '1' maps to '2', and any unlisted
             // mode maps to '-1'.
-            string sqlUpdate = @" typeid in (select c.cardid from EcShopCustomer c where (c.username!=fullname or c.usercode!=usercode  or c.pricetype!=case  when PriceMode='1' then '2' when PriceMode='2' then '3' when PriceMode='3' then '4' when PriceMode='4' then '5'  else '-1' end) and c.cardid=typeid)";
+            string sqlUpdate = @" typeid in (select c.cardid from EcShopCustomer c where (c.username!=fullname or c.usercode!=btype.usercode  or c.pricetype!=case  when PriceMode='1' then '2' when PriceMode='2' then '3' when PriceMode='3' then '4' when PriceMode='4' then '5'  else '-1' end) and c.cardid=typeid)";
 
             // userCount is an int and is joined into the SQL text, so only a number can be
             // inserted at this point.
@@ -496,7 +496,7 @@ or typeId in(select c.ktypeid from EcShopStock c where c.KUserCode!=UserCode and
                 string sqlInsert = " typeid not in (select cardid from [EcShopSupply])";
                 // PriceMode 2 to 6 map to the same digit, 7 maps to '0' and any other mode maps to
                 // '-1'. This CASE must stay identical to the one in the SELECTs.
-                string sqlUpdate = " typeid in(select c.cardid from EcShopSupply c where (c.username!=fullname or c.usercode!=usercode or c.pricetype!=case  when PriceMode=2 then '2' when PriceMode=3 then '3' when PriceMode=4 then '4' when PriceMode=5 then '5' when PriceMode=6 then '6' when PriceMode=7 then '0' else '-1' end) and c.cardid=typeid)";
+                string sqlUpdate = " typeid in(select c.cardid from EcShopSupply c where (c.username!=fullname or c.usercode!=btype.usercode or c.pricetype!=case  when PriceMode=2 then '2' when PriceMode=3 then '3' when PriceMode=4 then '4' when PriceMode=5 then '5' when PriceMode=6 then '6' when PriceMode=7 then '0' else '-1' end) and c.cardid=typeid)";
                 string sql = @"select distinct top 50 typeid,usercode as UserCode,fullname as UserName,'供货商' as UserType,APTotal as UserMoney,'' as UserCardType,CreditCount as UserCreade,case  when PriceMode=2 then '2' when PriceMode=3 then '3' when PriceMode=4 then '4' when PriceMode=5 then '5' when PriceMode=6 then '6' when PriceMode=7 then '0' else '-1' end as pricetype  from btype where deleted=0 and soncount=0 and isclient=0
  and " + sqlInsert;
 
