@@ -472,15 +472,13 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_II_top_V711
                         }
 
                         #region 成功的订单
-                        // Rollback and commit both still add the RID to the result. Callers
-                        // receive failed returns as well, and the failure itself is only visible
-                        // in the not-success log table.
+                        // Only a committed return adds its RID to the result, so a rolled-back
+                        // return is left for a later run.
                         if (isRollBack) db.RollbackTransaction();//失败则事务回滚
                         else db.CommitTransaction();//成功则提交事务
-                        // The RID is appended after either outcome. Only an exception skips it,
-                        // because the catch adds nothing and never rolls back the open
-                        // transaction.
-                        ordernos += od.RID.ToString() + ",";
+                        // The RID is appended only after a commit. An exception also skips it,
+                        // because the catch adds nothing.
+                        if (!isRollBack) ordernos += od.RID.ToString() + ",";
                         #endregion
                     }
                     else //已下载
@@ -493,6 +491,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_II_top_V711
                     ILog log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(er.Message);
                     log.WriteLog();
+                    db.RollbackTransaction();//失败则Rollback
                 }
             }
 
@@ -708,10 +707,9 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_II_top_V711
                             db.AddInParam("RedWord", "0");
                             db.AddInParam("ReachDate", System.DateTime.Now.ToString("yyyy-MM-dd"));
                             db.AddInParam("PackWay", "");
-                            // decimal.Parse throws on any non-numeric tax setting other than "0".
-                            // The catch then rolls the order back and reports status 5. Trim()
-                            // also throws when importordertax is null.
-                            db.AddInParam("Tax", si.importordertax.Trim() == "0" ? 0M : decimal.Parse(si.importordertax));
+                            // decimal.Parse throws on any non-numeric tax setting other than "0"
+                            // or empty. The catch then rolls the order back and reports status 5.
+                            db.AddInParam("Tax", string.IsNullOrEmpty(si.importordertax) || si.importordertax.Trim() == "0" ? 0M : decimal.Parse(si.importordertax));
                             db.AddInParam("TotalMoney", od.FinalFee);
 
                             decimal sumQty = 0;
@@ -1142,7 +1140,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.QF_II_top_V711
                         // A tax setting of "0" is stored here as -10 on the bill header, not as 0.
                         // A non-zero setting is parsed as a decimal, so a value that is not
                         // numeric throws and the catch rolls this order back with status 5.
-                        db.AddInParam("Tax", si.importordertax.Trim() == "0" ? -10M : decimal.Parse(si.importordertax));
+                        db.AddInParam("Tax", string.IsNullOrEmpty(si.importordertax) || si.importordertax.Trim() == "0" ? -10M : decimal.Parse(si.importordertax));
                         db.AddInParam("OrderId", 0);
 
                         db.AddInParam("posid", 0);//POS机编号
