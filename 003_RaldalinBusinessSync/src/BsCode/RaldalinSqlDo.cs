@@ -473,10 +473,9 @@ ELSE
                     {
                         foreach (ProductInfo pi in li)
                         {
-                            // This is a substring test on the raw id list, so an id that is
-                            // contained inside a longer failed id also lands in the unsuccessful
-                            // list.
-                            if (!notsucbtypeids.Contains(pi.ProductID))
+                            // An id lands in the unsuccessful list only as a whole id of the
+                            // list, not when it is contained inside a longer failed id.
+                            if (!SyncHelper.SyncUserHelper.ContainsId(notsucbtypeids, pi.ProductID))
                             {
                                 li_succ.Add(pi);
                             }
