@@ -27,9 +27,9 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
                 KtypeInfo sukinfo = new KtypeInfo();
                 foreach (KtypeInfo ki in li)
                 {
-                    // This is a substring test on the whole string, so an ID that appears anywhere
-                    // inside the text counts as failed, including as part of a longer ID.
-                    var result = notsucktypeids.Contains(ki.KtypeID);
+                    // An ID counts as failed only as a whole ID of the list, not as part of a
+                    // longer ID.
+                    var result = SyncUserHelper.ContainsId(notsucktypeids, ki.KtypeID);
                     if (result)
                     {
                         sukinfo = ki;
