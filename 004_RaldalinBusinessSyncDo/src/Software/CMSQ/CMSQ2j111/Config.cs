@@ -46,6 +46,8 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ2j111
             db.SortColumnNames = "b.typeId desc";
             //子节点
             db.AddFilter("parid<>'0'");
+            db.AddWhereByTextBox("b.usercode", no, QueryOperator.Like);
+            db.AddWhereByTextBox("b.fullname", name, QueryOperator.Like);
             db.ColumnNames = columns.ToString();
             //筛选
             db.AddFilter(filterSQL);
