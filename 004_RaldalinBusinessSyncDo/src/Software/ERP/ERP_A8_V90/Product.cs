@@ -85,7 +85,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                     // The WHERE clause on y turns the LEFT JOIN into an inner match, so only units
                     // that have an ext row for this item are returned. One query runs per item, so
                     // a batch of 20 costs 20 extra round trips.
-                    DataTable ss = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + SqlEscape(s_dt.Rows[i]["typeid"].ToString()) + "' ");
+                    DataTable ss = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + SqlEscape(s_dt.Rows[i]["typeid"].ToString()) + "' ORDER BY y.rate ");
                     // These defaults apply whenever an item has fewer than four unit rows, so the
                     // caller always gets "" for missing units and "0" for missing rates, never
                     // null.
@@ -160,7 +160,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                     // changed-item test does not involve those two prices.
                     pi.Standard = u_dt.Rows[i]["Standard"].ToString();
                     pi.Type = u_dt.Rows[i]["type"].ToString();
-                    DataTable ss = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + SqlEscape(u_dt.Rows[i]["typeid"].ToString()) + "' ");
+                    DataTable ss = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + SqlEscape(u_dt.Rows[i]["typeid"].ToString()) + "' ORDER BY y.rate ");
                     pi.Unit = "";
                     pi.BigUnit = "";
                     pi.BigUnit2 = "";
@@ -248,7 +248,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                     pi.Price = ConvertHelper.ToDecimal(dt.Rows[i]["RetailPrice"].ToString());
                     pi.Standard = dt.Rows[i]["Standard"].ToString();
                     pi.Type = dt.Rows[i]["type"].ToString();
-                    DataTable ss = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + SqlEscape(dt.Rows[i]["typeid"].ToString()) + "' ");
+                    DataTable ss = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + SqlEscape(dt.Rows[i]["typeid"].ToString()) + "' ORDER BY y.rate ");
                     pi.Unit = "";
                     pi.BigUnit = "";
                     pi.BigUnit2 = "";
@@ -436,7 +436,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pi.MktPrice = ConvertHelper.ToDecimal(dt.Rows[i]["Mktprice"].ToString());
                 pi.Standard = dt.Rows[i]["Standard"].ToString();
                 pi.Type = dt.Rows[i]["type"].ToString();
-                DataTable ss = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + SqlEscape(dt.Rows[i]["typeid"].ToString()) + "' ");
+                DataTable ss = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + SqlEscape(dt.Rows[i]["typeid"].ToString()) + "' ORDER BY y.rate ");
                 pi.Unit = "";
                 pi.BigUnit = "";
                 pi.BigUnit2 = "";
