@@ -205,6 +205,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
                         }
                         else
                         {
+                            db.RollbackTransaction();
                             result = result + log.UID.ToString() + ",";
                         }
                     }
@@ -215,6 +216,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
                 }
                 catch (Exception exception)
                 {
+                    db.RollbackTransaction();
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(exception.Message);
                     logger.WriteLog(LogType.Error);
@@ -638,6 +640,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
                 }
                 catch (Exception exception)
                 {
+                    db.RollbackTransaction();
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(exception.Message);
                     logger.WriteLog(LogType.Error);
@@ -1072,6 +1075,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
                         }
                         catch (Exception exception)
                         {
+                            db.RollbackTransaction();
                             ILog logger = LogHelper.GetLogger();
                             logger.Content.AppendNewLine(exception.Message);
                             logger.WriteLog(LogType.Error);
@@ -1610,6 +1614,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
                     }
                     catch (Exception exception)
                     {
+                        db.RollbackTransaction();
                         ILog logger = LogHelper.GetLogger();
                         logger.Content.AppendNewLine(exception.Message);
                         logger.WriteLog(LogType.Error);
@@ -1696,7 +1701,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
         {
             if (db == null) db = DatabaseContext.GetSoftDB();
             StringBuilder sql = new StringBuilder();
-            sql.Append("\r\n SELECT \r\n        typeid ,\r\n        fullname AS productname ,\r\n        usercode AS productno\r\n FROM   ptype b\r\n WHERE  b.parid IN ( SELECT typeid\r\n                     FROM   ptype a\r\n                     WHERE  a.ParId = '00000' )\r\n        AND b.[deleted] = 0\r\n        AND ( b.typeid NOT IN ( SELECT  ptypeid\r\n                                FROM    EcShopSyncUpLoad_PM_Products )\r\n              OR b.fullname <> ( SELECT productname\r\n                                 FROM   EcShopSyncUpLoad_PM_Products c\r\n                                 WHERE  b.typeid = c.ptypeid\r\n                               )\r\n              OR b.usercode <> ( SELECT productno\r\n                                 FROM   EcShopSyncUpLoad_PM_Products c\r\n                                 WHERE  b.typeid = c.ptypeid\r\n                               )\r\n            )\r\n ORDER BY typeid ASC                \r\n SELECT TOP 20\r\n        a.ID AS salebillid ,\r\n        ( SELECT    typeid\r\n          FROM      ptype\r\n          WHERE     typeid = SUBSTRING(a.ptypeid, 1, 10)\r\n        ) AS ptypeid ,\r\n        ( SELECT    usercode\r\n          FROM      ptype\r\n          WHERE     typeid = SUBSTRING(a.ptypeid, 1, 10)\r\n        ) AS productno ,\r\n        ( SELECT    fullname\r\n          FROM      ptype\r\n          WHERE     typeid = SUBSTRING(a.ptypeid, 1, 10)\r\n        ) AS productname ,\r\n        a.ptypeid AS c_ptypeid ,\r\n        p.UserCode AS c_productno ,\r\n        p.FullName AS c_productname ,\r\n        a.qty ,\r\n        a.SalePrice AS price ,\r\n        a.total ,\r\n        a.TaxPrice ,\r\n        a.TaxTotal ,\r\n        b.BillDate AS finishdate ,\r\n        b.BillNumberId ,\r\n        b.BillCode ,\r\n        c.Costom1 ,\r\n        c.Costom2 ,\r\n        c.Costom3 ,\r\n        c.Costom4 ,\r\n        c.Costom5\r\n FROM   salebill a\r\n        LEFT JOIN BillIndex b ON a.BillNumberId = b.BillNumberId  --出库单\r\n        LEFT JOIN CustomBillDetailColumns c ON c.BillNumberId = b.BillNumberId\r\n                                               AND c.BillType = b.BillType\r\n                                               AND c.detailId = a.ID\r\n        LEFT JOIN ptype p ON a.PtypeId = p.typeId\r\n        LEFT JOIN EcShopSyncUpLoad_PM_FinishData pm ON a.id = pm.salebillid\r\n WHERE  b.ifcheck = 't'\r\n        AND b.billtype = 11\r\n        and COALESCE(c.Costom1,c.Costom2,c.Costom3,c.Costom4,c.Costom5)<>null\r\n        AND pm.salebillid IS NULL\r\n ORDER BY b.BillNumberId ASC;\r\n            ");
+            sql.Append("\r\n SELECT \r\n        typeid ,\r\n        fullname AS productname ,\r\n        usercode AS productno\r\n FROM   ptype b\r\n WHERE  b.parid IN ( SELECT typeid\r\n                     FROM   ptype a\r\n                     WHERE  a.ParId = '00000' )\r\n        AND b.[deleted] = 0\r\n        AND ( b.typeid NOT IN ( SELECT  ptypeid\r\n                                FROM    EcShopSyncUpLoad_PM_Products )\r\n              OR b.fullname <> ( SELECT productname\r\n                                 FROM   EcShopSyncUpLoad_PM_Products c\r\n                                 WHERE  b.typeid = c.ptypeid\r\n                               )\r\n              OR b.usercode <> ( SELECT productno\r\n                                 FROM   EcShopSyncUpLoad_PM_Products c\r\n                                 WHERE  b.typeid = c.ptypeid\r\n                               )\r\n            )\r\n ORDER BY typeid ASC                \r\n SELECT TOP 20\r\n        a.ID AS salebillid ,\r\n        ( SELECT    typeid\r\n          FROM      ptype\r\n          WHERE     typeid = SUBSTRING(a.ptypeid, 1, 10)\r\n        ) AS ptypeid ,\r\n        ( SELECT    usercode\r\n          FROM      ptype\r\n          WHERE     typeid = SUBSTRING(a.ptypeid, 1, 10)\r\n        ) AS productno ,\r\n        ( SELECT    fullname\r\n          FROM      ptype\r\n          WHERE     typeid = SUBSTRING(a.ptypeid, 1, 10)\r\n        ) AS productname ,\r\n        a.ptypeid AS c_ptypeid ,\r\n        p.UserCode AS c_productno ,\r\n        p.FullName AS c_productname ,\r\n        a.qty ,\r\n        a.SalePrice AS price ,\r\n        a.total ,\r\n        a.TaxPrice ,\r\n        a.TaxTotal ,\r\n        b.BillDate AS finishdate ,\r\n        b.BillNumberId ,\r\n        b.BillCode ,\r\n        c.Costom1 ,\r\n        c.Costom2 ,\r\n        c.Costom3 ,\r\n        c.Costom4 ,\r\n        c.Costom5\r\n FROM   salebill a\r\n        LEFT JOIN BillIndex b ON a.BillNumberId = b.BillNumberId  --出库单\r\n        LEFT JOIN CustomBillDetailColumns c ON c.BillNumberId = b.BillNumberId\r\n                                               AND c.BillType = b.BillType\r\n                                               AND c.detailId = a.ID\r\n        LEFT JOIN ptype p ON a.PtypeId = p.typeId\r\n        LEFT JOIN EcShopSyncUpLoad_PM_FinishData pm ON a.id = pm.salebillid\r\n WHERE  b.ifcheck = 't'\r\n        AND b.billtype = 11\r\n        and COALESCE(c.Costom1,c.Costom2,c.Costom3,c.Costom4,c.Costom5) IS NOT NULL\r\n        AND pm.salebillid IS NULL\r\n ORDER BY b.BillNumberId ASC;\r\n            ");
             DataSet vipDataSet = db.GetDataSet(sql.ToString());
             if (vipDataSet == null)
             {
