@@ -277,7 +277,7 @@ a.deleted=0 and a.soncount=0  and a.typeid!='00000' and {0} {1} order by a.userc
                     // returned is taken as the unit order: row 0 is the base unit and rows 1 to 3
                     // are the larger units with their rates. The typeid is quoted with its
                     // apostrophes doubled so it can sit inside the string literal.
-                    DataTable dtU = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dtU = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                     p.Unit = "";
 
                     p.BigUnit = "";
@@ -368,7 +368,7 @@ a.deleted=0 and a.soncount=0  and a.typeid!='00000' and {0} {1} order by a.userc
                     p.Standard = dt2.Rows[i]["Standard"].ToString();
 
                     p.Type = dt2.Rows[i]["type"].ToString();
-                    DataTable dtU = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt2.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dtU = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt2.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                     p.Unit = "";
 
                     p.BigUnit = "";
@@ -474,7 +474,7 @@ a.deleted=0 and a.soncount=0  and a.typeid!='00000' and {0} {1} order by a.userc
                     p.Standard = dt.Rows[i]["Standard"].ToString();
 
                     p.Type = dt.Rows[i]["type"].ToString();
-                    DataTable dtU = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dtU = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                     p.Unit = "";
 
                     p.BigUnit = "";
@@ -697,7 +697,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 p.Standard = dt.Rows[i]["Standard"].ToString();
 
                 p.Type = dt.Rows[i]["type"].ToString();
-                DataTable dtU = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtU = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[i]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 p.Unit = "";
 
                 p.BigUnit = "";
