@@ -148,7 +148,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V95
         #region IDataProcess 成员
         /// <summary>
         /// Lists up to 20 uploaded prices with no ERP sale price left for the same customer,
-        /// product, stock and default-unit rate, so the shop can remove them. A null db falls back
+        /// product, stock and unit rate, so the shop can remove them. A null db falls back
         /// to the default ERP database.
         /// </summary>
         public override List<PriceTrack> Sync_DelPriceTrack(IDataBase db, ShopInfo si)
@@ -168,7 +168,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V95
                 left join btype b ON pp.BtypeID=b.typeId
                 WHERE NOT Exists (SELECT top 1 1 
                     FROM PriceTrack_Sale a  
-					left join PType_Units_Ext pu ON pp.ptypeid=pu.ptypeid AND pu.IsDefaultUnit=1
+					left join PType_Units_Ext pu ON a.ptypeid=pu.ptypeid AND a.UID=pu.UnitsId
                     WHERE a.btypeid = pp.BtypeID 
                     AND a.ptypeid = pp.PtypeID
 					AND a.Stypeid = pp.Stypeid
