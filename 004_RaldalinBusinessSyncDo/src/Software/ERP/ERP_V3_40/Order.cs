@@ -509,7 +509,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_40
                 }
                 catch (Exception ex)
                 {
-                    // Only the message is logged. The loop goes on with the next return, and this
+                    db.RollbackTransaction();
+                    // The message is logged. The loop goes on with the next return, and this
                     // RID is absent from the result.
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
@@ -1034,6 +1035,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_40
                     }
                     catch (Exception ex)
                     {
+                        db.RollbackTransaction();
                         // Any exception, including a tax parse failure or a null field, is logged
                         // with its message and reported as status 5.
                         ILog logger = LogHelper.GetLogger();
@@ -1536,6 +1538,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_40
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     // An exception is logged and reported as status 5, and processing continues
                     // with the next order.
                     ILog logger = LogHelper.GetLogger();
