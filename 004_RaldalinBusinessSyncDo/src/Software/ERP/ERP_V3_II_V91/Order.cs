@@ -288,6 +288,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91
                         }
                         else
                         {
+                            db.RollbackTransaction();
                             // A top-up with no matching customer is not inserted, yet its UID is
                             // still returned as processed.
                             rechargeranks += log.UID.ToString() + ",";
@@ -304,6 +305,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91
                 }
                 catch (Exception e)
                 {
+                    db.RollbackTransaction();
                     Raldalin.Infrastructure.Utilities.ILog logger = Raldalin.Infrastructure.Utilities.LogHelper.GetLogger();
                     logger.Content.AppendNewLine(e.Message);
                     logger.WriteLog(LogType.Error);
@@ -740,11 +742,9 @@ VALUES  ( @btypeid, @etypeid, @ktypeid, @BillDate, @Billcode, @billtype,
                                     db.AddInParam("NTaxPrice", SalePrice);
                                     db.AddInParam("NTaxTotal", NSaleTotal);
 
-                                    // The M price columns of return lines receive the line Total
-                                    // and the tax-inclusive total, not unit prices.
-                                    db.AddInParam("MSalePrice", orderitem.Total);
-                                    db.AddInParam("MDiscountPrice", orderitem.Total);
-                                    db.AddInParam("MTaxPrice", NSaleTotal);
+                                    db.AddInParam("MSalePrice", orderitem.Price);
+                                    db.AddInParam("MDiscountPrice", orderitem.Price);
+                                    db.AddInParam("MTaxPrice", SalePrice);
                                     decimal CurMSalePrice = new decimal(0);
                                     decimal CurMTaxPrice = new decimal(0);
                                     try
@@ -919,6 +919,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 }
                 catch (Exception e)
                 {
+                    db.RollbackTransaction();
                     Raldalin.Infrastructure.Utilities.ILog logger = Raldalin.Infrastructure.Utilities.LogHelper.GetLogger();
                     logger.Content.AppendNewLine(e.Message);
                     logger.WriteLog(LogType.Error);
@@ -1448,12 +1449,9 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                                             db.AddInParam("NTaxPrice", NTaxPrice);
                                             db.AddInParam("NTaxTotal", NTaxTotal);
 
-                                            // In sales-order lines MSalePrice holds the unit
-                                            // price, while MTaxPrice holds the tax-inclusive line
-                                            // total.
                                             db.AddInParam("MSalePrice", orderitem.Price);
                                             db.AddInParam("MDiscountPrice", orderitem.Price);
-                                            db.AddInParam("MTaxPrice", NTaxTotal);
+                                            db.AddInParam("MTaxPrice", NTaxPrice);
                                             decimal CurMSalePrice = new decimal(0);
                                             decimal CurMTaxPrice = new decimal(0);
                                             try
@@ -1635,6 +1633,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         }
                         catch (Exception e)
                         {
+                            db.RollbackTransaction();
                             Raldalin.Infrastructure.Utilities.ILog logger = Raldalin.Infrastructure.Utilities.LogHelper.GetLogger();
                             logger.Content.AppendNewLine(e.Message);
                             logger.WriteLog(LogType.Error);
@@ -2237,11 +2236,9 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                                         db.AddInParam("NTaxPrice", NTaxPrice);
                                         db.AddInParam("NTaxTotal", NTaxTotal);
 
-                                        // As in the sales-order path, MTaxPrice is bound to the
-                                        // line total, not a unit price.
                                         db.AddInParam("MSalePrice", orderitem.Price);
                                         db.AddInParam("MDiscountPrice", orderitem.Price);
-                                        db.AddInParam("MTaxPrice", NTaxTotal);
+                                        db.AddInParam("MTaxPrice", NTaxPrice);
                                         decimal CurMSalePrice = new decimal(0);
                                         decimal CurMTaxPrice = new decimal(0);
                                         try
@@ -2411,6 +2408,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                     }
                     catch (Exception e)
                     {
+                        db.RollbackTransaction();
                         Raldalin.Infrastructure.Utilities.ILog logger = Raldalin.Infrastructure.Utilities.LogHelper.GetLogger();
                         logger.Content.AppendNewLine(e.Message);
                         logger.WriteLog(LogType.Error);
