@@ -235,7 +235,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 // This runs one extra query per product row, so a batch of 40 products costs 41
                 // round trips. The typeid is embedded with single quotes doubled, so a quote
                 // inside it stays part of the string literal.
-                DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[k]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[k]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 // These defaults are what the shop receives when the unit query returns nothing or
                 // fewer than four rows.
                 pi.Unit = "";
@@ -312,7 +312,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pi.MktPrice = ConvertHelper.ToDecimal(dt3.Rows[k]["Mktprice"].ToString());
                 pi.Standard = dt3.Rows[k]["Standard"].ToString();
                 pi.Type = dt3.Rows[k]["type"].ToString();
-                DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt3.Rows[k]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt3.Rows[k]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 pi.Unit = "";
                 pi.BigUnit = "";
                 pi.BigUnit2 = "";
@@ -404,7 +404,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pi.Price = ConvertHelper.ToDecimal(dt.Rows[k]["RetailPrice"].ToString());
                 pi.Standard = dt.Rows[k]["Standard"].ToString();
                 pi.Type = dt.Rows[k]["type"].ToString();
-                DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[k]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[k]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 pi.Unit = "";
                 pi.BigUnit = "";
                 pi.BigUnit2 = "";
@@ -598,7 +598,7 @@ isnull(d.PreSalePrice2,0) as PreSalePrice2,isnull(d.PreSalePrice3,0) as PreSaleP
                 pi.Price = ConvertHelper.ToDecimal(dt.Rows[k]["RetailPrice"].ToString());
                 pi.Standard = dt.Rows[k]["Standard"].ToString();
                 pi.Type = dt.Rows[k]["type"].ToString();
-                DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[k]["typeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dt2 = db.GetDataTable("SELECT x.fullname,y.rate FROM PType_Units x LEFT JOIN PType_Units_Ext y ON x.UnitsId=y.UnitsId WHERE y.PtypeID='" + dt.Rows[k]["typeid"].ToString().Replace("'", "''") + "' ORDER BY y.rate ");
                 pi.Unit = "";
                 pi.BigUnit = "";
                 pi.BigUnit2 = "";
