@@ -49,9 +49,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_61
                 ELSE '-1'
                 END AS pricetype
                 from btype b
-                LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                LEFT JOIN (select btypeid, sum(isnull(ARTotal,0)) as ARTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.soncount=0 and b.usertype=2   
                  and  ";
 
@@ -70,9 +70,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_61
                 ELSE '-1'
                 END AS pricetype
                 from btype b
-                LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                LEFT JOIN (select btypeid, sum(isnull(ARTotal,0)) as ARTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.soncount=0 and b.usertype=2   
                  and  ";
 
@@ -174,9 +174,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_61
                     ELSE '-1'
                     END AS pricetype
                     from btype b
-                    LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                    LEFT JOIN (select btypeid, sum(isnull(APTotal,0)) as APTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                     LEFT JOIN BtypeDistribute d
-                    ON b.typeid=d.BtypeId
+                    ON b.typeid=d.BtypeId and d.type=1
                      where b.deleted=0 and b.soncount=0 and b.usertype=1   
                      and ";
 
