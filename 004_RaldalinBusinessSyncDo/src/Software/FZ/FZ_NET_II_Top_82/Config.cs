@@ -53,8 +53,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82
                          ELSE '-1'
                     END AS pricetype
             FROM    btype b
-                    LEFT JOIN BranchBtype bb ON b.typeid = bb.btypeid
-                    LEFT JOIN BtypeDistribute d ON b.typeid = d.BtypeId
+                    LEFT JOIN (select btypeid, sum(isnull(deposit,0)) as deposit from BranchBtype group by btypeid) bb ON b.typeid = bb.btypeid
+                    LEFT JOIN BtypeDistribute d ON b.typeid = d.BtypeId and d.type=2
             WHERE   b.deleted = 0
                     AND b.[stop] = 0
                     AND b.soncount = 0
@@ -77,8 +77,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_NET_II_Top_82
                          ELSE '-1'
                     END AS pricetype
             FROM    btype b
-                    LEFT JOIN BranchBtype bb ON b.typeid = bb.btypeid
-                    LEFT JOIN BtypeDistribute d ON b.typeid = d.BtypeId
+                    LEFT JOIN (select btypeid, sum(isnull(deposit,0)) as deposit from BranchBtype group by btypeid) bb ON b.typeid = bb.btypeid
+                    LEFT JOIN BtypeDistribute d ON b.typeid = d.BtypeId and d.type=2
             WHERE   b.deleted = 0
                     AND b.[stop] = 0
                     AND b.soncount = 0
