@@ -65,9 +65,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
                 ELSE '-1'
                 END AS pricetype
                 from btype b
-                LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                LEFT JOIN (select btypeid, sum(isnull(ARTotal,0)) as ARTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.soncount=0 and b.usertype=2   
                  and  ";
 
@@ -86,9 +86,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
                 ELSE '-1'
                 END AS pricetype
                 from btype b
-                LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                LEFT JOIN (select btypeid, sum(isnull(ARTotal,0)) as ARTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                 LEFT JOIN BtypeDistribute d
-                ON b.typeid=d.BtypeId
+                ON b.typeid=d.BtypeId and d.type=2
                  where b.deleted=0 and b.soncount=0 and b.usertype=2   
                  and  ";
             // Both statements run in one round trip: table 0 holds entries not yet in
@@ -118,9 +118,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
                     // The price type is the shop-side code produced by the CASE: for example,
                     // YSSJ1 becomes "2", LSSJ1 becomes "0", and anything else becomes "-1".
                     ui.PriceType = dtcustomers.Rows[i]["pricetype"].ToString();//0xx_0_1_价格体系 
-                    // Contains compares entries with UserInfo's own equality. The joins to
-                    // BranchBtype and BtypeDistribute can return the same typeid on several rows
-                    // with different balances, and DISTINCT keeps those rows apart.
+                    // Contains compares entries with UserInfo's own equality. BranchBtype is
+                    // summed per customer and one BtypeDistribute type is joined, so each typeid
+                    // comes back once.
                     if (!uis.Contains(ui))
                     {
                         uis.Add(ui);
@@ -198,9 +198,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
                     ELSE '-1'
                     END AS pricetype
                     from btype b
-                    LEFT JOIN BranchBtype bb ON b.typeid=bb.btypeid
+                    LEFT JOIN (select btypeid, sum(isnull(APTotal,0)) as APTotal from BranchBtype group by btypeid) bb ON b.typeid=bb.btypeid
                     LEFT JOIN BtypeDistribute d
-                    ON b.typeid=d.BtypeId
+                    ON b.typeid=d.BtypeId and d.type=1
                      where b.deleted=0 and b.soncount=0 and b.usertype=1   
                      and ";
                 // The same select is reused for new and changed suppliers, so both halves take TOP
@@ -482,9 +482,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
 
             StringHelper sh2 = new StringHelper();
             // The balance is summed across all BranchBtype rows, one row per entry, so paging does
-            // not see duplicates. It reads ARTotal, while Sync_Supplys uses APTotal.
+            // not see duplicates. It reads APTotal, as Sync_Supplys does.
             sh2.Append(@"  b.typeid,b.usercode as UserCode,b.fullname as UserName,'供货商' as UserType,
-                    (select isnull(sum(isnull( bb.ARTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
+                    (select isnull(sum(isnull( bb.APTotal,0)),0) from BranchBtype bb where b.typeid=bb.btypeid) as UserMoney,'' as UserCardType,b.CreditMoney as UserCreade, 
                     CASE WHEN d.PriceTypeid='YSSJ1' THEN '2'
                      WHEN d.PriceTypeid='YSSJ2' THEN '3'
                      WHEN d.PriceTypeid='YSSJ3' THEN '4'
