@@ -201,7 +201,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                     pi.Standard = dt1.Rows[i]["Standard"].ToString();
                     pi.Type = dt1.Rows[i]["type"].ToString();
                     //获取产品单位
-                    DataTable dt2 = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt1.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dt2 = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt1.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     pi.Unit = "";
                     pi.BigUnit = "";
                     pi.BigUnit2 = "";
@@ -211,8 +211,8 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                     pi.UnitRate3 = "0";
                     // The first unit row is the base unit and its rate is not stored. Rows 2 to 4
                     // fill BigUnit, BigUnit2 and BigUnit3 with their rates, and any rows past the
-                    // fourth are ignored. The query has no ORDER BY, so which unit lands in which
-                    // slot follows the order the database returns. With one row, only Unit is set
+                    // fourth are ignored. The query orders the rows by rate, so the base unit comes
+                    // first. With one row, only Unit is set
                     // and all rates stay "0".
                     if (dt2 != null && dt2.Rows.Count > 0)
                     {
@@ -271,7 +271,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                     pi.Standard = dt2_1.Rows[i]["Standard"].ToString();
                     pi.Type = dt2_1.Rows[i]["type"].ToString();
                     //获取产品单位
-                    DataTable dt4 = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt2_1.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dt4 = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt2_1.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     pi.Unit = "";
                     pi.BigUnit = "";
                     pi.BigUnit2 = "";
@@ -356,7 +356,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                 pi.Standard = dt1.Rows[i]["Standard"].ToString();
                 pi.Type = dt1.Rows[i]["type"].ToString();
                 //获取产品单位
-                DataTable dt2 = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt1.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dt2 = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt1.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                 pi.Unit = "";
                 pi.BigUnit = "";
                 pi.BigUnit2 = "";
@@ -540,7 +540,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000'
                     pi.Standard = dt1.Rows[i]["Standard"].ToString();
                     pi.Type = dt1.Rows[i]["type"].ToString();
                     //获取产品单位
-                    DataTable dt2 = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt1.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dt2 = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt1.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     pi.Unit = "";
                     pi.BigUnit = "";
                     pi.BigUnit2 = "";
