@@ -187,7 +187,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
 
                     // Each unit row is fetched with its own query, one per product. The id is
                     // escaped by doubling quotes because it is placed straight into the SQL text.
-                    DataTable dtpytpeUnit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dtProducts.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dtpytpeUnit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dtProducts.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     si2.Unit = "";
                     si2.BigUnit = "";
                     si2.BigUnit2 = "";
@@ -197,8 +197,8 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                     si2.UnitRate3 = "0";
                     if (dtpytpeUnit != null && dtpytpeUnit.Rows.Count > 0) {
                         // Unit rows are mapped by position: row 0 is the base unit, and rows 1 to
-                        // 3 are the larger units with their rates. No ORDER BY is used, so this
-                        // mapping depends on the order the database returns the rows. Rates for
+                        // 3 are the larger units with their rates. The rows are ordered by rate, so the
+                        // base unit comes first. Rates for
                         // unit slots that are not present stay "0".
                         if (dtpytpeUnit.Rows.Count >= 4) {
                             si2.BigUnit3 = dtpytpeUnit.Rows[3]["Unit1"].ToString();
@@ -253,7 +253,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                     si2.Standard = dtProductsSD.Rows[i]["Standard"].ToString();
                     si2.Type = dtProductsSD.Rows[i]["type"].ToString();
 
-                    DataTable dtpytpeUnit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dtProductsSD.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dtpytpeUnit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dtProductsSD.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     si2.Unit = "";
                     si2.BigUnit = "";
                     si2.BigUnit2 = "";
@@ -338,7 +338,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
 
 
 
-                DataTable dtpytpeUnit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dtProducts.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dtpytpeUnit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dtProducts.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
 
                 si2.Unit = "";
                 si2.BigUnit = "";
@@ -575,7 +575,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000'
                     si2.Standard = dtProducts.Rows[i]["Standard"].ToString();
                     si2.Type = dtProducts.Rows[i]["type"].ToString();
 
-                    DataTable dtpytpeUnit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dtProducts.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dtpytpeUnit = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dtProducts.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     si2.Unit = "";
                     si2.BigUnit = "";
                     si2.BigUnit2 = "";
