@@ -211,7 +211,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                     d_product.Type = dt_product.Rows[i]["type"].ToString();
                     // Runs one extra query per product to read its units. The id is quoted with
                     // doubled single quotes because it is placed straight into the SQL text.
-                    DataTable dt_unitrate = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt_product.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dt_unitrate = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt_product.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     d_product.Unit = "";
                     d_product.BigUnit = "";
                     d_product.BigUnit2 = "";
@@ -224,8 +224,8 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
 
                         // Unit rows map by position. Row 0 is the base unit, and rows 1 to 3 fill
                         // BigUnit, BigUnit2 and BigUnit3 with their rates. Any row past the fourth
-                        // is ignored. The query has no ORDER BY, so which unit lands in which slot
-                        // follows the order the database returns. With no unit rows, the empty
+                        // is ignored. The query orders the rows by rate, so the base unit comes first.
+                        // With no unit rows, the empty
                         // names and rate "0" set above remain.
                         if (dt_unitrate.Rows.Count >= 4)
                         {
@@ -281,7 +281,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                     d_product.Price = ConvertHelper.ToDecimal(dt_product_update.Rows[i]["Price"].ToString());
                     d_product.Standard = dt_product_update.Rows[i]["Standard"].ToString();
                     d_product.Type = dt_product_update.Rows[i]["type"].ToString();
-                    DataTable dt_unitrate = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt_product_update.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dt_unitrate = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt_product_update.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     d_product.Unit = "";
                     d_product.BigUnit = "";
                     d_product.BigUnit2 = "";
@@ -370,7 +370,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000' and {0}
                 d_product.Price = ConvertHelper.ToDecimal(dt_product.Rows[i]["Price"].ToString());
                 d_product.Standard = dt_product.Rows[i]["Standard"].ToString();
                 d_product.Type = dt_product.Rows[i]["type"].ToString();
-                DataTable dt_unitrate = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt_product.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                DataTable dt_unitrate = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt_product.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                 d_product.Unit = "";
                 d_product.BigUnit = "";
                 d_product.BigUnit2 = "";
@@ -558,7 +558,7 @@ where a.isstop=0 and a.deleted=0 and a.soncount=0 and a.ptypeid!='00000'
                     d_product.Price = ConvertHelper.ToDecimal(dt_product.Rows[i]["Price"].ToString());
                     d_product.Standard = dt_product.Rows[i]["Standard"].ToString();
                     d_product.Type = dt_product.Rows[i]["type"].ToString();
-                    DataTable dt_unitrate = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt_product.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ");
+                    DataTable dt_unitrate = db.GetDataTable("SELECT x.Unit1,x.URate FROM xw_PtypeUnit x   WHERE x.PtypeID='" + dt_product.Rows[i]["ptypeid"].ToString().Replace("'", "''") + "' ORDER BY x.URate ");
                     d_product.Unit = "";
                     d_product.BigUnit = "";
                     d_product.BigUnit2 = "";
