@@ -301,11 +301,12 @@ namespace Raldalin.Business.SyncDo.Software.QPQX.Base
                             }
 
 
-                            // The UID is added whether the bill was committed or rolled back.
-                            Result += model.UID.ToString() + ",";
+                            // The UID is added only when the bill was committed.
+                            if (!isError) Result += model.UID.ToString() + ",";
                         }
                         else
                         {
+                            db.RollbackTransaction();
                             Result += model.UID.ToString() + ",";
                         }
                     }
@@ -317,6 +318,7 @@ namespace Raldalin.Business.SyncDo.Software.QPQX.Base
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     var log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message);
                     log.WriteLog(LogType.Error);
@@ -823,9 +825,9 @@ namespace Raldalin.Business.SyncDo.Software.QPQX.Base
                             db.CommitTransaction();
                         }
 
-                        // The RID is returned for new, rolled-back and already-imported returns
-                        // alike. A record that threw an exception is left out.
-                        Result += model.RID + ",";
+                        // The RID is returned for committed and already-imported returns. A
+                        // rolled-back record or one that threw an exception is left out.
+                        if (!isError) Result += model.RID + ",";
                     }
                     else
                     {
@@ -836,6 +838,7 @@ namespace Raldalin.Business.SyncDo.Software.QPQX.Base
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     var log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message);
                     log.WriteLog(LogType.Error);
@@ -1387,6 +1390,7 @@ namespace Raldalin.Business.SyncDo.Software.QPQX.Base
                     }
                     catch (Exception ex)
                     {
+                        db.RollbackTransaction();
                         var log = LogHelper.GetLogger();
                         log.Content.AppendNewLine(ex.Message);
                         log.WriteLog(LogType.Error);
@@ -1915,6 +1919,7 @@ namespace Raldalin.Business.SyncDo.Software.QPQX.Base
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     var log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message);
                     log.WriteLog(LogType.Error);
