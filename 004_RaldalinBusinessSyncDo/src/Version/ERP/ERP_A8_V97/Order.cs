@@ -618,6 +618,7 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97
                     }
                     catch (Exception ex)
                     {
+                        db.RollbackTransaction();
                         // Any exception, including parse errors and null members, is only logged
                         // with its message at Info level, and the order is reported as "5".
                         ILog logger = LogHelper.GetLogger();
@@ -1104,6 +1105,7 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     // Exceptions are only logged, and the order is reported as "5".
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
@@ -1519,6 +1521,7 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     // An exception is only logged. No UIDs element is written for that record, so
                     // the caller gets no status for it.
                     ILog logger = LogHelper.GetLogger();
