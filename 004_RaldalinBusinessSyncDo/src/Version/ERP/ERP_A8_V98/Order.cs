@@ -621,6 +621,7 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V98
                         }
                         catch (Exception ex)
                         {
+                            db.RollbackTransaction();
                             // Any exception is logged by message only, and the order is reported
                             // with status "5". The loop then continues with the next order.
                             Raldalin.Infrastructure.Utilities.ILog logtemp;
@@ -1200,6 +1201,7 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V98
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     Raldalin.Infrastructure.Utilities.ILog logtemp;
                     logtemp = LogHelper.GetLogger();
                     logtemp.Content.AppendNewLine(ex.Message);
@@ -1846,6 +1848,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 }
                 catch (Exception ex)
                 {
+                    db.RollbackTransaction();
                     Raldalin.Infrastructure.Utilities.ILog logtemp;
                     logtemp = LogHelper.GetLogger();
                     logtemp.Content.AppendNewLine(ex.Message);
