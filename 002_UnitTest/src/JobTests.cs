@@ -5,12 +5,16 @@ using Raldalin.Business.Sync.BsCode.SyncHelper;
 using Raldalin.Business.SyncDo;
 using Raldalin.Infrastructure.Utilities;
 using Raldalin.Infrastructure.Utilities.DataBase;
+using Raldalin.Models.Model;
+using Raldalin.Models.Model.Orders;
 using SyncDBtool;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 namespace UnitTest
 {
     /// <summary>
@@ -193,6 +197,21 @@ INSERT INTO employee (typeid, parid, usercode, fullname, soncount, deleted) VALU
         }
 
         /// <summary>
+        /// 上传供应商回写：已有的供应商记录更新为供应商自己的编号
+        /// </summary>
+        [TestMethod]
+        public void SupplierWriteBackUpdatesUserCode()
+        {
+            using (new Stand())
+            {
+                Exec("INSERT INTO EcShopSupply (CardID, UserCode, UserName, stypeid) VALUES ('0000200098', 'UTS097', N'测试供应商', '00001')");
+                var supplier = new List<UserInfo> { new UserInfo { UserID = "0000200098", UserCode = "UTS098", UserName = "测试供应商" } };
+                new SyncSupplyHelper().SyncSupplyHelperInsertChanged(DatabaseContext.GetSoftDB(), supplier, XDocument.Parse("<Users><User><BtypeID>0000200098</BtypeID><Status>1</Status></User></Users>"));
+                Assert.AreEqual("UTS098", Count("select UserCode from EcShopSupply where CardID=@code", "0000200098"));
+            }
+        }
+
+        /// <summary>
         /// 上传库存
         /// </summary>
         [TestMethod]
@@ -224,6 +243,38 @@ INSERT INTO employee (typeid, parid, usercode, fullname, soncount, deleted) VALU
         }
 
         /// <summary>
+        /// 上传会员回写：没成功的 ID 里含有较短的成功 ID 时，成功的会员照样记下
+        /// </summary>
+        [TestMethod]
+        public void UserWriteBackMatchesWholeIds()
+        {
+            using (new Stand())
+            {
+                var users = new List<UserInfo> { new UserInfo { UserID = "00098", UserCode = "UTU098" }, new UserInfo { UserID = "0009800001", UserCode = "UTU099" } };
+                new SyncUserHelper().SyncUserHelperInsertChanged(DatabaseContext.GetSoftDB(), users, "0009800001");
+                Assert.AreEqual("1", Count("select count(1) from EcShopUser where CardID=@code", "00098"), "上传成功的会员没有记录");
+            }
+        }
+
+        /// <summary>
+        /// 预收款回写：网店对已存的单的回复只改这张单，不改同一客户的别的单
+        /// </summary>
+        [TestMethod]
+        public void PrestoreWriteBackUpdatesOnlyItsBill()
+        {
+            using (new Stand())
+            {
+                Exec("INSERT INTO EcShopUserBalanceMoney (Btype, BalanceNumber, IsSuccess, FailureReasons) VALUES ('0000100002', 'UTA', 1, '')\n"
+                    + "INSERT INTO EcShopUserBalanceMoney (Btype, BalanceNumber, IsSuccess, FailureReasons) VALUES ('0000100002', 'UTB', 1, '')");
+                string reply = "<Result><UserPrestoreMoney><BillCode>UTA</BillCode><BtypeID>0000100002</BtypeID><Status>0</Status><FailureReasons>F</FailureReasons>"
+                    + "<UserCode>KH002</UserCode><UserName>华南批发部</UserName><EcsPayID>1</EcsPayID></UserPrestoreMoney></Result>";
+                Shop().ReBackUserPrestoreMoney(DatabaseContext.GetSoftDB(), new List<PrestoreMoney> { new PrestoreMoney { ID = "UTA" } }, reply);
+                Assert.AreEqual("0", Count("select IsSuccess from EcShopUserBalanceMoney where BalanceNumber=@code", "UTA"), "这张单没有回写");
+                Assert.AreEqual("1", Count("select IsSuccess from EcShopUserBalanceMoney where BalanceNumber=@code", "UTB"), "同一客户别的单被改了");
+            }
+        }
+
+        /// <summary>
         /// 价格跟踪：上传后记入 EcShopPriceTrack
         /// </summary>
         [TestMethod]
@@ -239,6 +290,25 @@ INSERT INTO pricetrack_sale (btypeid, ptypeid, stypeid, price, uid) VALUES ('000
                 StringAssert.Contains(s.WaitCalls("UpLoadPriceTrack"), "UTP099");
                 Assert.IsTrue(Wait(() => Count("select count(1) from EcShopPriceTrack where PtypeID=@code", "0000100099") == "1"), "价格跟踪没有记录");
                 Thread.Sleep(500);
+            }
+        }
+
+        /// <summary>
+        /// 价格跟踪回写：网店没确认的（分支机构为空，存为 00001）从 EcShopPriceTrack 删掉
+        /// </summary>
+        [TestMethod]
+        public void PriceTrackWriteBackDeletesUnconfirmed()
+        {
+            using (new Stand())
+            {
+                const string row = "INSERT INTO EcShopPriceTrack (BtypeID, PtypeID, Stypeid, UnitID, SalePrice) VALUES ('0000100002', '0000100099', '00001', '1', 9)";
+                var sent = new List<PriceTrack> { new PriceTrack { BtypeID = "0000100002", PtypeID = "0000100099", Stypeid = "", UnitID = "1" } };
+                Exec(row);
+                new SyncUploadPriceTrack().SyncPriceTrackHelperInsertChanged(DatabaseContext.GetSoftDB(), sent, null);
+                Assert.AreEqual("0", Count("select count(1) from EcShopPriceTrack where PtypeID=@code", "0000100099"), "价格跟踪任务没删掉");
+                Exec(row);
+                new SyncUploadProductsHelper().SyncPriceTrackHelperInsertChanged(DatabaseContext.GetSoftDB(), sent, null);
+                Assert.AreEqual("0", Count("select count(1) from EcShopPriceTrack where PtypeID=@code", "0000100099"), "商品任务没删掉");
             }
         }
 
