@@ -455,7 +455,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V61
                     {
                         if (inTransaction)
                         {
-                            try { db.RollbackTransaction(); } catch { }
+                            db.RollbackTransaction();
                         }
                         ILog log = LogHelper.GetLogger();
                         log.Content.AppendNewLine(ex.Message);
@@ -863,7 +863,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_2011V61
                 {
                     if (inTransaction)
                     {
-                        try { db.RollbackTransaction(); } catch { }
+                        db.RollbackTransaction();
                     }
                     ILog log = LogHelper.GetLogger();
                     log.Content.AppendNewLine(ex.Message);

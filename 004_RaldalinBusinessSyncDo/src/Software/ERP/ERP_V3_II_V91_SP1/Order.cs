@@ -301,7 +301,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91_SP1
                 }
                 catch (Exception exp)
                 {
-                    if (inTran) { try { db.RollbackTransaction(); } catch { } }
+                    if (inTran) db.RollbackTransaction();
                     // Only the exception message is logged. This UID is not added to the returned
                     // list.
                     ILog logger = LogHelper.GetLogger();
@@ -831,7 +831,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 }
                 catch (Exception exp)
                 {
-                    if (inTran) { try { db.RollbackTransaction(); } catch { } }
+                    if (inTran) db.RollbackTransaction();
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(exp.Message);
                     logger.WriteLog(LogType.Error);
@@ -1446,7 +1446,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         }
                         catch (Exception exp)
                         {
-                            if (inTran) { try { db.RollbackTransaction(); } catch { } }
+                            if (inTran) db.RollbackTransaction();
                             ILog logger = LogHelper.GetLogger();
                             logger.Content.AppendNewLine(exp.Message);
                             logger.WriteLog(LogType.Error);
@@ -2119,7 +2119,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                     }
                     catch (Exception exp)
                     {
-                        if (inTran) { try { db.RollbackTransaction(); } catch { } }
+                        if (inTran) db.RollbackTransaction();
                         ILog logger = LogHelper.GetLogger();
                         logger.Content.AppendNewLine(exp.Message);
                         logger.WriteLog(LogType.Error);

@@ -307,7 +307,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_V90_SP6
                     // back. The UID is not added to record, so the caller can retry that record.
                     if (inTransaction)
                     {
-                        try { db.RollbackTransaction(); } catch { }
+                        db.RollbackTransaction();
                     }
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(e.Message);
@@ -892,7 +892,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                     // The exception message is logged and the RID is omitted from record.
                     if (inTransaction)
                     {
-                        try { db.RollbackTransaction(); } catch { }
+                        db.RollbackTransaction();
                     }
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(e.Message);
@@ -1576,7 +1576,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                             // opened for this order is rolled back in this block.
                             if (inTransaction)
                             {
-                                try { db.RollbackTransaction(); } catch { }
+                                db.RollbackTransaction();
                             }
                             returnstatus = "5";//"5表示异常未知原因，需要附近异常日志进行分类统计"
                         }
@@ -2184,7 +2184,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                     // transaction is rolled back here.
                     if (inTransaction)
                     {
-                        try { db.RollbackTransaction(); } catch { }
+                        db.RollbackTransaction();
                     }
                     returnstatus = "5";
                 }
