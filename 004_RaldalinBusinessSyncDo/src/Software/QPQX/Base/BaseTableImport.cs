@@ -22,7 +22,8 @@ namespace Raldalin.Business.SyncDo.Software.QPQX.Base
             {
                 db = DatabaseContext.GetSoftDB();
             }
-            string sql = string.Format(@"select name from  t_sys_datadict where category=100319", expressCompanyName);
+            db.AddInParam("expressCompanyName", expressCompanyName);
+            string sql = @"select name from  t_sys_datadict where category=100319 and name=@expressCompanyName";
             DataTable dt = db.GetDataTable(sql);
             if (dt == null || dt.Rows.Count == 0)
             {
