@@ -619,8 +619,9 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97
                     catch (Exception ex)
                     {
                         db.RollbackTransaction();
-                        // Any exception, including parse errors and null members, is only logged
-                        // with its message at Info level, and the order is reported as "5".
+                        // Any exception, including parse errors and null members, is logged
+                        // with its message at Info level, any open transaction is rolled back,
+                        // and the order is reported as "5".
                         ILog logger = LogHelper.GetLogger();
                         logger.Content.AppendNewLine(ex.Message);
                         logger.WriteLog(LogType.Info);
@@ -1106,7 +1107,8 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97
                 catch (Exception ex)
                 {
                     db.RollbackTransaction();
-                    // Exceptions are only logged, and the order is reported as "5".
+                    // Exceptions are logged, any open transaction is rolled back, and the order
+                    // is reported as "5".
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(LogType.Info);
@@ -1522,8 +1524,8 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97
                 catch (Exception ex)
                 {
                     db.RollbackTransaction();
-                    // An exception is only logged. No UIDs element is written for that record, so
-                    // the caller gets no status for it.
+                    // An exception is logged and any open transaction is rolled back. No UIDs
+                    // element is written for that record, so the caller gets no status for it.
                     ILog logger = LogHelper.GetLogger();
                     logger.Content.AppendNewLine(ex.Message);
                     logger.WriteLog(LogType.Info);
