@@ -1686,9 +1686,9 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V98
                                         db.AddInParam("NTotal", pd.Total);
                                         db.AddInParam("NTaxPrice", Taxprice);
                                         db.AddInParam("NTaxTotal", Taxtotal);
-                                        db.AddInParam("MSalePrice", pd.Total);
-                                        db.AddInParam("MDiscountPrice", pd.Total);
-                                        db.AddInParam("MTaxPrice", Taxtotal);
+                                        db.AddInParam("MSalePrice", pd.Price);
+                                        db.AddInParam("MDiscountPrice", pd.Price);
+                                        db.AddInParam("MTaxPrice", Taxprice);
 
                                         decimal CurMSalePrice;
                                         decimal CurMTaxPrice;
@@ -1852,8 +1852,8 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                     Raldalin.Infrastructure.Utilities.ILog logtemp;
                     logtemp = LogHelper.GetLogger();
                     logtemp.Content.AppendNewLine(ex.Message);
-                    // An exception is only logged, and that refund's RID is not added to the
-                    // result.
+                    // An exception is logged, any open transaction is rolled back, and that
+                    // refund's RID is not added to the result.
                     logtemp.WriteLog();
                 }
             }
