@@ -120,9 +120,9 @@ and psp.IsDefaultUnit=1";
 FROM
 	ecshopstypeproductprice espp
 LEFT JOIN PType_STypePrice psp ON espp.ptypeid = psp.PTypeID AND espp.stypeid = psp.STypeID
+and psp.IsDefaultUnit=1
 WHERE
-	psp.ptypeid IS NULL
-and psp.IsDefaultUnit=1";
+	psp.ptypeid IS NULL";
 
 
 
