@@ -746,12 +746,12 @@ namespace  Raldalin.Business.SyncDo.Version.GRASP.DRP_OBNOTEC
             db.PageSize = 20;
 
             StringHelper columns = new StringHelper();
-            columns.Append(" btype ");
+            columns.Append(" Bas_Dealer ");
 
             StringHelper columnnames = new StringHelper();
             columnnames.Append("Tnode as typeid,code as UserCode,fullname as UserName,'供货商' as UserType,0 as UserMoney,'' as UserCardType,0 as UserCreade,'-1' as pricetype");
 
-            // Selects from btype with Tnode as the key column, while the customer helper uses
+            // Selects from Bas_Dealer with Tnode as the key column, while the customer helper uses
             // Bas_Dealer keyed on _ID.
             db.AddSelect(columns.ToString(), "Tnode");
             db.ColumnNames = columnnames.ToString();
