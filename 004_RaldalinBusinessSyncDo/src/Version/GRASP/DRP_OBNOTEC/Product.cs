@@ -403,7 +403,7 @@ namespace Raldalin.Business.SyncDo.Version.GRASP.DRP_OBNOTEC
             db.AddSelect(sh1.ToString(), "a.[tnode]");
             db.ColumnNames = column.ToString();
             // Goods already uploaded are excluded, and so are ids listed in the sync-delete table.
-            db.AddFilter("a.[tnode] not in (select PtypeID from  EcShopSyncUpLoadProducts) and a.typeId not in (select PtypeID from  EcShopSyncUpLoadProducts_SyncDelete)");
+            db.AddFilter("a.[tnode] not in (select PtypeID from  EcShopSyncUpLoadProducts) and a.[tnode] not in (select PtypeID from  EcShopSyncUpLoadProducts_SyncDelete)");
             db.AddWhere("a.Flag ", "0");
             db.AddWhereByTextBox("a.fullname", pq.Productname, QueryOperator.Like);
             db.AddWhereByTextBox("a.code", pq.ProductNo, QueryOperator.Like);
