@@ -88,14 +88,12 @@ namespace SyncDBtool
                 // fail on a duplicate name.
                 UnInstallService(svcName);//先卸载可能存在的服务
                 IntPtr scMan = OpenSCManager(null, null, SC_MANAGER_CREATE_SERVICE);
-                // ToInt32 on a 64-bit handle can overflow; any exception from it is turned into
-                // false by the catch.
-                if (scMan.ToInt32() != 0)
+                if (scMan != IntPtr.Zero)
                 {
                     // Registers an auto-start, own-process service under LocalSystem (null account
                     // and password) at svcPath.
                     IntPtr svcMan = CreateService(scMan, svcName, svcDispName, SERVICE_ALL_ACCESS, SERVICE_WIN32_OWN_PROCESS,SERVICE_AUTO_START , SERVICE_ERROR_NORMAL, svcPath, null, 0, null, null, null);
-                    if (svcMan.ToInt32() == 0)
+                    if (svcMan == IntPtr.Zero)
                     {
                         // On failure only the manager handle exists, so only that one is closed.
                         CloseServiceHandle(scMan);
@@ -129,10 +127,10 @@ namespace SyncDBtool
             // A zero manager handle or a failed OpenService both count as not installed, so access
             // problems look the same as absence.
             IntPtr scMan = OpenSCManager(null, null, SC_MANAGER_ALL_ACCESS);
-            if (scMan.ToInt32() != 0)
+            if (scMan != IntPtr.Zero)
             {
                 IntPtr svcMan = OpenService(scMan, svcName, SERVICE_QUERY_CONFIG);
-                if (svcMan.ToInt32() != 0)
+                if (svcMan != IntPtr.Zero)
                 {
                     ret = true;
                     CloseServiceHandle(svcMan);
@@ -153,7 +151,7 @@ namespace SyncDBtool
             try
             {
                 IntPtr scMan = OpenSCManager(null, null, SC_MANAGER_ALL_ACCESS);
-                if (scMan.ToInt32() == 0)
+                if (scMan == IntPtr.Zero)
                 {
                     return false;
                 }
@@ -161,7 +159,7 @@ namespace SyncDBtool
                 // service.
                 int SERVICE_DELETE = 0x00010000;
                 IntPtr svcMan = OpenService(scMan, svcName, SERVICE_STOP | SERVICE_DELETE);
-                if (svcMan.ToInt32() == 0)
+                if (svcMan == IntPtr.Zero)
                 {
                     CloseServiceHandle(scMan);
                     return false;
@@ -197,7 +195,7 @@ namespace SyncDBtool
             try
             {
                 IntPtr scMan = OpenSCManager(null, null, SC_MANAGER_ALL_ACCESS);
-                if (scMan.ToInt32() == 0)
+                if (scMan == IntPtr.Zero)
                 {
                     return false;
                 }
@@ -206,7 +204,7 @@ namespace SyncDBtool
                 // 0x20.
                 int SERVICE_STOP = 0x00000020;
                 IntPtr svcMan = OpenService(scMan, svcName, SERVICE_STOP);
-                if (svcMan.ToInt32() == 0)
+                if (svcMan == IntPtr.Zero)
                 {
                     CloseServiceHandle(scMan);
                     return false;
@@ -242,13 +240,13 @@ namespace SyncDBtool
             try
             {
                 IntPtr scMan = OpenSCManager(null, null, SC_MANAGER_ALL_ACCESS);
-                if (scMan.ToInt32() == 0)
+                if (scMan == IntPtr.Zero)
                 {
                     return false;
                 }
                 int SERVICE_START = 0x0010;
                 IntPtr svcMan = OpenService(scMan, svcName, SERVICE_START);
-                if (svcMan.ToInt32() == 0)
+                if (svcMan == IntPtr.Zero)
                 {
                     CloseServiceHandle(scMan);
                     return false;
