@@ -31,6 +31,13 @@ namespace Raldalin.Services.Windows
 
         protected override void OnStart(string[] args)
         {
+            // The workers start on their own thread: ExcuteScript waits until the database
+            // answers, and the service manager gives OnStart only a short time to return.
+            new System.Threading.Thread(StartWorkers) { IsBackground = true }.Start();
+        }
+
+        private void StartWorkers()
+        {
             try
             {
                 EventLog.WriteEntry("全程通服务器启动");
@@ -115,7 +122,7 @@ namespace Raldalin.Services.Windows
                 //检查数据库连接是否正常
                 IDataBase db = DataFactory.CreateDataBase(true);
                 // Waits for the database with an 800 ms pause between checks and no limit, so
-                // OnStart does not return until a connection succeeds.
+                // workers do not start until a connection succeeds.
                 while (true)
                 {
                     if (db.CheckConnection()) break;
