@@ -757,11 +757,9 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90
                                         db.AddInParam("NTotal", o1.Total);
                                         db.AddInParam("NTaxPrice", taxprice);
                                         db.AddInParam("NTaxTotal", taxtotal);
-                                        // Here MSalePrice and MDiscountPrice carry the line total
-                                        // and MTaxPrice the taxed line total, not per-unit prices.
-                                        db.AddInParam("MSalePrice", o1.Total);
-                                        db.AddInParam("MDiscountPrice", o1.Total);
-                                        db.AddInParam("MTaxPrice", taxtotal);
+                                        db.AddInParam("MSalePrice", o1.Price);
+                                        db.AddInParam("MDiscountPrice", o1.Price);
+                                        db.AddInParam("MTaxPrice", taxprice);
 
                                         decimal CurMSalePrice = new decimal(0);
                                         decimal CurMTaxPrice = new decimal(0);
@@ -1404,11 +1402,9 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                                                 db.AddInParam("NTotal", o1.Total);
                                                 db.AddInParam("NTaxPrice", taxprice);
                                                 db.AddInParam("NTaxTotal", taxtotal);
-                                                // On sales orders, the M prices take the unit price,
-                                                // while MTaxPrice takes the taxed line total.
                                                 db.AddInParam("MSalePrice", o1.Price);
                                                 db.AddInParam("MDiscountPrice", o1.Price);
-                                                db.AddInParam("MTaxPrice", taxtotal);
+                                                db.AddInParam("MTaxPrice", taxprice);
 
                                                 decimal CurMSalePrice = new decimal(0);
                                                 decimal CurMTaxPrice = new decimal(0);
@@ -2112,7 +2108,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                                             db.AddInParam("NTaxTotal", taxtotal);
                                             db.AddInParam("MSalePrice", o1.Price);
                                             db.AddInParam("MDiscountPrice", o1.Price);
-                                            db.AddInParam("MTaxPrice", taxtotal);
+                                            db.AddInParam("MTaxPrice", taxprice);
 
                                             decimal CurMSalePrice = new decimal(0);
                                             decimal CurMTaxPrice = new decimal(0);
