@@ -770,9 +770,9 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
                                         db.AddInParam("NTotal", item.Total);
                                         db.AddInParam("NTaxPrice", taxprice);
                                         db.AddInParam("NTaxTotal", taxtotal);
-                                        db.AddInParam("MSalePrice", item.Total);
-                                        db.AddInParam("MDiscountPrice", item.Total);
-                                        db.AddInParam("MTaxPrice", taxtotal);
+                                        db.AddInParam("MSalePrice", item.Price);
+                                        db.AddInParam("MDiscountPrice", item.Price);
+                                        db.AddInParam("MTaxPrice", taxprice);
                                         // CurM prices are per sale unit: rate × unit price. For
                                         // example, rate 12 × 100 = 1200. A rate that cannot be
                                         // parsed sets both to 0 instead of failing the line.
@@ -1396,12 +1396,9 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                                                 db.AddInParam("NTotal", item.Total);
                                                 db.AddInParam("NTaxPrice", taxprice);
                                                 db.AddInParam("NTaxTotal", taxtotal);
-                                                // On this path the M* sale prices carry the unit
-                                                // price, while MTaxPrice carries the line's
-                                                // tax-inclusive total.
                                                 db.AddInParam("MSalePrice", item.Price);
                                                 db.AddInParam("MDiscountPrice", item.Price);
-                                                db.AddInParam("MTaxPrice", taxtotal);
+                                                db.AddInParam("MTaxPrice", taxprice);
                                                 decimal CurMSalePrice = 0, CurMTaxPrice = 0;
                                                 try
                                                 {
@@ -2107,7 +2104,7 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                                         db.AddInParam("NTaxTotal", taxtotal);
                                         db.AddInParam("MSalePrice", item.Price);
                                         db.AddInParam("MDiscountPrice", item.Price);
-                                        db.AddInParam("MTaxPrice", taxtotal);
+                                        db.AddInParam("MTaxPrice", taxprice);
                                         decimal CurMSalePrice = 0, CurMTaxPrice = 0;
                                         try
                                         {
