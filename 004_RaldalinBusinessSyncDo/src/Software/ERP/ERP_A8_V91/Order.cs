@@ -538,9 +538,9 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
                                         ((IQuery)db).AddInParam("NTotal", item.Total);
                                         ((IQuery)db).AddInParam("NTaxPrice", taxPrice);
                                         ((IQuery)db).AddInParam("NTaxTotal", taxTotal);
-                                        ((IQuery)db).AddInParam("MSalePrice", item.Total);
-                                        ((IQuery)db).AddInParam("MDiscountPrice", item.Total);
-                                        ((IQuery)db).AddInParam("MTaxPrice", taxTotal);
+                                        ((IQuery)db).AddInParam("MSalePrice", item.Price);
+                                        ((IQuery)db).AddInParam("MDiscountPrice", item.Price);
+                                        ((IQuery)db).AddInParam("MTaxPrice", taxPrice);
                                         decimal curMSalePrice = new decimal(0);
                                         decimal curMTaxPrice = new decimal(0);
                                         // A rate or tax that cannot be parsed leaves the per-unit
