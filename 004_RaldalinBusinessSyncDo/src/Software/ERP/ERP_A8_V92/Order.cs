@@ -702,13 +702,9 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
                                             db.AddInParam("NTaxPrice", productTaxPrice);
                                             db.AddInParam("NTaxTotal", productTaxTotal);
 
-                                            // On returns, MSalePrice and MDiscountPrice hold the
-                                            // line total and MTaxPrice holds the tax total. In
-                                            // SaleBill and OrderBill these fields hold unit
-                                            // prices.
-                                            db.AddInParam("MSalePrice", item.Total);
-                                            db.AddInParam("MDiscountPrice", item.Total);
-                                            db.AddInParam("MTaxPrice", productTaxTotal);
+                                            db.AddInParam("MSalePrice", item.Price);
+                                            db.AddInParam("MDiscountPrice", item.Price);
+                                            db.AddInParam("MTaxPrice", productTaxPrice);
                                             decimal curMSalePrice = 0;
                                             decimal curMTaxPrice = 0;
                                                 try
