@@ -591,12 +591,9 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V93
                                         db.AddInParam("NTotal", _item.Total); //本位币金额
                                         db.AddInParam("NTaxPrice", tax);//本位币含税单价
                                         db.AddInParam("NTaxTotal", total); //本位币含税金额
-                                        // For returns, MSalePrice, MDiscountPrice and MTaxPrice
-                                        // take line totals, whereas sales orders put unit prices
-                                        // here.
-                                        db.AddInParam("MSalePrice", _item.Total);
-                                        db.AddInParam("MDiscountPrice", _item.Total);
-                                        db.AddInParam("MTaxPrice", total);
+                                        db.AddInParam("MSalePrice", _item.Price);
+                                        db.AddInParam("MDiscountPrice", _item.Price);
+                                        db.AddInParam("MTaxPrice", tax);
                                         decimal CurMSalePrice = 0;
                                         decimal CurMTaxPrice = 0;
                                         try
