@@ -152,6 +152,9 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
                 s.Place("Returns", "<Trades>" + string.Format(Trade, id, rid) + "</Trades>");
                 new SyncTuiHuodanHelper().TimeCallBack(null);
                 Assert.AreEqual("1", Count("select count(1) from BillIndex where billcode=@code", "galleliaTH_" + id + "_" + rid), "退货单没有导入进销存");
+                // 两件的退货行：M 单价是单价，不是金额
+                Assert.AreEqual("1", Count("select count(1) from salebackbill s join BillIndex b on s.billnumberid=b.billnumberid where b.billcode=@code"
+                    + " and s.qty=2 and s.msaleprice=s.saleprice and s.mdiscountprice=s.saleprice and s.mtaxprice=s.taxprice", "galleliaTH_" + id + "_" + rid), "退货单的 M 单价存成了金额");
                 StringAssert.Contains(s.Calls("Update_Suc_ImportTuiHuodan"), rid);
                 Assert.IsNull(Shop().GetTuiHuodanOrders(), "退货单没有回写");
             }
