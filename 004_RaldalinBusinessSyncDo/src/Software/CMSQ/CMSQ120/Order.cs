@@ -1017,7 +1017,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                                     // Collects the ProductNos that are not found, comma-separated,
                                     // for the failure note. For example, two missing products give
                                     // "A1,B2".
-                                    string s12121246488 = "";
+                                    string missingProductNos = "";
 
                                     //纪录未成交的订单
                                     foreach (var item1 in list3)
@@ -1033,7 +1033,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                                             issuc++;
                                             // The first missing code is added without a leading
                                             // comma and later ones with a comma.
-                                            s12121246488 += (s12121246488.Trim().Length == 0 ? item1.Goods.ProductNo : "," + item1.Goods.ProductNo);
+                                            missingProductNos += (missingProductNos.Trim().Length == 0 ? item1.Goods.ProductNo : "," + item1.Goods.ProductNo);
                                         }
                                         else
                                         {
@@ -1209,7 +1209,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                                         // codes were collected.
                                         ss1 = "2"; isrb = true;
                                         //服务器不要用这个，这是辅助程序用的 
-                                        if (s12121246488.Trim().Length > 0) new RaldalinTableLogic().InsertIntoNotSucOrders(model.OrderID, "", "", si.AppKey, "商品编码为：" + s12121246488 + "的商品在管家婆软件里不存在", model.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"));
+                                        if (missingProductNos.Trim().Length > 0) new RaldalinTableLogic().InsertIntoNotSucOrders(model.OrderID, "", "", si.AppKey, "商品编码为：" + missingProductNos + "的商品在管家婆软件里不存在", model.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"));
 
                                     }
                                     else
@@ -1568,7 +1568,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                             else
                             {
 
-                                string s12121246488 = "";
+                                string missingProductNos = "";
                                 // comment is reassigned for every item. The value comes from
                                 // GetOrderitemsComment and is written to that item's line only.
                                 string comment = "";
@@ -1584,7 +1584,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                                     {
                                         //有一个商品不存在，也跳过该单据
                                         issuc++;
-                                        s12121246488 += (s12121246488.Trim().Length == 0 ? item1.Goods.ProductNo : "," + item1.Goods.ProductNo);
+                                        missingProductNos += (missingProductNos.Trim().Length == 0 ? item1.Goods.ProductNo : "," + item1.Goods.ProductNo);
                                     }
                                     else
                                     {
@@ -1753,7 +1753,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                                     // outside the transaction.
                                     ss1 = "2"; isrb = true;
                                     //服务器不要用这个，这是辅助程序用的 
-                                    if (s12121246488.Trim().Length > 0) new RaldalinTableLogic().InsertIntoNotSucOrders(model.OrderID, "", "", si.AppKey, "商品编码为：" + s12121246488 + "的商品在管家婆软件里不存在", model.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"));
+                                    if (missingProductNos.Trim().Length > 0) new RaldalinTableLogic().InsertIntoNotSucOrders(model.OrderID, "", "", si.AppKey, "商品编码为：" + missingProductNos + "的商品在管家婆软件里不存在", model.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"));
 
                                 }
                             }

@@ -1245,7 +1245,7 @@ values(
             string tag = "1";
             string responsexml = @"<Order><OrderId>{0}</OrderId><Status>{1}</Status></Order>";
 
-            int jj = 0; ////失败几条
+            int failCount = 0; ////失败几条
             bool intrans = false;
             try
             {
@@ -1461,13 +1461,13 @@ VALUES( @DlyOrder, @SizeID, @ColorID, @Qty, @Usedtype, @PHRows, @Vchcode )
                                                 {
                                                     tag = "1";
                                                 }
-                                                else { jj = jj + 1; }
+                                                else { failCount = failCount + 1; }
                                             }
-                                            else { jj = jj + 1; }
+                                            else { failCount = failCount + 1; }
                                         }
-                                        else { jj = jj + 1; }
+                                        else { failCount = failCount + 1; }
                                     }
-                                    else { jj = jj + 1; tag = "6"; }
+                                    else { failCount = failCount + 1; tag = "6"; }
                                 }
                                 else
                                 {
@@ -1475,13 +1475,13 @@ VALUES( @DlyOrder, @SizeID, @ColorID, @Qty, @Usedtype, @PHRows, @Vchcode )
                                     // Its line is skipped, and the status set here is overwritten
                                     // with "2" after the loop.
                                     strErrGoods += strErrGoods.Trim().Length == 0 ? objOrderItemInfo.Goods.ProductNo : "," + objOrderItemInfo.Goods.ProductNo;
-                                    jj++;
+                                    failCount++;
                                     tag = "6";
                                 }
                             }
                             // Any failed gift line rolls back the whole gift voucher. Status
                             // becomes "2", replacing the "6" set by individual failures.
-                            if (jj > 0)
+                            if (failCount > 0)
                             {
                                 tag = "2";
                                 isok = true;

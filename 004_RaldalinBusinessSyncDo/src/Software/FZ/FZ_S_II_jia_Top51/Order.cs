@@ -209,9 +209,9 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
                                                                 @Branchid
                                                                 )";
 
-                                bool bbk = db.ExecSQL(sqlBanDly);
+                                bool issucBanDly = db.ExecSQL(sqlBanDly);
 
-                                if (!bbk)
+                                if (!issucBanDly)
                                 {
                                     num++;
                                 }
@@ -529,7 +529,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
                                     string colorid = "1";
                                     string sizeid="1";
                                     ProductInfo pi = ECSyncFactory.GetProduct().GetProductInfo(db, orderdetail.Goods.ProductNo.Split('~')[0]);
-                                   string[] ggg = orderdetail.Goods.ProductNo.Split('~');
+                                   string[] specs = orderdetail.Goods.ProductNo.Split('~');
                                     //判断商品是否存在，不存在的跳过，并记录
                                     if (pi == null)
                                     {
@@ -546,7 +546,7 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
 
                                         
 
-                                        if (ValidationHelper.IsNullOrEmpty(Clrs) || ggg.Length<3)
+                                        if (ValidationHelper.IsNullOrEmpty(Clrs) || specs.Length<3)
                                         {
                                            
                                                 colorid = "1";
@@ -560,18 +560,18 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_jia_Top51
                                         switch (zu)
                                         {
                                             case "0":
-                                                 colorid = GetColorID(db, ggg[1].ToString());
-                                                 sizeid = GetSizeID(db, ggg[2].ToString());
+                                                 colorid = GetColorID(db, specs[1].ToString());
+                                                 sizeid = GetSizeID(db, specs[2].ToString());
                                                  break;
                                                 
                                             case "1":
-                                                 colorid =GetColorID(db, ggg[1].ToString());
+                                                 colorid =GetColorID(db, specs[1].ToString());
                                                  sizeid = "1";
                                                
                                                 break;
                                             case "2":
                                                  colorid = "1";
-                                                 sizeid = GetSizeID(db, ggg[2].ToString());
+                                                 sizeid = GetSizeID(db, specs[2].ToString());
                                                 break;
                                             case "3":
                                                  colorid = "1";

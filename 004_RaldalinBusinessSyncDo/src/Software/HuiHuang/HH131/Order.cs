@@ -315,17 +315,17 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH131
                                 // The new header's Vchcode is read back by number and voucher
                                 // type, taking the highest value. Every detail line is keyed to
                                 // this value through vchcode.
-                                DataTable bbb = db.GetDataTable("select top 1 Vchcode from DlyNdxOrder where Number=@Number and VchType=@VchType order by Vchcode desc");
+                                DataTable dtBillNumberId = db.GetDataTable("select top 1 Vchcode from DlyNdxOrder where Number=@Number and VchType=@VchType order by Vchcode desc");
                                 // If the header cannot be found again, the order is marked for
                                 // rollback. The item loop still runs, with BillNoID left empty.
-                                if (bbb == null || bbb.Rows.Count == 0)
+                                if (dtBillNumberId == null || dtBillNumberId.Rows.Count == 0)
                                 {
                                     Status = "5";
                                     self = true;
                                 }
                                 else
                                 {
-                                    BillNoID = bbb.Rows[0]["Vchcode"].ToString();
+                                    BillNoID = dtBillNumberId.Rows[0]["Vchcode"].ToString();
                                 }
 
                                 #region msg订单详细信息
@@ -930,15 +930,15 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH131
 
                             // As in ImportOrder, the highest Vchcode matching the number and
                             // voucher type is taken as the new header id.
-                            DataTable bbb = db.GetDataTable("select top 1 Vchcode from Dlyndx where Number=@Number and VchType=@VchType order by Vchcode desc");
-                            if (bbb == null || bbb.Rows.Count == 0)
+                            DataTable dtBillNumberId = db.GetDataTable("select top 1 Vchcode from Dlyndx where Number=@Number and VchType=@VchType order by Vchcode desc");
+                            if (dtBillNumberId == null || dtBillNumberId.Rows.Count == 0)
                             {
                                 Status = "5";
                                 self = true;
                             }
                             else
                             {
-                                BillNoID = bbb.Rows[0]["Vchcode"].ToString();
+                                BillNoID = dtBillNumberId.Rows[0]["Vchcode"].ToString();
                             }
 
                             //供公司的特殊制作

@@ -40,7 +40,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
         protected string InsertOrderZengSongDan_QF(IDataBase db, OrderInfo orderindex, ShopInfo si, string source, string No)
         {
             if (db == null) db = DatabaseContext.GetSoftDB();
-            string str = ""; int kkk = 0;
+            string str = ""; int sucItemCount = 0;
             string format = "<Order><OrderId>{0}</OrderId><Status>{1}</Status></Order>";
             System.Text.StringBuilder xmlStr = new System.Text.StringBuilder();
 
@@ -301,7 +301,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                                         {
                                             if (isFailItem <= 0)
                                             {
-                                                kkk++;
+                                                sucItemCount++;
                                             }
                                         }
                                         else

@@ -43,7 +43,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
             {
 
             #region 如果订单是出库单
-            string str = ""; int kkk = 0;
+            string str = ""; int sucItemCount = 0;
             // The reply is one XML document with one Order element per input order, in input
             // order. Each carries the order id and a status code: 1 ok, 2 an item failed, 5 a
             // database or lookup error or an exception, 6 no items.
@@ -420,12 +420,12 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                                             // counts as failed and the order is rolled back.
                                             if (new BsCode.RaldalinTableLogic().InsertIntoSucOrders(db, source + item.OrderID, ii.Goods.GoodsID.ToString(), ii.Goods.ProductID.ToString(), si.AppKey))
                                             {
-                                                // kkk only counts lines stored while nothing had
+                                                // sucItemCount only counts lines stored while nothing had
                                                 // failed yet. It does not feed into the returned
                                                 // XML.
                                                 if (isFailItem <= 0)
                                                 {
-                                                    kkk++;
+                                                    sucItemCount++;
                                                 }
                                             }
                                             else
@@ -508,7 +508,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
             
             #region 如果订单是零售单
 
-            string str = ""; int kkk = 0;
+            string str = ""; int sucItemCount = 0;
             string response = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Orders>{0}</Orders>";
             string format = "<Order><OrderId>{0}</OrderId><Status>{1}</Status></Order>";
             System.Text.StringBuilder xmlStr = new System.Text.StringBuilder();
@@ -903,7 +903,7 @@ namespace Raldalin.Business.SyncDo.Software.QFBJ.Base
                                             {
                                                 if (isFailItem <= 0)
                                                 {
-                                                    kkk++;
+                                                    sucItemCount++;
                                                 }
                                             }
                                             else
