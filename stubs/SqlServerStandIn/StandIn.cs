@@ -250,7 +250,7 @@ namespace SqlServerStandIn
                 {
                     object v;
                     if (!vars.TryGetValue(w.Substring(1), out v)) throw new StandInException("Must declare the scalar variable \"" + w + "\".");
-                    c.Parameters.Add(new SqliteParameter(w, v is decimal ? (object)Convert.ToDouble(v) : v));
+                    c.Parameters.Add(new SqliteParameter(w, v is decimal ? Convert.ToDouble(v) : v));
                 }
                 using (var r = c.ExecuteReader())
                 {
