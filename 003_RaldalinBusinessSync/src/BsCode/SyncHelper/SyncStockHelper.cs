@@ -24,7 +24,6 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
             // upserted.
             if (!notsucktypeids.IsNullOrEmpty() && notsucktypeids != "" && notsucktypeids.Length != 0)
             {
-                KtypeInfo sukinfo = new KtypeInfo();
                 foreach (KtypeInfo ki in li)
                 {
                     // An ID counts as failed only as a whole ID of the list, not as part of a
@@ -32,13 +31,11 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
                     var result = SyncUserHelper.ContainsId(notsucktypeids, ki.KtypeID);
                     if (result)
                     {
-                        sukinfo = ki;
-                        fail.Add(sukinfo);
+                        fail.Add(ki);
                     }
                     else
                     {
-                        sukinfo = ki;
-                        sul.Add(sukinfo);
+                        sul.Add(ki);
                     }
                 }
             }
@@ -51,9 +48,8 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
 
             if (sul != null && sul.Count > 0)
             {
-                foreach (var sk in sul)
+                foreach (var ksk in sul)
                 {
-                    var ksk = sk;
                     var sqlAus11 = "";
                     var sqlAus12 = "";
                     db.AddInParam("KtypeID", ksk.KtypeID);
@@ -92,9 +88,8 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
                 }
             }
             if (fail!=null&&fail.Count>0){
-                foreach (var sk in fail)
+                foreach (var ksk in fail)
                 {
-                    var ksk = sk;
                     db.AddInParam("KtypeID", ksk.KtypeID);
                     // Items the service reported as failed have their local warehouse row removed
                     // rather than left stale.
@@ -168,11 +163,11 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
         /// </summary>
         protected void DelMoreData(IDataBase db)
         {
-            var aql = @"delete  FROM [EcShopSyncProductStockCounts] WHERE  ktypeid  IN
+            var sql = @"delete  FROM [EcShopSyncProductStockCounts] WHERE  ktypeid  IN
   (SELECT DISTINCT top 10 e.[KtypeID] FROM [EcShopSyncProductStockCounts] e WHERE e.ktypeid NOT IN
   (select DISTINCT sg.ktypeid from  GoodsStocks sg where sg.ptypeid=e.ptypeid group by sg.ktypeid))";
 
-            db.ExecSQL(aql);
+            db.ExecSQL(sql);
 
         }
 
