@@ -42,7 +42,7 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
             Assert.IsTrue(DatabaseContext.GetSoftDB().ExecSQL(sql), sql);
         }
 
-        static string Count(string sql, string code)
+        static string Scalar(string sql, string code)
         {
             IDataBase db = DatabaseContext.GetSoftDB();
             db.AddInParam("code", code);
@@ -125,8 +125,8 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
                 Exec("UPDATE EcShops SET softordertype='1'");
                 s.Place("Orders", "<Trades>" + string.Format(Trade, id, 1) + string.Format(Trade, id + "X", 1).Replace("<ProductNo>P001<", "<ProductNo>NOPE<") + "</Trades>");
                 new SyncOrderHelper().TimeCallBack(null);
-                Assert.AreEqual("1", Count("select count(1) from OrderIndex where billcode=@code", "gallelia_" + id), "订单没有导入进销存");
-                StringAssert.Contains(Count("select description from EcShopSyncNotSucOrder where orderid=@code", id + "X"), "NOPE", "商品不存在的订单没有记入导入失败的订单");
+                Assert.AreEqual("1", Scalar("select count(1) from OrderIndex where billcode=@code", "gallelia_" + id), "订单没有导入进销存");
+                StringAssert.Contains(Scalar("select description from EcShopSyncNotSucOrder where orderid=@code", id + "X"), "NOPE", "商品不存在的订单没有记入导入失败的订单");
                 StringAssert.Contains(s.Calls("Update_Suc_Orders"), id);
                 Assert.AreEqual(id + "X", Shop().GetOrders().Single().OrderID, "回写过的订单网店又给了");
                 int rows, pages;
@@ -151,9 +151,9 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
                 string rid = DateTime.Now.Ticks.ToString();
                 s.Place("Returns", "<Trades>" + string.Format(Trade, id, rid) + "</Trades>");
                 new SyncTuiHuodanHelper().TimeCallBack(null);
-                Assert.AreEqual("1", Count("select count(1) from BillIndex where billcode=@code", "galleliaTH_" + id + "_" + rid), "退货单没有导入进销存");
+                Assert.AreEqual("1", Scalar("select count(1) from BillIndex where billcode=@code", "galleliaTH_" + id + "_" + rid), "退货单没有导入进销存");
                 // 两件的退货行：M 单价是单价，不是金额
-                Assert.AreEqual("1", Count("select count(1) from salebackbill s join BillIndex b on s.billnumberid=b.billnumberid where b.billcode=@code"
+                Assert.AreEqual("1", Scalar("select count(1) from salebackbill s join BillIndex b on s.billnumberid=b.billnumberid where b.billcode=@code"
                     + " and s.qty=2 and s.msaleprice=s.saleprice and s.mdiscountprice=s.saleprice and s.mtaxprice=s.taxprice", "galleliaTH_" + id + "_" + rid), "退货单的 M 单价存成了金额");
                 StringAssert.Contains(s.Calls("Update_Suc_ImportTuiHuodan"), rid);
                 Assert.IsNull(Shop().GetTuiHuodanOrders(), "退货单没有回写");
@@ -171,13 +171,13 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
                 Exec(OwnProduct);
                 new SyncUploadProductsHelper().TimeCallBack(null);
                 StringAssert.Contains(s.Calls("UploadProductInfo"), "UTP099");
-                Assert.AreEqual("1", Count("select count(1) from EcShopSyncUpLoadProducts where PtypeID=@code", "0000100099"), "网店确认的商品没有记录");
+                Assert.AreEqual("1", Scalar("select count(1) from EcShopSyncUpLoadProducts where PtypeID=@code", "0000100099"), "网店确认的商品没有记录");
                 // 手动上传（PersonHandUpLoadProducts、ProductNotSuc）：网店配置没选的价格（MemberPrice）记为 NULL
                 IDataBase db = DatabaseContext.GetSoftDB();
                 var shop = new RaldalinSqlDo().GetShopInfo(db, new RaldalinSqlDo().GetEcShopForDLL(db).Rows[0]["shopid"].ToString());
                 var list = ECSyncFactory.GetProduct().GetSyncSoftProductsHand(db, shop, "'0000100099'");
                 new RaldalinSqlDo().SyncUploadProductsHelperInsertChanged(db, list, new EcsServices(shop).UploadProductInfo(list), null);
-                Assert.AreEqual("1", Count("select count(1) from EcShopSyncUpLoadProducts where PtypeID=@code and Price=10 and MktPrice=12 and CostPrice=5 and MemberPrice is null", "0000100099"), "手动上传的价格不对：网店配置没选的价格应为 NULL");
+                Assert.AreEqual("1", Scalar("select count(1) from EcShopSyncUpLoadProducts where PtypeID=@code and Price=10 and MktPrice=12 and CostPrice=5 and MemberPrice is null", "0000100099"), "手动上传的价格不对：网店配置没选的价格应为 NULL");
             }
         }
 
@@ -194,8 +194,8 @@ INSERT INTO employee (typeid, parid, usercode, fullname, soncount, deleted) VALU
                 new SyncSupplyHelper().TimeCallBack(null);
                 StringAssert.Contains(s.Calls("UpLoadUser"), "UTS099");
                 StringAssert.Contains(s.Calls("UpLoadEmployee"), "UTE099");
-                Assert.AreEqual("1", Count("select count(1) from EcShopSupply where CardID=@code", "0000200099"), "网店确认的供应商没有记录");
-                Assert.AreEqual("1", Count("select count(1) from EcShopEmployee where CardID=@code", "0000100099"), "网店确认的职员没有记录");
+                Assert.AreEqual("1", Scalar("select count(1) from EcShopSupply where CardID=@code", "0000200099"), "网店确认的供应商没有记录");
+                Assert.AreEqual("1", Scalar("select count(1) from EcShopEmployee where CardID=@code", "0000100099"), "网店确认的职员没有记录");
             }
         }
 
@@ -210,7 +210,7 @@ INSERT INTO employee (typeid, parid, usercode, fullname, soncount, deleted) VALU
                 Exec("INSERT INTO EcShopSupply (CardID, UserCode, UserName, stypeid) VALUES ('0000200098', 'UTS097', N'测试供应商', '00001')");
                 var supplier = new List<UserInfo> { new UserInfo { UserID = "0000200098", UserCode = "UTS098", UserName = "测试供应商" } };
                 new SyncSupplyHelper().SyncSupplyHelperInsertChanged(DatabaseContext.GetSoftDB(), supplier, XDocument.Parse("<Users><User><BtypeID>0000200098</BtypeID><Status>1</Status></User></Users>"));
-                Assert.AreEqual("UTS098", Count("select UserCode from EcShopSupply where CardID=@code", "0000200098"));
+                Assert.AreEqual("UTS098", Scalar("select UserCode from EcShopSupply where CardID=@code", "0000200098"));
             }
         }
 
@@ -227,7 +227,7 @@ INSERT INTO employee (typeid, parid, usercode, fullname, soncount, deleted) VALU
                 new SyncStockHelper().TimeCallBack(null);
                 StringAssert.Contains(s.Calls("UpLoadStock"), "UTK099");
                 StringAssert.Contains(s.Calls("UpdateQty"), "UTP099");
-                Assert.AreEqual("1", Count("select count(1) from EcShopStock where KtypeID=@code", "00099"), "网店确认的仓库没有记录");
+                Assert.AreEqual("1", Scalar("select count(1) from EcShopStock where KtypeID=@code", "00099"), "网店确认的仓库没有记录");
             }
         }
 
@@ -255,7 +255,7 @@ INSERT INTO employee (typeid, parid, usercode, fullname, soncount, deleted) VALU
             {
                 var users = new List<UserInfo> { new UserInfo { UserID = "00098", UserCode = "UTU098" }, new UserInfo { UserID = "0009800001", UserCode = "UTU099" } };
                 new SyncUserHelper().SyncUserHelperInsertChanged(DatabaseContext.GetSoftDB(), users, "0009800001");
-                Assert.AreEqual("1", Count("select count(1) from EcShopUser where CardID=@code", "00098"), "上传成功的会员没有记录");
+                Assert.AreEqual("1", Scalar("select count(1) from EcShopUser where CardID=@code", "00098"), "上传成功的会员没有记录");
             }
         }
 
@@ -272,8 +272,8 @@ INSERT INTO employee (typeid, parid, usercode, fullname, soncount, deleted) VALU
                 string reply = "<Result><UserPrestoreMoney><BillCode>UTA</BillCode><BtypeID>0000100002</BtypeID><Status>0</Status><FailureReasons>F</FailureReasons>"
                     + "<UserCode>KH002</UserCode><UserName>华南批发部</UserName><EcsPayID>1</EcsPayID></UserPrestoreMoney></Result>";
                 Shop().ReBackUserPrestoreMoney(DatabaseContext.GetSoftDB(), new List<PrestoreMoney> { new PrestoreMoney { ID = "UTA" } }, reply);
-                Assert.AreEqual("0", Count("select IsSuccess from EcShopUserBalanceMoney where BalanceNumber=@code", "UTA"), "这张单没有回写");
-                Assert.AreEqual("1", Count("select IsSuccess from EcShopUserBalanceMoney where BalanceNumber=@code", "UTB"), "同一客户别的单被改了");
+                Assert.AreEqual("0", Scalar("select IsSuccess from EcShopUserBalanceMoney where BalanceNumber=@code", "UTA"), "这张单没有回写");
+                Assert.AreEqual("1", Scalar("select IsSuccess from EcShopUserBalanceMoney where BalanceNumber=@code", "UTB"), "同一客户别的单被改了");
             }
         }
 
@@ -291,7 +291,7 @@ INSERT INTO pricetrack_sale (btypeid, ptypeid, stypeid, price, uid) VALUES ('000
                 new SyncUploadProductsHelper().TimeCallBack(null);
                 new SyncUploadPriceTrack().TimeCallBack(null);
                 StringAssert.Contains(s.WaitCalls("UpLoadPriceTrack"), "UTP099");
-                Assert.IsTrue(Wait(() => Count("select count(1) from EcShopPriceTrack where PtypeID=@code", "0000100099") == "1"), "价格跟踪没有记录");
+                Assert.IsTrue(Wait(() => Scalar("select count(1) from EcShopPriceTrack where PtypeID=@code", "0000100099") == "1"), "价格跟踪没有记录");
                 Thread.Sleep(500);
             }
         }
@@ -308,10 +308,10 @@ INSERT INTO pricetrack_sale (btypeid, ptypeid, stypeid, price, uid) VALUES ('000
                 var sent = new List<PriceTrack> { new PriceTrack { BtypeID = "0000100002", PtypeID = "0000100099", Stypeid = "", UnitID = "1" } };
                 Exec(row);
                 new SyncUploadPriceTrack().SyncPriceTrackHelperInsertChanged(DatabaseContext.GetSoftDB(), sent, null);
-                Assert.AreEqual("0", Count("select count(1) from EcShopPriceTrack where PtypeID=@code", "0000100099"), "价格跟踪任务没删掉");
+                Assert.AreEqual("0", Scalar("select count(1) from EcShopPriceTrack where PtypeID=@code", "0000100099"), "价格跟踪任务没删掉");
                 Exec(row);
                 new SyncUploadProductsHelper().SyncPriceTrackHelperInsertChanged(DatabaseContext.GetSoftDB(), sent, null);
-                Assert.AreEqual("0", Count("select count(1) from EcShopPriceTrack where PtypeID=@code", "0000100099"), "商品任务没删掉");
+                Assert.AreEqual("0", Scalar("select count(1) from EcShopPriceTrack where PtypeID=@code", "0000100099"), "商品任务没删掉");
             }
         }
 
