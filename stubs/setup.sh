@@ -2,7 +2,7 @@
 # Stands in for installing SQL Server and the product's database: registers the SQL Server stand-in
 # (SqlServerStandIn.exe in 001_ECSyncBSUI/bin, so build first) as ADO.NET provider "SqlServerStandIn" in Mono's
 # machine.config, then recreates 001_ECSyncBSUI/App_Data/ERPDB.db from table.sql, the ERP_A8_V97 seed and the shop row
-# (as the first commit's test InertConfigDataByYXD; key/secret from stubs/shop/Web.config, shop url http://127.0.0.1:810).
+# (as the test CreateTable.InertConfigDataByYXD does; key/secret from stubs/shop/Web.config, shop url http://127.0.0.1:810).
 set -e
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
 BIN=$ROOT/001_ECSyncBSUI/bin

@@ -153,7 +153,7 @@ namespace UnitTest
         /// if either call throws.
         /// </summary>
         [TestMethod]
-        [Ignore("the first commit gives this test a placeholder for its DES key; no key is made for it here")]
+        [Ignore("this test has a placeholder for its DES key; no key is made for it")]
         public void TestMethod2()
         {
             string psw = DESEncrypt.Decrypt("5B3D5EE42012FB54B24FC4F1B4AC9449B26E44F80EB7D14C", "DES_KEY_PLACEHOLDER");
