@@ -102,6 +102,18 @@ namespace UnitTest
         }
 
         /// <summary>
+        /// 登录 cookie 不是本站加密出的（随便写的用户名）：转到登录页
+        /// </summary>
+        [TestMethod]
+        public void MadeUpCookieNeedsLogin()
+        {
+            HttpWebResponse res = Request("/UI/Common/selectktypeid.aspx", "mgr_log_name=admin");
+            res.Close();
+            Assert.AreEqual(HttpStatusCode.Found, res.StatusCode);
+            StringAssert.EndsWith(res.Headers[HttpResponseHeader.Location], "/Default.aspx");
+        }
+
+        /// <summary>
         /// 登录后每个页面都打得开，没有服务器错误
         /// </summary>
         [DataTestMethod]
@@ -151,6 +163,21 @@ namespace UnitTest
             string listed = Body(Request(location, LoggedIn));
             StringAssert.Contains(listed, "未同步客户");
             StringAssert.Contains(listed, "KH001");
+        }
+
+        /// <summary>
+        /// 预收款：按地址给的编号（o）查，只列出编号相符的记录
+        /// </summary>
+        [TestMethod]
+        public void PayChangeListsOnlyTheGivenNo()
+        {
+            string sql = @"DELETE FROM EcShopPayChange WHERE ErpPayCode IN ('ZF901', 'ZF902')
+INSERT INTO EcShopPayChange (ErpPayCode, EcsPayID, EcsPayName) VALUES ('ZF901', '901', N'支付宝')
+INSERT INTO EcShopPayChange (ErpPayCode, EcsPayID, EcsPayName) VALUES ('ZF902', '902', N'微信')";
+            Assert.IsTrue(Raldalin.Business.SyncDo.DatabaseContext.GetSoftDB().ExecSQL(sql), sql);
+            string body = Body(Request("/UI/User/PayChange.aspx?o=ZF901", LoggedIn));
+            StringAssert.Contains(body, "ZF901");
+            Assert.IsFalse(body.Contains("ZF902"), body);
         }
 
         /// <summary>

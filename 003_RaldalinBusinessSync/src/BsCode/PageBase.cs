@@ -10,6 +10,14 @@ namespace Raldalin.Business.Sync.BsCode
         public PageBase()
         {
             string l_id = WebHelper.GetCookieValue("mgr_log_name").Trim();
+            try
+            {
+                l_id = Raldalin.DESEncrypt.DESEncrypt.Decrypt(l_id);
+            }
+            catch (Exception)
+            {
+                l_id = "";
+            }
             if (l_id == "")
             {
                 HttpContext.Current.Response.Redirect("/Default.aspx");

@@ -96,6 +96,10 @@ namespace Raldalin.Business.SyncDo.BsCode
             db.PageSize = 20;
             db.AddSelect("EcShopPayChange a", "a.ID");
             db.ColumnNames = "a.*";
+            if (no != "")
+            {
+                db.AddWhereByTextBox("a.ErpPayCode", no, QueryOperator.Like);
+            }
             DataTable dt = db.GetResultToTable(current_page, out rowCount, out pageCount);
             // When there are no rows, this returns null rather than an empty table, so callers
             // must check for null.
