@@ -157,15 +157,16 @@ namespace Raldalin.Business.Sync.BsCode.SyncHelper
         }
 
         /// <summary>
-        /// Each call removes count rows for at most 10 distinct warehouses. These are warehouses
-        /// that no longer appear in GoodsStocks for the row's product, so a large backlog is
-        /// cleared over several calls.
+        /// Each call removes the count rows whose warehouse no longer appears in GoodsStocks for
+        /// the row's product, for at most 10 distinct warehouses, so a large backlog is cleared
+        /// over several calls. Rows of other products in those warehouses stay.
         /// </summary>
         protected void DelMoreData(IDataBase db)
         {
             var sql = @"delete  FROM [EcShopSyncProductStockCounts] WHERE  ktypeid  IN
   (SELECT DISTINCT top 10 e.[KtypeID] FROM [EcShopSyncProductStockCounts] e WHERE e.ktypeid NOT IN
-  (select DISTINCT sg.ktypeid from  GoodsStocks sg where sg.ptypeid=e.ptypeid group by sg.ktypeid))";
+  (select DISTINCT sg.ktypeid from  GoodsStocks sg where sg.ptypeid=e.ptypeid group by sg.ktypeid))
+  AND ktypeid NOT IN (select sg.ktypeid from GoodsStocks sg where sg.ptypeid=[EcShopSyncProductStockCounts].ptypeid)";
 
             db.ExecSQL(sql);
 
