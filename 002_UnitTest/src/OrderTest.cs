@@ -63,25 +63,46 @@ namespace UnitTest
         }
 
         /// <summary>
+        /// 网店订单：{0} 订单号，{1} 明细税率
+        /// </summary>
+        const string Trade = "<Trade><OrderID>{0}</OrderID><AddAddr>广州</AddAddr><AddMobile>13800000009</AddMobile><AddName>测试</AddName><AddTel/><Buyermemo/>"
+            + "<Createtime>2024-05-01 10:00:00</Createtime><FinalFee>110</FinalFee><ItemsFee>110</ItemsFee><ItemsQty>2</ItemsQty><UserCode>KH002</UserCode><IsType>1</IsType>"
+            + "<TradeStatus>1</TradeStatus><DlyFee>0</DlyFee><DlyName/><Employee/><TravelNo/><KUserCode/><OrderType>order</OrderType><Orders><Order><Price>55</Price>"
+            + "<Qty>2</Qty><Total>110</Total><Tax>{1}</Tax><GoodsID>1</GoodsID><ProductName>T恤</ProductName><ProductNo>P001</ProductNo><Props/><ProductID>1</ProductID></Order></Orders></Trade>";
+
+        /// <summary>
         /// 订单导入中途出错（明细税率写成 13%）时回滚：它已写下的表头不能随下一张订单一起提交
         /// </summary>
         [TestMethod()]
         public void FailedOrderRolledBackTest()
         {
             string id = "UT" + DateTime.Now.Ticks;
-            string trade = "<Trade><OrderID>{0}</OrderID><AddAddr>广州</AddAddr><AddMobile>13800000009</AddMobile><AddName>测试</AddName><AddTel/><Buyermemo/>"
-                + "<Createtime>2024-05-01 10:00:00</Createtime><FinalFee>110</FinalFee><ItemsFee>110</ItemsFee><ItemsQty>2</ItemsQty><UserCode>KH002</UserCode><IsType>1</IsType>"
-                + "<TradeStatus>1</TradeStatus><DlyFee>0</DlyFee><DlyName/><Employee/><TravelNo/><KUserCode/><OrderType>order</OrderType><Orders><Order><Price>55</Price>"
-                + "<Qty>2</Qty><Total>110</Total><Tax>{1}</Tax><GoodsID>1</GoodsID><ProductName>T恤</ProductName><ProductNo>P001</ProductNo><Props/><ProductID>1</ProductID></Order></Orders></Trade>";
             using (Stand s = new Stand())
             {
                 db.ExecSQL("UPDATE EcShops SET softordertype='1'");
                 si = new RaldalinSqlDo().GetShopInfo(db);
-                s.Place("Orders", "<Trades>" + string.Format(trade, id + "A", "13%") + string.Format(trade, id + "B", "13") + "</Trades>");
+                s.Place("Orders", "<Trades>" + string.Format(Trade, id + "A", "13%") + string.Format(Trade, id + "B", "13") + "</Trades>");
                 string back = Raldalin.Business.SyncDo.ECSyncFactory.GetOrder().ImportOrder(db, new EcsServices(si).GetOrders(), si, "gallelia_");
                 StringAssert.Contains(back, "<OrderId>" + id + "B</OrderId><Status>1</Status>");
                 db.AddInParam("code", "gallelia_" + id + "A");
                 Assert.AreEqual("0", db.GetString("select count(1) from OrderIndex where billcode=@code"), "出错订单的表头随下一张订单提交了");
+            }
+        }
+
+        /// <summary>
+        /// 会员类型为空的订单导入为出库单：客户取解析出的客户（KH002），不带会员卡
+        /// </summary>
+        [TestMethod()]
+        public void EmptyMemberTypeOrderTest()
+        {
+            string id = "UT" + DateTime.Now.Ticks;
+            using (Stand s = new Stand())
+            {
+                s.Place("Orders", "<Trades>" + string.Format(Trade, id, "13").Replace("<IsType>1</IsType>", "<IsType/>") + "</Trades>");
+                string back = Raldalin.Business.SyncDo.ECSyncFactory.GetOrder().ImportOrder(db, new EcsServices(si).GetOrders(), si, "gallelia_");
+                StringAssert.Contains(back, "<OrderId>" + id + "</OrderId><Status>1</Status>");
+                db.AddInParam("code", "gallelia_" + id);
+                Assert.AreEqual("0000100002", db.GetString("select btypeid from BillIndex where billcode=@code"));
             }
         }
 

@@ -704,7 +704,7 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97
                             //订单导入返回收款单时，预存款不再更新账户，改为更新预存款余额
                             db.AddInParam("totalinmoney", order.OrderPays[0].PayMoney);
                             db.AddInParam("ntotalinmoney", order.OrderPays[0].PayMoney);
-                            if (order.MemberIsType == "1")
+                            if (order.MemberIsType != "0")
                             {
                                 db.AddInParam("atypeid", "39");
                             }
@@ -727,11 +727,10 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97
                         db.AddInParam("Explain", _comment);
                         db.AddInParam("Comment", _explain);
 
-                        // Only MemberIsType "1" and "0" bind BtypeId, DealBTypeID and VipCardID.
-                        // Type "1" uses the resolved customer with no card (-1). Type "0" uses the
-                        // customer whose user code is 'hyklskh' together with the order's VIP card
-                        // id.
-                        if (order.MemberIsType == "1")
+                        // Type "0" uses the customer whose user code is 'hyklskh' together with
+                        // the order's VIP card id. Any other type, "1" or empty included, uses the
+                        // resolved customer with no card (-1).
+                        if (order.MemberIsType != "0")
                         {
                             db.AddInParam("BtypeId", btypeid);
                             db.AddInParam("DealBTypeID", btypeid);
@@ -845,7 +844,7 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97
                                     }
                                     else
                                     {
-                                        if (order.MemberIsType == "1")
+                                        if (order.MemberIsType != "0")
                                         {
                                             _payid = "39";
                                         }
@@ -857,7 +856,7 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V97
                                     db.AddInParam("BillNumberId", _billnumberid);
                                     db.AddInParam("Total", pays.PayMoney);
                                     db.AddInParam("ATypeID", _payid);
-                                    if (order.MemberIsType == "1")
+                                    if (order.MemberIsType != "0")
                                     {
                                         db.AddInParam("VipCardID", -1);
                                     }

@@ -773,14 +773,14 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V98
                         // set to "1".
                         bool paybill = ((strVersion.Contains("ERP_A8_V95") || strVersion.Contains("ERP_V3_II_V95") || strVersion.Contains("ERP_A8_V97") || strVersion.Contains("ERP_A8_V98") || strVersion.Contains("ERP_A8_V98") || strVersion.Contains("FZ_NET_II_top_82") || strVersion.Contains("FZ_NET_II_top_90")) && si.downyushoukuandan == "1");
                         // The header carries a received amount only when the order has exactly one
-                        // payment. The account is 39 for MemberIsType "1" and 34 for "0". With
+                        // payment. The account is 34 for MemberIsType "0" and 39 for any other. With
                         // several payments the header shows 0, and the amounts go to
                         // BillMulAccount instead.
                         if (p.OrderPays.Count == 1 && paybill != false)
                         {
                             db.AddInParam("totalinmoney", p.OrderPays[0].PayMoney);
                             db.AddInParam("ntotalinmoney", p.OrderPays[0].PayMoney);
-                            if (p.MemberIsType == "1")
+                            if (p.MemberIsType != "0")
                             {
                                 db.AddInParam("atypeid", "39");
                             }
@@ -802,10 +802,10 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V98
                         db.AddInParam("Explain", explain);
                         db.AddInParam("Comment", Comment);
 
-                        // Members of type "1" use the resolved customer. Type "0" uses the btype
-                        // whose usercode is 'hyklskh', plus the order's VIP card. For any other
-                        // value, BtypeId and VipCardID are never added.
-                        if (p.MemberIsType == "1")
+                        // Type "0" uses the btype whose usercode is 'hyklskh', plus the order's
+                        // VIP card. Any other type, "1" or empty included, uses the resolved
+                        // customer with no card (-1).
+                        if (p.MemberIsType != "0")
                         {
                             db.AddInParam("BtypeId", btypeid);
                             db.AddInParam("DealBTypeID", btypeid);
@@ -913,13 +913,13 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V98
                                     DataTable dtPayType = db.GetDataTable("select nId from Ac_Items where usercode=@PayNo");
                                     string PayTypeId = "";
                                     // A payment whose PayNo matches an Ac_Items usercode uses that
-                                    // account. Otherwise it falls back to 39 or 34 by member type,
-                                    // and for any other member type the account is empty.
+                                    // account. Otherwise it falls back to 34 for member type "0"
+                                    // and to 39 for any other member type.
                                     if (dtPayType != null && dtPayType.Rows.Count > 0 && o.PayNo != "")
                                     {
                                         PayTypeId = dtPayType.Rows[0]["nId"].ToString();
                                     }
-                                    else if (p.MemberIsType == "1")
+                                    else if (p.MemberIsType != "0")
                                     {
                                         PayTypeId = "39";
                                     }
@@ -930,7 +930,7 @@ namespace Raldalin.Business.SyncDo.Version.ERP.ERP_A8_V98
                                     db.AddInParam("BillNumberId", perbillnumberid);
                                     db.AddInParam("Total", o.PayMoney);
                                     db.AddInParam("ATypeID", PayTypeId);
-                                    if (p.MemberIsType == "1")
+                                    if (p.MemberIsType != "0")
                                     {
                                         db.AddInParam("VipCardID", -1);
                                     }
