@@ -140,7 +140,7 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
         }
 
         /// <summary>
-        /// 下载退货单：网店退货申请导入进销存，并回写网店
+        /// 下载退货单：网店退货申请导入进销存，并回写网店；商品不存在而回滚的退货单不回写
         /// </summary>
         [TestMethod]
         public void ReturnOrderDownloadJob()
@@ -149,14 +149,14 @@ INSERT INTO goodsstocks (ptypeid, ktypeid, qty) VALUES ('0000100099', '00001', 7
             using (Stand s = new Stand())
             {
                 string rid = DateTime.Now.Ticks.ToString();
-                s.Place("Returns", "<Trades>" + string.Format(Trade, id, rid) + "</Trades>");
+                s.Place("Returns", "<Trades>" + string.Format(Trade, id, rid) + string.Format(Trade, id + "X", rid + "9").Replace("<ProductNo>P001<", "<ProductNo>NOPE<") + "</Trades>");
                 new SyncTuiHuodanHelper().TimeCallBack(null);
                 Assert.AreEqual("1", Scalar("select count(1) from BillIndex where billcode=@code", "galleliaTH_" + id + "_" + rid), "退货单没有导入进销存");
                 // 两件的退货行：M 单价是单价，不是金额
                 Assert.AreEqual("1", Scalar("select count(1) from salebackbill s join BillIndex b on s.billnumberid=b.billnumberid where b.billcode=@code"
                     + " and s.qty=2 and s.msaleprice=s.saleprice and s.mdiscountprice=s.saleprice and s.mtaxprice=s.taxprice", "galleliaTH_" + id + "_" + rid), "退货单的 M 单价存成了金额");
                 StringAssert.Contains(s.Calls("Update_Suc_ImportTuiHuodan"), rid);
-                Assert.IsNull(Shop().GetTuiHuodanOrders(), "退货单没有回写");
+                Assert.AreEqual(id + "X", Shop().GetTuiHuodanOrders()?.Single().OrderID, "退货单没有回写，或回滚的退货单回写了");
             }
         }
 

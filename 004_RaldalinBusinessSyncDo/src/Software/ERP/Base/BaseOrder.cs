@@ -73,8 +73,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                             }
                         }
                         #endregion
-                        // Unmatched members are still listed in logNos, so the caller treats them
-                        // as handled, and they are not retried.
+                        // Unmatched members are not listed in logNos, so they can be sent again.
                         if (isexsit)
                         {
                             #region 表头逻辑
@@ -175,7 +174,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                                 DataTable billIndexDT = db.GetDataTable("select top 1 billNumberId from BillIndex where billcode=@billcode and BillType=@BillType order by billNumberId desc");
                                 if (billIndexDT == null || billIndexDT.Rows.Count == 0)
                                 {
-                                    db.RollbackTransaction();
+                                    appExc = true;
                                 }
                                 else
                                 {
@@ -243,19 +242,20 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                             // gatheringBill row all succeeded.
                             if (appExc) { db.RollbackTransaction(); }//没有剩余的数量处理
                             else
+                            {
                                 db.CommitTransaction();
 
-                            #region 记录日志ID
-                            // The UID is listed whether the bill committed or rolled back. The
-                            // returned list is comma-joined with the trailing comma removed, for
-                            // example "3,5,9".
-                            logNos += re.UID.ToString() + ",";
-                            #endregion
+                                #region 记录日志ID
+                                // The UID is listed only when the bill committed. The returned
+                                // list is comma-joined with the trailing comma removed, for
+                                // example "3,5,9".
+                                logNos += re.UID.ToString() + ",";
+                                #endregion
+                            }
                         }
                         else
                         {
                             db.RollbackTransaction();
-                            logNos += re.UID.ToString() + ",";
                         }
                     }
                     else//如果单据存在
@@ -701,13 +701,15 @@ namespace Raldalin.Business.SyncDo.Software.ERP.Base
                         }
                         if (appExc) { db.RollbackTransaction(); }//没有剩余的数量处理
                         else
+                        {
                             db.CommitTransaction();
 
-                        #region 记录日志ID
-                        // The RID is listed whether the return committed or rolled back. Returns
-                        // that throw are left out, so the caller will retry them.
-                        logNos += orderindex.RID + ",";
-                        #endregion
+                            #region 记录日志ID
+                            // The RID is listed only when the return committed. Returns that are
+                            // rolled back or throw are left out, so the caller will retry them.
+                            logNos += orderindex.RID + ",";
+                            #endregion
+                        }
                     }
                     else//如果单据存在
                     {

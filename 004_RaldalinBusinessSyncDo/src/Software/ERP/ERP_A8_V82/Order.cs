@@ -1428,7 +1428,7 @@ VALUES(@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit2,@I
 
         /// <summary>
         /// Imports return orders as sales return bills. It returns the comma-joined RIDs of the
-        /// returns it has handled, not XML.
+        /// returns it has committed or found already imported, not XML.
         /// </summary>
         public override string ImportTuiHuodanOrder(IDataBase db, List<OrderInfo> list, ShopInfo si)
         {
@@ -1856,11 +1856,11 @@ VALUES(@billNumberID,@ptypeid,@qty,@goodsno,@OutFactoryDate,@Comment,@IsUnit2,@I
                         else
                         {
                             db.CommitTransaction();
+                            // A RID is added only after a commit. Returns that were rolled back or
+                            // threw are left out of the list.
+                            sucrid += orderindex.RID + ",";
                         }
                         inTran = false;
-                        // A RID is added after either a commit or a rollback. It is skipped only
-                        // when an exception was caught, so such returns are left out of the list.
-                        sucrid += orderindex.RID + ",";
                     }
                     else
                     {

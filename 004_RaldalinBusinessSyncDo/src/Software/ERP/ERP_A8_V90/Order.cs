@@ -78,7 +78,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90
 
                         }
                         // The branch below runs only when a trading unit was found. Otherwise the
-                        // UID is reported at the else branch with nothing written.
+                        // else branch rolls back with nothing written and the UID is not reported.
                         if (findbtype)  // 找到了往来单位
                         {
 
@@ -291,15 +291,14 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90
                             else
                             {
                                 db.CommitTransaction();
+                                // The UID is appended only after a commit, so a rolled-back
+                                // top-up can be sent again.
+                                s = s + o.UID.ToString() + ",";
                             }
-                            // The UID is appended after either commit or rollback, so a listed UID
-                            // does not by itself mean the bill exists.
-                            s = s + o.UID.ToString() + ",";
                         }
                         else
                         {
                             db.RollbackTransaction();
-                            s = s + o.UID.ToString() + ",";
                         }
 
                         #endregion
@@ -910,9 +909,9 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         else
                         {
                             db.CommitTransaction();
+                            // The RID is reported only after a commit.
+                            s = s + o.RID + ",";
                         }
-                        // The RID is reported after either commit or rollback.
-                        s = s + o.RID + ",";
 
                         #endregion
 

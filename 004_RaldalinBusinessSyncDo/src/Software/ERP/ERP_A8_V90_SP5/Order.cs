@@ -17,9 +17,9 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
     {
         /// <summary>
         /// Imports member top-ups as bills of type "4", each with one gatheringBill row. The return
-        /// value lists the UID of every record that was written, already present or skipped because
-        /// its member is unknown. A UID is left out only when an exception escapes for that record,
-        /// so the caller can resend it.
+        /// value lists the UID of every record that was written or already present. A UID is left
+        /// out when its record was rolled back, its member is unknown or an exception escaped, so
+        /// the caller can resend it.
         /// </summary>
         public override string ImportWebUserChargeLog(IDataBase db, List<WebUserChargeLog> li, ShopInfo si)
         {
@@ -63,7 +63,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
                         bool isexsit = false;
                         // A top-up is booked only against an existing member unit resolved from
                         // UserCode. With an empty code or no match, nothing is written, the opened
-                        // transaction is rolled back, and the UID is still reported.
+                        // transaction is rolled back, and the UID is not reported.
                         if (!ValidationHelper.IsNullOrEmpty(m.UserCode.ToString()))
                         {
                             BtypeInfo btypeinfo = ECSyncFactory.GetConfig().GetBtypeInfoByUserCode(db, m.UserCode.ToString());
@@ -311,16 +311,13 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
                             else
                             {
                                 db.CommitTransaction();
+                                // The UID is reported only when this record committed.
+                                successid += m.UID + ",";
                             }
-
-                            // The UID is reported whether this record committed or rolled back.
-                            // Only an exception keeps it out of the list.
-                            successid += m.UID + ",";
                         }
                         else
                         {
                             db.RollbackTransaction();
-                            successid += m.UID + ",";
                         }
                     }
                     else
@@ -352,7 +349,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
         /// <summary>
         /// Imports shop return orders as bills of type "45" with one saleBackBill row per item. The
         /// header totals are then rewritten from the inserted lines. The returned list holds the
-        /// RID of every order handled without an exception.
+        /// RID of every order committed or already imported.
         /// </summary>
         public override string ImportTuiHuodanOrder(IDataBase db, List<OrderInfo> li, ShopInfo si)
         {
@@ -620,8 +617,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V90_SP5
                                                         )";
 
 
-                        // A failed header insert rolls back the order, which is still reported by
-                        // RID.
+                        // A failed header insert rolls back the order, which is then not reported
+                        // by RID.
                         bool success1 = db.ExecSQL(sql1);
 
 
@@ -921,10 +918,9 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         else
                         {
                             db.CommitTransaction();
+                            // The RID is reported only when the return committed.
+                            successid += m.RID + ",";
                         }
-
-                        // The RID is reported whether the return committed or rolled back.
-                        successid += m.RID + ",";
                     }
                     else
                     {

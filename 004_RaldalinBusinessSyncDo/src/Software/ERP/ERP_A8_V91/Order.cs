@@ -19,9 +19,9 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
     {
         /// <summary>
         /// Turns member top-up logs into receipt vouchers. Returns the UIDs of the logs the caller
-        /// may treat as handled, joined by commas. Logs that were already imported, and logs with
-        /// no matching customer, are listed too. A log whose processing threw is left out, so it
-        /// can be sent again.
+        /// may treat as handled, joined by commas. Logs that were already imported are listed too.
+        /// A log that was rolled back, had no matching customer or threw is left out, so it can be
+        /// sent again.
         /// </summary>
         public override string ImportWebUserChargeLog(IDataBase db, List<WebUserChargeLog> logs, ShopInfo si)
         {
@@ -51,13 +51,12 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
                     if ((existing == null) || (existing.Rows.Count == 0))
                     {
                         bool failed = false;
-                        // The transaction opens before the customer lookup, but it is committed or
-                        // rolled back only inside the hasBtype branch.
+                        // The transaction opens before the customer lookup.
                         db.BeginTransaction();
                         string btypeId = "";
                         bool hasBtype = false;
                         // A top-up can only be booked against a known customer. If UserCode is
-                        // empty or matches no customer, nothing is inserted, yet the UID is still
+                        // empty or matches no customer, nothing is inserted and the UID is not
                         // reported.
                         if (ValidationHelper.IsNullOrEmpty(log.UserCode.ToString()))
                         {
@@ -200,13 +199,12 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
                             else
                             {
                                 db.CommitTransaction();
+                                result = result + log.UID.ToString() + ",";
                             }
-                            result = result + log.UID.ToString() + ",";
                         }
                         else
                         {
                             db.RollbackTransaction();
-                            result = result + log.UID.ToString() + ",";
                         }
                     }
                     else
@@ -229,8 +227,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
 
         /// <summary>
         /// Imports returned orders as sales-return bills with one saleBackBill line per item.
-        /// Returns the RIDs that were handled, comma separated, the same way the top-up import
-        /// does.
+        /// Returns the RIDs that were committed or already imported, comma separated, the same way
+        /// the top-up import does.
         /// </summary>
         public override string ImportTuiHuodanOrder(IDataBase db, List<OrderInfo> orders, ShopInfo si)
         {
@@ -438,8 +436,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
                                 billNumberId = billTable.Rows[0]["billNumberId"].ToString();
                             }
                             List<OrderItemInfo> items = order.OrderItems;
-                            // A return with no items is rolled back but still reported, so it is
-                            // not retried.
+                            // A return with no items is rolled back and not reported.
                             if ((items == null) || (items.Count == 0))
                             {
                                 failed = true;
@@ -628,10 +625,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
                         else
                         {
                             db.CommitTransaction();
+                            result = result + order.RID + ",";
                         }
-                        // Returns that were rolled back are still reported as handled, just like
-                        // committed ones.
-                        result = result + order.RID + ",";
                     }
                     else
                     {

@@ -51,8 +51,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
                             bool useb = false;
                             // A top-up is imported only when its user code matches an existing
                             // customer. Unlike orders, there is no fallback to the shop's default
-                            // customer. If there is no match, the transaction is committed with no
-                            // rows written.
+                            // customer. If there is no match, the transaction is rolled back with
+                            // no rows written, and the UID is not reported.
                             if (ValidationHelper.IsNullOrEmpty(log.UserCode.ToString()))
                             {
                                 useb = false;
@@ -286,17 +286,17 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
                             }
                             //如果存储出错，回滚，否则提交
                             #region 回滚或提交
-                            if (iserro)
+                            if (iserro || !useb)
                             {
                                 db.RollbackTransaction();
                             }
                             else
                             {
                                 db.CommitTransaction();
+                                // The UID is reported only when the transaction committed.
+                                returnresult = returnresult + log.UID.ToString() + ",";
                             }
                             #endregion
-                            // The UID is reported even when the transaction was rolled back.
-                            returnresult = returnresult + log.UID.ToString() + ",";
                         }
                         else
                         {
@@ -321,7 +321,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
         }
         /// <summary>
         /// Imports sales returns as bill type "45". Each return gets a BillIndex header and one
-        /// saleBackBill line per item. The returned text lists the RIDs handled, joined by commas.
+        /// saleBackBill line per item. The returned text lists the RIDs committed or already
+        /// imported, joined by commas.
         /// </summary>
         public override string ImportTuiHuodanOrder(IDataBase db, List<OrderInfo> li, ShopInfo si)
         {
@@ -590,7 +591,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V92
                             }
                                 //返回无表体数据
                                 List<OrderItemInfo> items = docorder.OrderItems;
-                                // A return with no items is rolled back, and its RID is still
+                                // A return with no items is rolled back, and its RID is not
                                 // reported.
                                 if (items == null || items.Count == 0)
                                 {
@@ -838,10 +839,9 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         else
                         {
                             db.CommitTransaction();
+                            // The RID is reported only when the return was committed.
+                            returnresult = returnresult + docorder.RID + ",";
                         }
-                        // The RID is reported whether the return was committed or rolled back.
-                        // Only an exception leaves it out.
-                        returnresult = returnresult + docorder.RID + ",";
                         #endregion
 
                     }

@@ -38,8 +38,7 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V93
                         string buyId = "";
                         bool ifok = false;
                         // Unlike sales orders, a top-up has no fallback customer. If the user code
-                        // is empty or unknown, nothing is written, but the UID is still reported
-                        // as handled.
+                        // is empty or unknown, nothing is written and the UID is not reported.
                         if (ValidationHelper.IsNullOrEmpty(log.UserCode.ToString()))
                         {
 
@@ -237,19 +236,16 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V93
                             else
                             {
                                 db.CommitTransaction();
-
+                                // Only a committed bill reports its UID, so a rolled-back one
+                                // can be sent again.
+                                re += log.UID.ToString() + ",";
 
                             }
-
-                            // The UID is reported whether the bill was committed or rolled back.
-                            // Only an exception leaves it out of the result.
-                            re += log.UID.ToString() + ",";
 
                         }
                         else
                         {
                             db.RollbackTransaction();
-                            re += log.UID.ToString() + ",";
                         }
                     }
                     else
@@ -717,10 +713,12 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         if (isRollback)
                             db.RollbackTransaction();
                         else
+                        {
                             db.CommitTransaction();
-                        // The RID is reported after commit or rollback alike. Callers cannot tell
-                        // a rolled-back return from an imported one from this string.
-                        re += order.RID + ",";
+                            // Only a committed return reports its RID, so a rolled-back one
+                            // can be fetched again.
+                            re += order.RID + ",";
+                        }
                     }
                     else
                     {

@@ -502,10 +502,10 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_40
                     else
                     {
                         db.CommitTransaction();
+                        // The RID is reported only after a commit. A rolled-back return, or one
+                        // that threw, is left out of the result.
+                        result = result + order.RID + ",";
                     }
-                    // The RID is reported even when the transaction was rolled back. Only an
-                    // exception leaves it out of the result.
-                    result = result + order.RID + ",";
                 }
                 catch (Exception ex)
                 {

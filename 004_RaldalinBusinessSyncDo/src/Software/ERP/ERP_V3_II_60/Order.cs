@@ -19,9 +19,9 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
 
         /// <summary>
         /// Imports return orders as bills of type 45 into BillIndex with lines in saleBackBill, one
-        /// transaction per order. It returns the RIDs that were handled, comma-separated with the
+        /// transaction per order. It returns the RIDs that were committed, comma-separated with the
         /// trailing comma removed, and this includes orders skipped as already imported. An order
-        /// whose processing throws is logged and left out of the result.
+        /// that is rolled back, or whose processing throws, is left out of the result.
         /// </summary>
         public override string ImportTuiHuodanOrder(IDataBase db, List<OrderInfo> li, ShopInfo si)
         {
@@ -446,10 +446,9 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_60
                     else
                     {
                         db.CommitTransaction();
+                        // The RID is appended only when the transaction was committed.
+                        retStr += order.RID + ",";
                     }
-                    // The RID is appended whether the transaction was committed or rolled back.
-                    // Only an exception keeps it out of the result.
-                    retStr += order.RID + ",";
                 }
                 catch (Exception ex)
                 {

@@ -300,18 +300,17 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                             if (err_flag)
                                 db.RollbackTransaction();
                             else
+                            {
                                 db.CommitTransaction();
+                                // The UID is listed only when the bill was committed.
+                                _Str += item.UID + ",";
+                            }
                             inTran = false;
-
-                            // The UID is listed whether the bill was committed or rolled back, so
-                            // callers cannot tell those two outcomes apart from the result.
-                            _Str += item.UID + ",";
                         }
                         else
                         {
                             db.RollbackTransaction();
                             inTran = false;
-                            _Str += item.UID + ",";
                         }
                     }
                     else
@@ -331,8 +330,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_Top_90
                 }
             }
             _Str = StringHelper.LostStr(_Str, ",");
-            // The result is a comma-separated list of handled UIDs. Items whose processing threw
-            // an exception are left out.
+            // The result is a comma-separated list of handled UIDs. Items that were rolled back
+            // or whose processing threw an exception are left out.
             return _Str;
         }
     }

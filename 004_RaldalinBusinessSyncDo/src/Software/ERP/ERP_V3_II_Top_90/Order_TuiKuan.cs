@@ -282,7 +282,7 @@ VALUES  ( @btypeid, @etypeid, @ktypeid, @BillDate, @Billcode, @billtype,
                             var dsbn = db.GetDataTable("select top 1 billNumberId from BillIndex where billcode=@billcode and BillType=@BillType order by billNumberId desc");
                             if (dsbn == null || dsbn.Rows.Count == 0)
                             {
-                                db.RollbackTransaction();
+                                err_flag = true;
                             }
                             else
                             {
@@ -551,12 +551,12 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         if (err_flag)
                             db.RollbackTransaction();
                         else
+                        {
                             db.CommitTransaction();
+                            // The RID is listed only when the return was committed.
+                            _Str += o.RID + ",";
+                        }
                         inTran = false;
-
-                        // The RID is listed for committed, rolled-back and already-existing
-                        // returns alike.
-                        _Str += o.RID + ",";
                     }
                     else
                     {
@@ -572,8 +572,8 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                 }
             }
             _Str = StringHelper.LostStr(_Str, ",");
-            // The result is a comma-separated list of RIDs. Returns that threw an exception are
-            // left out.
+            // The result is a comma-separated list of RIDs. Returns that were rolled back or threw
+            // an exception are left out.
             return _Str;
         }
 

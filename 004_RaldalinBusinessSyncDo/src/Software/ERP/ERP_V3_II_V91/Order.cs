@@ -280,18 +280,15 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91
                         else
                         {
                             db.CommitTransaction();
+                            // The UID is listed only after a commit.
+                            rechargeranks += log.UID.ToString() + ",";
                         }
-
-
-                        // The UID is listed after either commit or rollback.
-                        rechargeranks += log.UID.ToString() + ",";
                         }
                         else
                         {
                             db.RollbackTransaction();
-                            // A top-up with no matching customer is not inserted, yet its UID is
-                            // still returned as processed.
-                            rechargeranks += log.UID.ToString() + ",";
+                            // A top-up with no matching customer is not inserted, and its UID is
+                            // not returned.
                         }
                         
                         #endregion
@@ -904,13 +901,10 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         else
                         {
                             db.CommitTransaction();
+                            // The RID is listed only after a commit, so a rolled-back return can
+                            // be fetched again.
+                            orderids += order.RID + ",";
                         }
-
-
-
-                        // The RID is listed whether the bill committed or rolled back, so callers
-                        // cannot tell the two apart from this list alone.
-                        orderids += order.RID + ",";
                     }
                     else
                     {

@@ -278,15 +278,13 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V91_SP1
                             else
                             {
                                 db.CommitTransaction();
+                                // The UID is added only when the transaction was committed.
+                                sucids += log.UID.ToString() + ",";
                             }
-                            // The UID is added whether the transaction was committed or rolled
-                            // back.
-                            sucids += log.UID.ToString() + ",";
                         }
                         else
                         {
                             db.RollbackTransaction();
-                            sucids += log.UID.ToString() + ",";
                         }
 
                     }
@@ -817,10 +815,9 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         else
                         {
                             db.CommitTransaction();
+                            // The RID is reported only when the transaction was committed.
+                            sucids += o.RID + ",";
                         }
-                        // The RID is reported whether the transaction was committed or rolled
-                        // back. An exception leaves it out.
-                        sucids += o.RID + ",";
                     }
                     else //order has exist
                     {

@@ -16,8 +16,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V92
     {
         /// <summary>
         /// Imports member top-up logs as receipts: a BillIndex header of type "4" plus one
-        /// gatheringBill row on the default account. It returns the UIDs handled, separated by
-        /// commas; logs that threw are left out.
+        /// gatheringBill row on the default account. It returns the UIDs committed or already
+        /// present, separated by commas; logs that were rolled back or threw are left out.
         /// </summary>
         public override string ImportWebUserChargeLog(IDataBase db, List<WebUserChargeLog> li, ShopInfo si)
         {
@@ -242,15 +242,13 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_II_V92
                             else
                             {
                                 db.CommitTransaction();
+                                // The UID is reported only when the transaction was committed.
+                                result += log.UID.ToString() + ",";
                             }
-                            // The UID is reported whether the transaction was committed or rolled
-                            // back.
-                            result += log.UID.ToString() + ",";
                         }
                         else
                         {
                             db.RollbackTransaction();
-                            result += log.UID.ToString() + ",";
                         }
                     }
                     else
@@ -735,8 +733,8 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         else
                         {
                             db.CommitTransaction();
+                            TuiHuodanNoList += order.RID + ",";
                         }
-                        TuiHuodanNoList += order.RID + ",";
                     }
                     else
                     {

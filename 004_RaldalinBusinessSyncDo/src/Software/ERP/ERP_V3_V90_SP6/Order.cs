@@ -49,8 +49,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_V90_SP6
                         string btypeid = "";
                         bool ishasMemberCode = false;
                         // Top-ups are written only for members whose UserCode maps to an existing
-                        // customer (btype). Unmatched members get no bill, but the empty
-                        // transaction is still committed and the UID is still reported.
+                        // customer (btype). Unmatched members get no bill, the empty transaction
+                        // is rolled back and the UID is not reported.
                         if (ValidationHelper.IsNullOrEmpty(itemOrder.UserCode.ToString()))
                         {
                             ishasMemberCode = false;
@@ -70,8 +70,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_V90_SP6
                         }
                         #endregion
 
-                        // Without a matched member nothing is inserted. rollback stays false, so
-                        // the commit below runs on an empty transaction.
+                        // Without a matched member nothing is inserted, and the transaction is
+                        // rolled back below.
                         if (ishasMemberCode)
                         {
                             #region 单头表数据
@@ -281,19 +281,17 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_V3_V90_SP6
                         }
                         // Exactly one of rollback or commit ends each transaction that began
                         // above.
-                        if (rollback)
+                        if (rollback || !ishasMemberCode)
                         {
                             db.RollbackTransaction();
                         }
                         else
                         {
                             db.CommitTransaction();
+                            // The UID is reported only when the top-up was committed.
+                            record += itemOrder.UID.ToString() + ",";
                         }
                         #endregion
-
-                        // The UID is reported whether the top-up was written, rolled back or
-                        // skipped. Only an exception keeps it out of record.
-                        record += itemOrder.UID.ToString() + ",";
                     }
                     else
                     {//销售流水号已经同步过
@@ -596,7 +594,7 @@ VALUES  ( @btypeid, @etypeid, @ktypeid, @BillDate, @Billcode, @billtype,
                             {
                                 currentbillnumberid = dtBillNumberID.Rows[0]["billNumberId"].ToString();
                             }
-                            // A return without items is rolled back entirely. Its RID is still
+                            // A return without items is rolled back entirely. Its RID is not
                             // reported in record.
                             if (itemOrder.OrderItems == null || itemOrder.OrderItems.Count == 0)
                             {
@@ -874,12 +872,10 @@ OutFactoryDate,NSalePrice,NSaleTotal,NDiscountPrice,NTotal,NTaxPrice,NTaxTotal,M
                         else
                         {
                             db.CommitTransaction();
+                            // The RID is reported only after a commit.
+                            record += itemOrder.RID + ",";
                         }
                         #endregion
-
-                        // The RID is reported after commit or rollback alike. Only an exception
-                        // leaves it out.
-                        record += itemOrder.RID + ",";
                     }
                     else
                     {
