@@ -17,8 +17,8 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
         #region 会员充值
         /// <summary>
         /// Imports member top-up records as vouchers of type "4": a DlyNdx header plus one Bakdly
-        /// account line per record. Returns the comma-joined UIDs handled, whether imported,
-        /// already present or skipped for lack of a known member. Any exception rolls back and is
+        /// account line per record. Returns the comma-joined UIDs imported or already present; a
+        /// record skipped for lack of a known member is left out. Any exception rolls back and is
         /// rethrown, so the remaining records in the list are not processed.
         /// </summary>
         public override string ImportWebUserChargeLog(IDataBase db, List<WebUserChargeLog> li, ShopInfo si)
@@ -54,8 +54,8 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                         //首先根据会员编码获取客户编码，没有会员编码时就使用默认的客户编码，如果返回吧了客户编码则当做没有会员编码来处理
                         string btypeid = "";
                         // isusercode is true only when the member code is non-empty and maps to a
-                        // customer record. Otherwise nothing is written, but the UID is still
-                        // reported as handled.
+                        // customer record. Otherwise nothing is written and the UID is not
+                        // reported, so the top-up is sent again.
                         bool isusercode = false;
 
                         // ToString() on UserCode means a null UserCode throws here instead of
@@ -278,7 +278,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                         else
                         {
                             db.RollbackTransaction();
-                            UIDS = UIDS + model.UID.ToString() + ",";
+                            continue;
                         }
                     }
                     else
@@ -601,9 +601,9 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
                                         if (ValidationHelper.IsNullOrEmpty(model3223Tax) || model3223Tax == "0" || model3223Tax == "0.00")
                                         {
                                             s2Taxprice = item1.Price;
-                                            // Without tax, TaxTotal equals the plain line total.
-                                            // In sales orders, by contrast, TaxTotal holds only
-                                            // the tax amount.
+                                            // Without tax, tax_total equals the plain line total
+                                            // and TaxTotal, which holds only the tax amount as in
+                                            // sales orders, is zero.
                                             s3Taxtotal = item1.Total;
                                         }
                                         else
@@ -621,7 +621,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ120
 
                                         db.AddInParam("Tax", model3223Tax);//税率 
                                         db.AddInParam("TaxPrice", s2Taxprice);//价税合计
-                                        db.AddInParam("TaxTotal", s3Taxtotal);//合计
+                                        db.AddInParam("TaxTotal", s3Taxtotal - item1.Total);//税额
                                         db.AddInParam("tax_total", s3Taxtotal);
 
                                         //自定义信息

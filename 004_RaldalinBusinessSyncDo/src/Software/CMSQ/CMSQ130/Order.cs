@@ -63,8 +63,8 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130
                             }
                         }
                         // Top-up records have no default customer. A record whose code is empty or
-                        // unknown is skipped without writing anything, yet its UID is still
-                        // returned at 219.
+                        // unknown is skipped without writing anything, and its UID is not
+                        // returned, so it is sent again.
                         if (dbtemp)
                         {
                             string period = ECSyncFactory.GetConfig().GetPeriod(db);
@@ -241,7 +241,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130
                         else
                         {
                             db.RollbackTransaction();
-                            billAllID += item.UID.ToString() + ",";
+                            continue;
                         }
                         #endregion
                     }
@@ -533,17 +533,18 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQ130
                                         }
                                         else
                                         {
-                                            // In return bills TaxTotal is the gross value, not the
-                                            // tax amount. For example, Price 10, Total 20 and tax
-                                            // "13" give TaxPrice 11.3 and TaxTotal 22.6. Both
-                                            // tax_total and the summed header total use this gross
-                                            // figure.
+                                            // The TaxTotal variable is the gross value. For
+                                            // example, Price 10, Total 20 and tax "13" give
+                                            // TaxPrice 11.3 and TaxTotal 22.6. Both tax_total and
+                                            // the summed header total use this gross figure, while
+                                            // the TaxTotal column takes only the tax amount, 2.6,
+                                            // as in sales orders.
                                             TaxPrice = oI.Price + oI.Price * decimal.Parse(tax) / 100;
                                             TaxTotal = oI.Total + oI.Total * decimal.Parse(tax) / 100;
                                         }
                                         db.AddInParam("Tax", tax);
                                         db.AddInParam("TaxPrice", TaxPrice);
-                                        db.AddInParam("TaxTotal", TaxTotal);
+                                        db.AddInParam("TaxTotal", TaxTotal - oI.Total);
                                         db.AddInParam("tax_total", TaxTotal);
                                         db.AddInParam("KTypeID", ktypeId);
                                         db.AddInParam("Stypeid", sTypeID);

@@ -14,8 +14,8 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET130
         #region 存储单据查询语句
         /// <summary>
         /// Imports member top-up records as bill type "4", one transaction per record, and returns
-        /// the handled UIDs joined by commas. A UID is listed when its bill already existed, when
-        /// it was saved, and also when it was rolled back because no customer matched. An exception
+        /// the handled UIDs joined by commas. A UID is listed when its bill already existed or when
+        /// it was saved; one rolled back because no customer matched is left out. An exception
         /// rolls back and is rethrown, which stops the remaining records.
         /// </summary>
         public override string ImportWebUserChargeLog(IDataBase db, List<WebUserChargeLog> li, ShopInfo si)
@@ -257,7 +257,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET130
                         else
                         {
                             db.RollbackTransaction();
-                            FinishBillId += m.UID + ",";
+                            continue;
                         }
                     }
                     else
@@ -553,8 +553,9 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET130
                                         // The rate fallback works as in the sales import: empty or
                                         // zero falls back to si.importordertax, and then to "0".
                                         // Here TaxTotal holds the amount including tax. For
-                                        // example, Total 20 at "13" gives TaxTotal 22.6. The same
-                                        // value is passed as tax_total.
+                                        // example, Total 20 at "13" gives TaxTotal 22.6, which is
+                                        // passed as tax_total; the TaxTotal column takes only the
+                                        // tax, 2.6, as in sales orders.
                                         if (ValidationHelper.IsNullOrEmpty(tax) || tax == "0" || tax == "0.00")
                                         {
                                             if (si.importordertax == "0" || ValidationHelper.IsNullOrEmpty(si.importordertax))
@@ -581,7 +582,7 @@ namespace Raldalin.Business.SyncDo.Software.CMSQ.CMSQNET130
 
                                         db.AddInParam("Tax", tax);
                                         db.AddInParam("TaxPrice", TaxPrice);
-                                        db.AddInParam("TaxTotal", TaxTotal);
+                                        db.AddInParam("TaxTotal", TaxTotal - item.Total);
                                         db.AddInParam("tax_total", TaxTotal);
 
                                         db.AddInParam("KTypeID", KtypeId);

@@ -563,8 +563,8 @@ namespace Raldalin.Business.SyncDo.Software.FZ.FZ_S_II_51
 
                             #region 新增退货单明细
                             List<OrderItemInfo> li = so.OrderItems;
-                            // An order with no item lines is rolled back, but its RID is still
-                            // returned as handled.
+                            // An order with no item lines is rolled back, and its RID is not
+                            // returned.
                             if (li == null || li.Count <= 0)
                             {
                                 flag = true;

@@ -38,8 +38,8 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.Base
                         string btypeid = "";
                         bool bool_btypeid = false;
                         // A top-up is imported only when UserCode maps to an existing customer.
-                        // Otherwise it is skipped without a transaction, but its UID is still
-                        // reported as handled.
+                        // Otherwise it is skipped without a transaction, and its UID is not
+                        // reported, so it is sent again.
                         if (ValidationHelper.IsNullOrEmpty(c.UserCode.ToString()))
                         {
                             bool_btypeid = false;
@@ -154,7 +154,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.Base
                                 db.IsWriteLog = true;
                                 if (dtbillNumberId == null || dtbillNumberId.Rows.Count == 0)
                                 {
-                                    db.RollbackTransaction();
+                                    startused = true;
                                 }
                                 else
                                 {
@@ -240,7 +240,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.Base
                         }
                         else
                         {
-                            strrowno += c.UID.ToString() + ",";
+                            continue;
                         }
                     }
                     else
@@ -495,10 +495,10 @@ VALUES  ( @date, @billNumberID, '0000100001', @btypeid, @ptypeid, @KTypeID, @qty
                         else
                         {
                             db.CommitTransaction();
+                            strrowno += o.RID + ",";
                         }
-                        // RID is reported after both commit and rollback. Already-imported returns
-                        // are also reported.
-                        strrowno += o.RID + ",";
+                        // RID is reported only after commit, so rolled-back returns are sent
+                        // again. Already-imported returns are also reported.
                     }
                     else
                     {

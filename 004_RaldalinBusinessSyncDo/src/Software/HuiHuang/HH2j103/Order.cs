@@ -76,8 +76,8 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j103
 
 
                         // Only top-ups whose UserCode maps to a known customer (btype) get a
-                        // voucher. Others produce no records, but their UID is still returned as
-                        // handled.
+                        // voucher. Others produce no records, and their UID is not returned, so
+                        // they are sent again.
                         if (isbc)
                         {
                             string period = ECSyncFactory.GetConfig().GetPeriod(db);
@@ -176,12 +176,12 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j103
                                 db.AddInParam("BillType", DiyType);
                                 DataTable dtBillNumberId2 = db.GetDataTable("select top 1 Vchcode from Dlyndx where Number=@billcode and Vchtype=@BillType order by Number desc");
                                 db.IsWriteLog = true;
-                                // If the header just written cannot be found, the transaction is
-                                // rolled back here. The code then continues to the Bakdly insert
-                                // with an empty vchcode.
+                                // If the header just written cannot be found, the record is
+                                // marked for rollback. The code then continues to the Bakdly insert
+                                // with an empty vchcode, which is rolled back with the header.
                                 if (dtBillNumberId2 == null || dtBillNumberId2.Rows.Count == 0)
                                 {
-                                    db.RollbackTransaction();
+                                    error = true;
                                 }
                                 else
                                     BillNumberId = dtBillNumberId2.Rows[0]["Vchcode"].ToString();
@@ -268,7 +268,7 @@ namespace Raldalin.Business.SyncDo.Software.HuiHuang.HH2j103
                             // The UID is reported only when the transaction was committed.
                         }
                         else
-                        { db.RollbackTransaction(); returnValue += rv.UID.ToString() + ","; }
+                        { db.RollbackTransaction(); continue; }
                     }
                     else
                     {

@@ -307,7 +307,7 @@ namespace Raldalin.Business.SyncDo.Software.QPQX.Base
                         else
                         {
                             db.RollbackTransaction();
-                            Result += model.UID.ToString() + ",";
+                            continue;
                         }
                     }
                     else
