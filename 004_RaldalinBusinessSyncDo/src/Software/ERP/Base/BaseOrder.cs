@@ -2523,7 +2523,8 @@ delete from [EcShopSyncOrder] where orderid='''+a1.billcode
             // A return counts as finished once its draft flag is cleared (draft=0), meaning the
             // bill is no longer a draft. RID comes from the success table so the shop can be told
             // which return ended.
-            string strsql = @"select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%366ecTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid";
+            string strsql = @"select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%366ecTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid and b.appkey=@appkey";
+            db.AddInParam("appkey", appkey);
             DataTable dt = db.GetDataTable(strsql);
             if (dt == null || dt.Rows.Count == 0)
             {

@@ -2467,7 +2467,8 @@ or a1.Billcode in (select distinct orderid from [EcShopSyncOrder])
             {
                 // The join with EcShopSyncTuiHuoOrder supplies the RID. A return with several
                 // synced lines yields one row per sync entry.
-                sql = @"select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%galleliaTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid";
+                sql = @"select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%galleliaTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid and b.appkey=@appkey";
+                db.AddInParam("appkey", appkey);
             }
 
 

@@ -1677,7 +1677,8 @@ namespace Raldalin.Business.SyncDo.Software.ERP.ERP_A8_V91
             {
                 // Otherwise, finished return bills created by this import are joined to their sync
                 // rows to recover each RID.
-                text = "select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%galleliaTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid";
+                text = "select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%galleliaTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid and b.appkey=@appkey";
+                db.AddInParam("appkey", appkey);
             }
             DataTable tb = db.GetDataTable(text);
             if ((tb != null) && (tb.Rows.Count != 0))

@@ -2496,7 +2496,8 @@ WHERE   b1.ordermoney != ( a1.NCOMPLETETOTAL + a1.totalinmoney )";
             {
                 // Otherwise only the returns already recorded in the return sync table are listed,
                 // together with their RID.
-                sql = "select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%366ecTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid";
+                sql = "select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%366ecTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid and b.appkey=@appkey";
+                db.AddInParam("appkey", appkey);
             }
 
             DataTable dt = db.GetDataTable(sql);

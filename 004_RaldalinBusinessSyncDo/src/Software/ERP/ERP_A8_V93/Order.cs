@@ -1964,7 +1964,8 @@ WHERE   b1.ordermoney != ( a1.NCOMPLETETOTAL + a1.totalinmoney )";
             {
                 // Only non-draft return bills that already have a row in EcShopSyncTuiHuoOrder are
                 // returned, paired with their RID.
-                sql = @"select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%galleliaTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid";
+                sql = @"select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%galleliaTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid and b.appkey=@appkey";
+                db.AddInParam("appkey", appkey);
 
             }
             // Returns null when no rows match.

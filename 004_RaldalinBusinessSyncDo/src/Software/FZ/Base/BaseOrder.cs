@@ -2052,10 +2052,10 @@ values(
                             etypeId = _etype.EtypeID;
                     }
                     //仓库
-                    if (!ValidationHelper.IsNullOrEmpty(orderindex.KtypeID))
+                    if (!ValidationHelper.IsNullOrEmpty(orderindex.KUserCode))
                     {
-                        // The guard tests KtypeID, but the lookup uses KUserCode. A found
-                        // warehouse also replaces stypeId, which is later written as BranchId.
+                        // A found warehouse also replaces stypeId, which is later written as
+                        // BranchId.
                         KtypeInfo _ktype = ECSyncFactory.GetConfig().GetKtypeInfoByUserCode(db, orderindex.KUserCode.ToString());
                         if (_ktype != null)
                         {
@@ -2667,7 +2667,8 @@ DROP TABLE #giveTemp
         {
             db = db ?? DatabaseContext.GetSoftDB();
             //删除表记录引用类退货单
-            string sql = @"select a.Number,b.rid  from Dlyndx a,EcShopSyncTuiHuoOrder b where a.Number like '%366ecTH_%' and a.vchtype=45 and a.draft=2 and a.Number = b.orderid";
+            string sql = @"select a.Number,b.rid  from Dlyndx a,EcShopSyncTuiHuoOrder b where a.Number like '%366ecTH_%' and a.vchtype=45 and a.draft=2 and a.Number = b.orderid and b.appkey=@appkey";
+            db.AddInParam("appkey", appkey);
             DataTable dt = db.GetDataTable(sql);
             if (dt == null || dt.Rows.Count == 0)
             {

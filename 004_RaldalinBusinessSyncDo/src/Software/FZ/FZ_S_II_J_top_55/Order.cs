@@ -1288,10 +1288,9 @@ values(
                             petypeid = objEmployeeInfo.EtypeID;
                     }
 
-                    // This lookup runs only when the order's KtypeID is non-empty, but the search
-                    // key is KUserCode. A matching warehouse replaces both the warehouse id and
-                    // the StypeID, and the StypeID is later written to each line's BranchId.
-                    if (!ValidationHelper.IsNullOrEmpty(orderindex.KtypeID))
+                    // A matching warehouse code replaces both the warehouse id and the StypeID,
+                    // and the StypeID is later written to each line's BranchId.
+                    if (!ValidationHelper.IsNullOrEmpty(orderindex.KUserCode))
                     {
                         KtypeInfo objKtypeInfo = ECSyncFactory.GetConfig().GetKtypeInfoByUserCode(db, orderindex.KUserCode.ToString());
                         if (objKtypeInfo != null)

@@ -521,9 +521,10 @@ VALUES  ( @date, @billNumberID, '0000100001', @btypeid, @ptypeid, @KTypeID, @qty
         {
             if (db == null) db = DatabaseContext.GetSoftDB();
             // Matches return vouchers of type 45 with draft 2 that were imported by this tool,
-            // identified by the galleliaTH_ number, and joins them to their tracking rows to get
-            // the RID.
-            string sql = "select a.Number,b.rid  from Dlyndx a,EcShopSyncTuiHuoOrder b where a.Number like '%galleliaTH_%' and a.vchtype=45 and a.draft=2 and a.Number = b.orderid";
+            // identified by the galleliaTH_ number, and joins them to the given shop's tracking
+            // rows to get the RID.
+            string sql = "select a.Number,b.rid  from Dlyndx a,EcShopSyncTuiHuoOrder b where a.Number like '%galleliaTH_%' and a.vchtype=45 and a.draft=2 and a.Number = b.orderid and b.appkey=@appkey";
+            db.AddInParam("appkey", appkey);
             DataTable dt = db.GetDataTable(sql);
             // Returns null rather than an empty table when nothing is found.
             if (dt == null || dt.Rows.Count == 0)

@@ -1132,7 +1132,8 @@ ORDER BY a1.billcode DESC";
             if (db == null) db = DatabaseContext.GetSoftDB();
             // Return bills are matched on the "366ecTH_" prefix, bill type 45 and posted state.
             // The rid comes from the sync return-order table.
-            string wherestr = "select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%366ecTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid";
+            string wherestr = "select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%366ecTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid and b.appkey=@appkey";
+            db.AddInParam("appkey", appkey);
             DataTable dt = db.GetDataTable(wherestr);
             if (dt == null || dt.Rows.Count == 0)
             {

@@ -1715,7 +1715,8 @@ DROP TABLE #resultdata";
 
             // Only returns that are no longer drafts (draft=0) and that have a matching sync row
             // are reported. Each row pairs the bill code with its return id.
-            string sqlString = "select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%366ecTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid";
+            string sqlString = "select a.Billcode as Number,b.rid  from BillIndex a,EcShopSyncTuiHuoOrder b where a.Billcode like '%366ecTH_%' and a.BillType=45 and a.draft=0 and a.Billcode = b.orderid and b.appkey=@appkey";
+            db.AddInParam("appkey", appkey);
 
             DataTable myDataTable = db.GetDataTable(sqlString);
 
